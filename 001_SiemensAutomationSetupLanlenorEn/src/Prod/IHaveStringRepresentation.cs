@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
+{
+    public interface IHaveStringRepresentation
+    {
+        List<string> GetStringRepresentation();
+    }
+}

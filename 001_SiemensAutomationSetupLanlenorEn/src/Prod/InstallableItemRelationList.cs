@@ -1,0 +1,5 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
+{
+    public class InstallableItemRelationList : Core.NamedElements<InstallableItemRelation> { }
+
+}

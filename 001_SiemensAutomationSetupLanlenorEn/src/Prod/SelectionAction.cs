@@ -1,0 +1,10 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
+{
+    public enum SelectionAction
+    {
+        Null,
+        AddLocal,
+        Reinstall,
+        Remove
+    }
+}
