@@ -6,7 +6,6 @@ using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
 using Siemens.Automation.Setup.Core.Msi;
 using Siemens.Automation.Setup.Core.Msi.Interop;
 using Siemens.Automation.Setup.Core.Msi.Schema;
-using Siemens.Automation.Setup.Core.Exec;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
 {

@@ -15,6 +15,8 @@ using Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker;
 using Siemens.Automation.Setup.Lanlenor.Engine.Exec.Result;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
+using PropertyList = Siemens.Automation.Setup.Lanlenor.Engine.Prop.PropertyList;
+using Property = Siemens.Automation.Setup.Lanlenor.Engine.Prop.Property;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
 {

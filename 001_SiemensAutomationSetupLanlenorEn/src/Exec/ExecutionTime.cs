@@ -10,7 +10,6 @@ using Siemens.Automation.Setup.Core.Msi;
 using Siemens.Automation.Setup.Core.Msi.Schema;
 using Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker;
 using Siemens.Automation.Setup.Lanlenor.Engine.Param;
-using Siemens.Automation.Setup.Lanlenor.Engine.Param.CommandLineParameter;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec

@@ -25,7 +25,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
     using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 
     using UnitType = Siemens.Automation.Setup.Core.UnitType;
-    using InventoryDS = Siemens.Automation.Setup.Lanlenor.Engine.Inventory.InventoryDS;
     using ProductInfo = Siemens.Automation.Setup.Lanlenor.Engine.Prod.ProductInfo;
 
     #endregion Using Directives

@@ -1,4 +1,3 @@
-using Encryptions.EncryptInventory;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi.Schema;
 using Siemens.Automation.Setup.Core.Tools;

@@ -7,17 +7,14 @@ using System.IO;
 using System.Diagnostics;
 using Microsoft.Win32;
 using Siemens.Automation.Setup.Core;
-using Siemens.Automation.Setup.Core.Bundle;
 using Siemens.Automation.Setup.Core.Msi;
 using Siemens.Automation.Setup.Core.Msi.Interop;
-using Siemens.Automation.Setup.Core.Msi.Bind;
 using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Core.Param;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
 using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop.Condition;
-using Siemens.Automation.Setup.Lanlenor.Engine.Prop.ModelProperty;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 {

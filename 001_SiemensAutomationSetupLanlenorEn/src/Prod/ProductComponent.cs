@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Siemens.Automation.Setup.Core;
-using Siemens.Automation.Setup.Core.IO;
 using Siemens.Automation.Setup.Core.Msi.Interop;
-using Siemens.Automation.Setup.Core.Msi.Package;
-using Siemens.Automation.Setup.Core.Msi.Product;
 using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using System.Collections.ObjectModel;
 

@@ -7,7 +7,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
     using Siemens.Automation.Setup.Core;
     using Siemens.Automation.Setup.Core.Msi.Interop;
-    using Siemens.Automation.Setup.Core.Msi.Schema.MsiDS;
+    using static Siemens.Automation.Setup.Core.Msi.Schema.MsiDS;
     using Siemens.Automation.Setup.Core.Param;
     using Siemens.Automation.Setup.Core.Tools;
     using Siemens.Automation.Setup.Lanlenor.Engine.Environ;

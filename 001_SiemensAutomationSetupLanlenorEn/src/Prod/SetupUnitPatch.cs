@@ -9,7 +9,6 @@ using Siemens.Automation.Setup.Core.Msi;
 using Siemens.Automation.Setup.Core.Msi.Interop;
 
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
-using Siemens.Automation.Setup.Lanlenor.Engine.Packaging;
 using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 

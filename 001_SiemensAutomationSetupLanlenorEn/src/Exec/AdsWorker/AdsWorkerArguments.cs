@@ -4,6 +4,8 @@ using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
+using PropertyList = Siemens.Automation.Setup.Lanlenor.Engine.Prop.PropertyList;
+using Property = Siemens.Automation.Setup.Lanlenor.Engine.Prop.Property;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 {

@@ -9,7 +9,6 @@
  using Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems;
  using Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker;
  using Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn;
- using Siemens.Automation.Setup.Lanlenor.Resources;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 {

@@ -9,11 +9,8 @@ using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Core.Tools.Setup;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
-using Siemens.Automation.Setup.Lanlenor.Engine.Param.ProductDs;
+using static Siemens.Automation.Setup.Lanlenor.Engine.Param.ProductDs;
 using Siemens.Automation.Setup.Core.Msi.Interop;
-using Siemens.Automation.Setup.Core.WinMsm.Interop;
-using Siemens.Automation.Setup.Core.WinUIHandling;
-using Siemens.Automation.Setup.Core.WinUIHandling.ScreenControl;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 {

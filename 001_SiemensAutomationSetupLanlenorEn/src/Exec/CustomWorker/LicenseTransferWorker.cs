@@ -12,7 +12,7 @@ using Siemens.Automation.Setup.Core.Runtime;
 using Siemens.Automation.Setup.Lanlenor.Engine.Exec;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
-using Siemens.Automation.Setup.Lanlenor.Engine.Param.SpfFile.Definition;
+using static Siemens.Automation.Setup.Lanlenor.Engine.Param.SpfFile.Definition;
 using Siemens.Automation.Setup.Lanlenor.Engine.Exec.Result;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 using Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Siemens.Automation.Setup.Core;
-using Siemens.Automation.Setup.Core.Runtime.Task;
 using Siemens.Automation.Setup.Core.Runtime.Worker;
 using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Lanlenor.Engine.AddOn;

@@ -1,7 +1,7 @@
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Runtime.Worker;
 using System;
-using Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn.SeconExe;
+using static Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn.SeconExe;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 {

@@ -1,14 +1,12 @@
 using System.Security.AccessControl;
 using System.Security.Principal;
 
-using Encryptions.EncryptInventory;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi;
 using Siemens.Automation.Setup.Core.Msi.Schema;
 using Siemens.Automation.Setup.Core.Msi.Interop;
 using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
-using Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn.PlugInFunction;
 using Siemens.Automation.Setup.Lanlenor.Engine.Inventory;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 

@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
+{
+    public class AddOnNotifier
+    {
+    }
+}

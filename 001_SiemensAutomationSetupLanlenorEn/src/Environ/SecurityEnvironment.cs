@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
+{
+    public class SecurityEnvironment
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
+{
+    public class ProcessingStateChangedEventArgs : System.EventArgs
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
+{
+    public static class LicenseDll
+    {
+    }
+}

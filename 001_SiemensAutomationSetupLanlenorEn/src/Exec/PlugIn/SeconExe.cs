@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.PlugIn
+{
+    public class SeconExe
+    {
+    }
+}

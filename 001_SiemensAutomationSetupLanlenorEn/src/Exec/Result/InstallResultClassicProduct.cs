@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.Result
+{
+    public class InstallResultClassicProduct
+    {
+    }
+}

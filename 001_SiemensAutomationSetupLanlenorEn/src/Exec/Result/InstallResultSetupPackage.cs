@@ -1,0 +1,9 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.Result
+{
+    public class InstallResultSetupPackage
+    {
+        public class SetupPackageMessage
+        {
+        }
+    }
+}

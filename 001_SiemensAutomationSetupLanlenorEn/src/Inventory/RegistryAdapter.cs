@@ -1,0 +1,9 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
+{
+    public class RegistryAdapter
+    {
+        public enum RegSAM
+        {
+        }
+    }
+}

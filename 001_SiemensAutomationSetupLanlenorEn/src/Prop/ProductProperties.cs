@@ -1,0 +1,6 @@
+namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
+{
+    public class ProductProperties
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Siemens.Automation.Setup.Core.AttributesManager of the maker's library Siemens.Automation.Setup.Core (not served anywhere).
+namespace Siemens.Automation.Setup.Core
+{
+    public class AttributesManager<T>
+    {
+    }
+}
