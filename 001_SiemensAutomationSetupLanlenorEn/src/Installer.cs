@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Win32;
 using Siemens.Automation.Setup.Core;
+using Siemens.Automation.Setup.Core.Tools;
+using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
+using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
+using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine
 {
@@ -9,24 +16,151 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
     public class Installer : MessageSender
     {
         #region private members
+        private const string s_SummaryFileName = "Summary.log";
+        private static Installer s_Instance;
         private static Commandline s_CommandLine;
+        private static LanlenorEnvironment s_LanlenorEnvironment;
+        private static RuntimeConfig s_Parameterization;
+        private static OS s_OperatingSystem;
+        private static MsiEnvironment s_MsiEnvironment;
+        private static ProductEnvironment s_ProductEnvironment;
+        private static InterruptedInstallation s_InterruptedInstallation;
+        private static SecurityEnvironment s_SecurityEnvironment;
+        private static BundleProperties s_BundleProperties;
+        private static NamedElements<ProductLanguage> s_ProductLanguages = new NamedElements<ProductLanguage>();
+        private static RunningProcessList s_RunningProcesses;
+        private static InstallerResult s_Result;
+        private static string s_InstallDir;
+        private static string s_SummaryFile;
+        private static bool s_SystemHasBeenChanged;
         #endregion
 
         #region public static properties
-        /// <summary>
-        /// The parsed command line of this setup run.
-        /// </summary>
-        public static Commandline CommandLine
+        /// <summary>The parsed command line of this setup run.</summary>
+        public static Commandline CommandLine { get { return s_CommandLine; } }
+
+        /// <summary>True once <see cref="InitInstaller"/> ran.</summary>
+        public static bool IsInitialized { get { return s_CommandLine != null; } }
+
+        /// <summary>Directories and bundle data of this run.</summary>
+        public static LanlenorEnvironment LanlenorEnvironment { get { return s_LanlenorEnvironment; } }
+
+        /// <summary>The bundle's configuration (LANLENOR2.ini, language deltas, MediaContent.xml).</summary>
+        public static RuntimeConfig Parameterization { get { return s_Parameterization; } }
+
+        /// <summary>The operating system.</summary>
+        public static OS OperatingSystem { get { return s_OperatingSystem; } }
+
+        /// <summary>The Windows Installer products of the system.</summary>
+        public static MsiEnvironment MsiEnvironment { get { return s_MsiEnvironment; } }
+
+        /// <summary>The products of the bundle and of the system.</summary>
+        public static ProductEnvironment ProductEnvironment { get { return s_ProductEnvironment; } }
+
+        /// <summary>The saved state of an installation interrupted by a reboot.</summary>
+        public static InterruptedInstallation InterruptedInstallation { get { return s_InterruptedInstallation; } }
+
+        /// <summary>The security control (SeCon) environment.</summary>
+        public static SecurityEnvironment SecurityEnvironment { get { return s_SecurityEnvironment; } }
+
+        /// <summary>The global properties of the setup.</summary>
+        public static GlobalProperties GlobalProperties { get { return GlobalProperties.GetInstance(); } }
+
+        /// <summary>The properties of the bundle, including the global ones.</summary>
+        public static BundleProperties BundleProperties
         {
-            get { return s_CommandLine; }
+            get
+            {
+                if (s_BundleProperties == null)
+                    s_BundleProperties = new BundleProperties(GlobalProperties);
+                return s_BundleProperties;
+            }
         }
 
-        /// <summary>
-        /// True once <see cref="InitInstaller"/> ran.
-        /// </summary>
-        public static bool IsInitialized
+        /// <summary>The product languages of the bundle.</summary>
+        public static NamedElements<ProductLanguage> ProductLanguages { get { return s_ProductLanguages; } }
+
+        /// <summary>The running processes of the system.</summary>
+        public static RunningProcessList RunningProcesses
         {
-            get { return s_CommandLine != null; }
+            get
+            {
+                if (s_RunningProcesses == null)
+                    s_RunningProcesses = new RunningProcessList();
+                return s_RunningProcesses;
+            }
+        }
+
+        /// <summary>The result tree of this run.</summary>
+        public static InstallerResult Result
+        {
+            get
+            {
+                if (s_Result == null)
+                    s_Result = new InstallerResult(InstallerAction.Global, InstallerError.Success);
+                return s_Result;
+            }
+        }
+
+        /// <summary>The language of the setup's texts (LCID).</summary>
+        public static int SetupLanguageId
+        {
+            get
+            {
+                if (s_CommandLine != null && s_CommandLine.SetupLanguage > 0)
+                    return s_CommandLine.SetupLanguage;
+                return 1033;
+            }
+        }
+
+        /// <summary>The installation directory of the products.</summary>
+        public static string InstallDir
+        {
+            get { return s_InstallDir; }
+            set { s_InstallDir = value; }
+        }
+
+        /// <summary>The installation directory without its trailing separator.</summary>
+        public static string InstallDir_WOS
+        {
+            get { return string.IsNullOrEmpty(s_InstallDir) ? s_InstallDir : s_InstallDir.TrimEnd('\\', '/'); }
+        }
+
+        /// <summary>True while no product that fixes the installation directory is installed.</summary>
+        public static bool InstallDirCanBeChanged
+        {
+            get { return string.IsNullOrEmpty(s_CommandLine == null ? null : s_CommandLine.DestinationPath); }
+        }
+
+        /// <summary>The local drives of the system.</summary>
+        public static DriveInfo[] InstallDrives
+        {
+            get { return DriveInfo.GetDrives(); }
+        }
+
+        /// <summary>True once a step changed the system (cached property values are read again).</summary>
+        public static bool SystemHasBeenChanged
+        {
+            get { return s_SystemHasBeenChanged; }
+            set { s_SystemHasBeenChanged = value; }
+        }
+
+        /// <summary>The reboot behavior asked for by the property REBOOT (Auto, User, Suppress).</summary>
+        public static RebootBehavior RebootBehavior
+        {
+            get
+            {
+                string value;
+                if (s_CommandLine == null || !s_CommandLine.Properties.TryGetValue(WellKnownProperty.Reboot.FriendlyName, out value))
+                    return RebootBehavior.None;
+                if (string.Equals(value, Commandline.M_CPARAMVALUE_SUPPRESS, StringComparison.OrdinalIgnoreCase) || string.Equals(value, "ReallySuppress", StringComparison.OrdinalIgnoreCase))
+                    return RebootBehavior.Suppress;
+                if (string.Equals(value, Commandline.M_CPARAMVALUE_AUTO, StringComparison.OrdinalIgnoreCase) || string.Equals(value, "Force", StringComparison.OrdinalIgnoreCase))
+                    return RebootBehavior.Auto;
+                if (string.Equals(value, Commandline.M_CPARAMVALUE_USER, StringComparison.OrdinalIgnoreCase))
+                    return RebootBehavior.User;
+                return RebootBehavior.None;
+            }
         }
         #endregion
 
@@ -37,7 +171,113 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         /// <param name="args">the command line arguments</param>
         public static void InitInstaller(string[] args)
         {
+            s_Instance = new Installer();
+            s_Result = null;
             s_CommandLine = new Commandline(args ?? new string[0]);
+        }
+
+        /// <summary>
+        /// The LCIDs of the product languages that are to be installed.
+        /// </summary>
+        public static List<string> ProductLanguagesToInstall()
+        {
+            List<string> result = new List<string>();
+            foreach (ProductLanguage pl in s_ProductLanguages)
+            {
+                if (pl.IntendsToBeInstalled())
+                    result.Add(pl.Name);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Replaces the start of a path by the placeholder of the well known folder it lies in.
+        /// </summary>
+        public static string CreateEnvironmentPlaceholder(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return path;
+            WellKnownProperty[] folders = { WellKnownProperty.ProgramFilesFolder, WellKnownProperty.CommonFilesFolder, WellKnownProperty.CommonAppDataFolder, WellKnownProperty.WindowsFolder };
+            foreach (WellKnownProperty folder in folders)
+            {
+                string value = GlobalProperties.Contains(folder.FriendlyName) ? GlobalProperties[folder.FriendlyName].Value : null;
+                if (!string.IsNullOrEmpty(value) && path.StartsWith(value, StringComparison.OrdinalIgnoreCase))
+                    return "[" + folder.FriendlyName + "]" + path.Substring(value.Length);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Checks whether the drives have room for the selected products.
+        /// </summary>
+        /// <param name="showMessage">true to show a message (there is no dialog in this program: it is logged)</param>
+        public static bool IsDiskCostSufficient(bool showMessage)
+        {
+            if (s_ProductEnvironment == null || s_Parameterization == null || s_Parameterization.MediaContent == null || string.IsNullOrEmpty(s_InstallDir))
+                return true;
+            CostingSize cost = s_ProductEnvironment.GetDiskCost(s_Parameterization.MediaContent, s_ProductLanguages, s_InstallDir);
+            string root = Path.GetPathRoot(Path.GetFullPath(s_InstallDir));
+            DriveInfo drive = Array.Find(InstallDrives, d => string.Equals(d.Name, root, StringComparison.OrdinalIgnoreCase));
+            bool sufficient = cost == null || drive == null || !drive.IsReady || drive.AvailableFreeSpace >= cost.Total;
+            if (!sufficient)
+                MessageSender.RaiseLogMessage("Installer", LogMessageSeverity.Error, "Not enough disk space on " + root, "needed: " + cost.Total, "IsDiskCostSufficient()");
+            return sufficient;
+        }
+
+        /// <summary>
+        /// Registers a pending file operation, so that the system knows a reboot is pending.
+        /// </summary>
+        public static void CreatePendingFileOperation()
+        {
+            const string sessionManager = @"SYSTEM\CurrentControlSet\Control\Session Manager";
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(sessionManager))
+            {
+                List<string> operations = new List<string>((key.GetValue("PendingFileRenameOperations") as string[]) ?? new string[0]);
+                string marker = @"\??\" + Path.Combine(Path.GetTempPath(), "LanlenorReboot.tmp");
+                if (!operations.Contains(marker))
+                {
+                    operations.Add(marker);
+                    operations.Add(string.Empty);
+                    key.SetValue("PendingFileRenameOperations", operations.ToArray(), RegistryValueKind.MultiString);
+                }
+            }
+        }
+
+        /// <summary>Writes the global properties and the command line into the log.</summary>
+        public static void PrintOutStatusLog()
+        {
+            s_Instance.SetContext("PrintOutStatusLog()");
+            s_Instance.RaiseLogMessage(LogMessageSeverity.Header, "Command line: " + s_CommandLine);
+            foreach (Property p in GlobalProperties)
+                s_Instance.RaiseLogMessage(LogMessageSeverity.Verbose, p.Name + " = " + p.Value);
+            s_Instance.RestoreContext();
+        }
+
+        /// <summary>Starts the summary file beside the log file.</summary>
+        public static void InitializeSummaryLog()
+        {
+            string logPath = LogFile.GetInstance().FullPath;
+            s_SummaryFile = Path.Combine(string.IsNullOrEmpty(logPath) ? Path.GetTempPath() : Path.GetDirectoryName(logPath), s_SummaryFileName);
+            File.WriteAllText(s_SummaryFile, DateTime.Now.ToString(LogFile.s_TimeStampFormat) + " | Summary of " + s_CommandLine + Environment.NewLine);
+        }
+
+        /// <summary>Writes a line into the summary file.</summary>
+        public static void WriteIntoSummaryFile(string line)
+        {
+            if (!string.IsNullOrEmpty(s_SummaryFile))
+                File.AppendAllText(s_SummaryFile, line + Environment.NewLine);
+        }
+
+        /// <summary>Writes the count of errors and warnings of the log into the summary file.</summary>
+        public static void WriteErrorsIntoSummaryFile()
+        {
+            WriteIntoSummaryFile(string.Format("Errors: {0}, Warnings: {1}", LogFile.GetInstance().Errors, LogFile.GetInstance().Warnings));
+        }
+
+        /// <summary>Writes an exit code into the summary file.</summary>
+        public static void WriteExitCodeIntoSummaryLog(string text, int exitCode)
+        {
+            WriteIntoSummaryFile(string.Format("{0}: {1}", text, exitCode));
         }
         #endregion
     }
