@@ -37,6 +37,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         InstallFailure                          = 1603,
         UnknownProduct                          = 1605,
         BadConfiguration                        = 1610,
+        SourceResolutionFailure                 = 1612,
         InstallAlreadyRunning                   = 1618,
         InstallLogFailure                       = 1622,
         FunctionFailed                          = 1627,

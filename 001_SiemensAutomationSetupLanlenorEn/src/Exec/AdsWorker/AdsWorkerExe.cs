@@ -5,6 +5,7 @@ using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Runtime.Worker;
 using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
+using AdsLanlenorItems = Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 {

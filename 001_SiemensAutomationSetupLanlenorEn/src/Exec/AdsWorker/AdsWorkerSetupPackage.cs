@@ -621,7 +621,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
             foreach (SetupUnit su in Installer.ProductEnvironment.SetupUnits)
             {
                 // Bug #73314: Patches and SetupPackages are only send to master worker if they are added to SetupBundle
-                if (su.SetupClass == SetupClassType.Patch && su != sub && su.MsiSetup == sub.MsiSetup)
+                if (su.SetupClass == UnitType.Patch && su != sub && su.MsiSetup == sub.MsiSetup)
                 {
                     SetupUnitFromBundle suSpfBundle = su as SetupUnitFromBundle;
                     if (suSpfBundle != null && suSpfBundle.State != SelectionState.Local)

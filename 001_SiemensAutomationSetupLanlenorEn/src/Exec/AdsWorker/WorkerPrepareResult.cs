@@ -21,7 +21,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
         ProcessRunning,
         NoMedia,
         NothingToDo,
-        Error
+        Error,
+        Success = OK,   // spelling of ExecutionEngine
+        Running = OK    // AdsWorkerSetupPackage: the unit may run, so ADDLOCAL/REMOVE go to the worker
     }
 
     #endregion

@@ -7,6 +7,7 @@ using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Core;
 using System.IO;
+using MessageEventArgs = Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp.MessageEventArgs;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 {

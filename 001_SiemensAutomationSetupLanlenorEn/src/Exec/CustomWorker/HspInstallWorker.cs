@@ -59,7 +59,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                 foreach (string updateDir in updatePaths.Keys)
                 {
                     RaiseLogMessage("Looking for MSP files in the directory: " + updateDir);
-                    iRet = ApplyUpdates(updateDir);
+                    if ((iRet = ApplyUpdates(updateDir)) != InstallerError.Success) ret = iRet;
                 }
             }
             else
@@ -87,7 +87,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                 foreach (string updateDir in cachedUpdPaths)
                 {
                     RaiseLogMessage("Apply MSP files in the directory: " + updateDir);
-                    iRet = ApplyUpdates(updateDir, "REINSTALL=ALL", true);
+                    if ((iRet = ApplyUpdates(updateDir, "REINSTALL=ALL", true)) != InstallerError.Success) ret = iRet;
                 }
             }
             else

@@ -80,7 +80,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                             {
                                 foreach (ProductFeature feature in product.Features)
                                 {
-                                    if (feature.ContainsEditionParts() && feature.Action != UnitAction.Unchanged)
+                                    if (feature.ContainsEditionParts() && feature.Action != SelectionAction.Null)
                                     {
                                         RaiseLogMessage("Analysis for complete update YES: " + feature.ToString());
                                         completeUpdate = true;
@@ -190,7 +190,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                                     if (unit.MsiSetup != null)
                                     {
                                         MsiSetupPlus localMSI = unit.MsiSetup as MsiSetupPlus;
-                                        if (unit.SetupClass == UnitClass.Patch && ActionLogic.IntendsToBeInstalled(unit) && localMSI != null &&
+                                        if (unit.SetupClass == UnitType.Patch && ActionLogic.IntendsToBeInstalled(unit) && localMSI != null &&
                                             String.Compare(product.EditionMain, localMSI.EditionKey, StringComparison.OrdinalIgnoreCase) == 0 &&
                                             String.Compare(product.EditionKeyRegKey, editionRegKey, StringComparison.OrdinalIgnoreCase) == 0 &&
                                             localMSI.SetupType == UnitType.Main)
@@ -439,7 +439,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                         if (unit.MsiSetup != null)
                         {
                             MsiSetupPlus localMSI = unit.MsiSetup as MsiSetupPlus;
-                            if (unit.SetupClass == UnitClass.Patch && ActionLogic.IntendsToBeInstalled(unit) && localMSI != null &&
+                            if (unit.SetupClass == UnitType.Patch && ActionLogic.IntendsToBeInstalled(unit) && localMSI != null &&
                                 String.Compare(mainProduct.EditionMain, localMSI.EditionKey, StringComparison.OrdinalIgnoreCase) == 0 &&
                                 localMSI.SetupType == UnitType.Main)
                             {
