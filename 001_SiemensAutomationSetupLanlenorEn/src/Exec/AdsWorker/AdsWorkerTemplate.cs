@@ -33,8 +33,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
         /// <summary>Creates the worker around the base worker that does the real work.</summary>
         public AdsWorkerTemplate(IInstallWorker baseWorker)
         {
-            if (baseWorker == null)
-                throw new ArgumentNullException("baseWorker");
             m_BaseWorker = baseWorker;
             m_BaseWorker.Completed += BaseWorker_Completed;
             m_BaseWorker.Progress += BaseWorker_Progress;
