@@ -26,6 +26,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
 
     using UnitType = Siemens.Automation.Setup.Core.UnitType;
     using ProductInfo = Siemens.Automation.Setup.Lanlenor.Engine.Prod.ProductInfo;
+    using SetupUnit = Siemens.Automation.Setup.Lanlenor.Engine.Inventory.InventorySetupUnit;
+    using ProductLanguage = Siemens.Automation.Setup.Lanlenor.Engine.Inventory.InventoryProductLanguage;
 
     #endregion Using Directives
 
