@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.Win32;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Param;
+using Siemens.Automation.Setup.Core.Tools;
 using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using System.Collections.Generic;
 using System.Diagnostics;

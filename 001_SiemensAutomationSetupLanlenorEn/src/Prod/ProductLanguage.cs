@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Tools;
+using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 {

@@ -2,7 +2,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 {
     public enum SelectionAction
     {
-        Null,
+        Null, Unknown = Null,
         AddLocal,
         Reinstall,
         Remove

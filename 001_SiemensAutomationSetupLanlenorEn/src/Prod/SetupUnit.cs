@@ -64,7 +64,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     }
                 }
                 // Adjust program files paths for x86/x64 setups
-                if (!string.IsNullOrEmpty(resolvedDir) && State == InstallerState.Idle)
+                if (!string.IsNullOrEmpty(resolvedDir) && State == SelectionState.Absent)
                 {
                     // by default programfiles (non x64) are taken (only x86 setups)
                     string defaultProgramFilesDir = Environment.GetEnvironmentVariable("ProgramW6432") ?? Environment.GetEnvironmentVariable("ProgramFiles");
@@ -196,7 +196,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
             {
                 if (this.SetupClass == UnitType.Ssu || this.SetupClass == UnitType.LanlenorSsu)
                 {
-                    return new ReasonDetails(StateChangeForbiddenReason.NotUninstallable);
+                    return new ReasonDetails(StateChangeForbiddenReason.NotUninstallable, this);
                 }
             }
             
@@ -209,7 +209,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     if (installState == InstallState.Greater)
                     {
                         RaiseLogMessage("Reinstall skipped as higher version is installed for SetupClass: " + this.SetupClass);
-                        return new ReasonDetails(StateChangeForbiddenReason.BiggerVersionPresent);
+                        return new ReasonDetails(StateChangeForbiddenReason.BiggerVersionPresent, this);
                     }
                 }
             }

@@ -30,7 +30,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems
         MDAC        = 7,
         IEVERSION   = 8,
         CONDITION   = 9,
-        CLASSICCOMP = 10
+        CLASSICCOMP = 10, SETUPMETHOD = 11, REGVALUE = 12
     }
 
     /// <summary>

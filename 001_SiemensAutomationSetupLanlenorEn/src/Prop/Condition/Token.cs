@@ -18,7 +18,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop.Condition
 		/// </summary>
 		public enum TokenClass
 		{
-			Unknown,
+			Unknown, EndOfLine = Unknown,
 			String,
 			Version,
 			BracketOpen,
