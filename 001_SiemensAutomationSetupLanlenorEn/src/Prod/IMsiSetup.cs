@@ -47,7 +47,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
         List<MsiPatchInfo> Updates { get; }
         List<string> UpdatesInstalled { get; }
-        Prop.PropertyList Properties { get; }
+        Environ.AdsLanlenorItems.PropertyList Properties { get; }
 
     }
 }
