@@ -28,11 +28,10 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
             AddFolder(WellKnownProperty.PersonalFolder, Environment.SpecialFolder.Personal);
             AddFolder(WellKnownProperty.WindowsFolder, Environment.SpecialFolder.Windows);
             AddFolder(WellKnownProperty.SYSTEMFOLDER, Environment.SpecialFolder.System);
-            AddFolder(WellKnownProperty.SystemFolder, Environment.SpecialFolder.System);
             AddFolder(WellKnownProperty.System32Folder, Environment.SpecialFolder.System);
             new Property(WellKnownProperty.TempFolder, WithBackslash(Path.GetTempPath()), this);
             new Property("CSIDL_COMMON_STARTUP", Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), this);
-            new Property(WellKnownProperty.CommonDir, WithBackslash(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Siemens")), this);
+            new Property(WellKnownProperty.CommonDir, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Siemens"), this);
 
             OperatingSystem os = Environment.OSVersion;
             new Property(WellKnownProperty.OsPlatform, Environment.Is64BitOperatingSystem ? "x64" : "x86", this);
