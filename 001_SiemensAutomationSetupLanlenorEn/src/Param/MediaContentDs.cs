@@ -46,7 +46,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
         {
             internal SetupUnitRow(DataRowBuilder rb) : base(rb) { }
 
-
             /// <summary>Features of this setup unit (SetupUnit_ = SetupUnit).</summary>
             public FeatureRow[] GetFeatureRows() { return Children<FeatureRow>(RelSetupUnitFeature); }
         }
