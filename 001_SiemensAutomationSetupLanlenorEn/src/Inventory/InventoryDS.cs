@@ -1,76 +1,308 @@
+using System.Data;
+using Siemens.Automation.Setup.Lanlenor.Engine.Param;
+
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
 {
-    public partial class InventoryDS : System.Data.DataSet
+    /// <summary>
+    /// Typed DataSet of the software inventory (written as Inventory_&lt;yyyyMMdd_HHmmss&gt;_&lt;ctx&gt;.xml):
+    /// installed setup units, edition mains, products and their units and clients, bundles, language packs.
+    /// Every column is a string; table and column names are the XML element names (no namespace, no nesting).
+    /// </summary>
+    public partial class InventoryDS : DataSet
     {
-        public partial class BundleDataTable : System.Data.DataTable
+        #region Construction
+
+        /// <summary>Creates the empty inventory.</summary>
+        public InventoryDS()
         {
+            DataSetName = "InventoryDS";
+            Namespace = string.Empty;
+            Tables.Add(new SetupUnitDataTable());
+            Tables.Add(new EditionMainDataTable());
+            Tables.Add(new ProductDataTable());
+            Tables.Add(new ProductUnitDataTable());
+            Tables.Add(new UnitClientDataTable());
+            Tables.Add(new ProductProductDataTable());
+            Tables.Add(new BundleDataTable());
+            Tables.Add(new BundleProductDataTable());
+            Tables.Add(new LanguagePackDataTable());
+            Tables.Add(new ProductLanguageDataTable());
         }
-        public partial class BundleProductDataTable : System.Data.DataTable
+
+        #endregion
+
+        #region Tables
+
+        public SetupUnitDataTable SetupUnit { get { return (SetupUnitDataTable)Tables["SetupUnit"]; } }
+        public EditionMainDataTable EditionMain { get { return (EditionMainDataTable)Tables["EditionMain"]; } }
+        public ProductDataTable Product { get { return (ProductDataTable)Tables["Product"]; } }
+        public ProductUnitDataTable ProductUnit { get { return (ProductUnitDataTable)Tables["ProductUnit"]; } }
+        public UnitClientDataTable UnitClient { get { return (UnitClientDataTable)Tables["UnitClient"]; } }
+        public ProductProductDataTable ProductProduct { get { return (ProductProductDataTable)Tables["ProductProduct"]; } }
+        public BundleDataTable Bundle { get { return (BundleDataTable)Tables["Bundle"]; } }
+        public BundleProductDataTable BundleProduct { get { return (BundleProductDataTable)Tables["BundleProduct"]; } }
+        public LanguagePackDataTable LanguagePack { get { return (LanguagePackDataTable)Tables["LanguagePack"]; } }
+        public ProductLanguageDataTable ProductLanguage { get { return (ProductLanguageDataTable)Tables["ProductLanguage"]; } }
+
+        /// <summary>Base of the inventory tables: string columns of the given names.</summary>
+        public abstract class StringTable<TRow> : TypedTable<TRow> where TRow : DataRow
         {
+            protected StringTable(string tableName, params string[] columns) : base(tableName)
+            {
+                foreach (string column in columns)
+                {
+                    AddColumn(column, typeof(string));
+                }
+            }
         }
-        public partial class BundleProductRow : System.Data.DataRow
+
+        #endregion
+
+        #region SetupUnit, EditionMain
+
+        /// <summary>Installed setup units.</summary>
+        public partial class SetupUnitDataTable : StringTable<SetupUnitRow>
         {
-            internal BundleProductRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            public SetupUnitDataTable() : base("SetupUnit", "Name", "EditionMain", "SetupType", "RegKey", "ProductCode", "UpgradeCode", "ClientEntry",
+                "DisplayName", "Is64Bit", "InstallLocation", "Release", "TechnVersion", "DisplayVersion", "LocalPackage")
+            {
+            }
+
+            /// <summary>Adds a setup unit row from the values in column order.</summary>
+            public SetupUnitRow AddSetupUnitRow(string name, string editionMain, string setupType, string regKey, string productCode, string upgradeCode,
+                string clientEntry, string displayName, string is64Bit, string installLocation, string release, string technVersion,
+                string displayVersion, string localPackage)
+            {
+                return AddTypedRow(name, editionMain, setupType, regKey, productCode, upgradeCode, clientEntry, displayName, is64Bit,
+                    installLocation, release, technVersion, displayVersion, localPackage);
+            }
         }
-        public partial class BundleRow : System.Data.DataRow
+
+        public partial class SetupUnitRow : TypedRow
         {
-            internal BundleRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal SetupUnitRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Name { get { return Get<string>("Name"); } set { Set("Name", value); } }
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string ProductCode { get { return Get<string>("ProductCode"); } set { Set("ProductCode", value); } }
+            public string UpgradeCode { get { return Get<string>("UpgradeCode"); } set { Set("UpgradeCode", value); } }
+            public string DisplayName { get { return Get<string>("DisplayName"); } set { Set("DisplayName", value); } }
+            public string Release { get { return Get<string>("Release"); } set { Set("Release", value); } }
+            public string TechnVersion { get { return Get<string>("TechnVersion"); } set { Set("TechnVersion", value); } }
+            public string DisplayVersion { get { return Get<string>("DisplayVersion"); } set { Set("DisplayVersion", value); } }
         }
-        public partial class EditionMainDataTable : System.Data.DataTable
+
+        /// <summary>Edition mains (registry edition keys) and their display names.</summary>
+        public partial class EditionMainDataTable : StringTable<EditionMainRow>
         {
+            public EditionMainDataTable() : base("EditionMain", "EditionMain", "DisplayName")
+            {
+                SetPrimaryKey("EditionMain");
+            }
+
+            public EditionMainRow FindByEditionMain(string editionMain) { return FindByKey(editionMain); }
+            public EditionMainRow NewEditionMainRow() { return NewTypedRow(); }
+            public void AddEditionMainRow(EditionMainRow row) { Rows.Add(row); }
+            public EditionMainRow AddEditionMainRow(string editionMain, string displayName) { return AddTypedRow(editionMain, displayName); }
         }
-        public partial class EditionMainRow : System.Data.DataRow
+
+        public partial class EditionMainRow : TypedRow
         {
-            internal EditionMainRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal EditionMainRow(DataRowBuilder rb) : base(rb) { }
+
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string DisplayName { get { return Get<string>("DisplayName"); } set { Set("DisplayName", value); } }
         }
-        public partial class LanguagePackDataTable : System.Data.DataTable
+
+        #endregion
+
+        #region Product, ProductUnit, UnitClient, ProductProduct
+
+        /// <summary>Installed products.</summary>
+        public partial class ProductDataTable : StringTable<ProductRow>
         {
+            public ProductDataTable() : base("Product", "Name", "EditionMain", "DisplayName", "Release", "TechnVersion", "DisplayVersion", "ProductVersion")
+            {
+            }
+
+            public ProductRow NewProductRow() { return NewTypedRow(); }
+            public void AddProductRow(ProductRow row) { Rows.Add(row); }
         }
-        public partial class LanguagePackRow : System.Data.DataRow
+
+        public partial class ProductRow : TypedRow
         {
-            internal LanguagePackRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal ProductRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Name { get { return Get<string>("Name"); } set { Set("Name", value); } }
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string DisplayName { get { return Get<string>("DisplayName"); } set { Set("DisplayName", value); } }
+            public string Release { get { return Get<string>("Release"); } set { Set("Release", value); } }
+            public string TechnVersion { get { return Get<string>("TechnVersion"); } set { Set("TechnVersion", value); } }
+            public string DisplayVersion { get { return Get<string>("DisplayVersion"); } set { Set("DisplayVersion", value); } }
+            public string ProductVersion { get { return Get<string>("ProductVersion"); } set { Set("ProductVersion", value); } }
         }
-        public partial class ProductDataTable : System.Data.DataTable
+
+        /// <summary>Setup units of the products.</summary>
+        public partial class ProductUnitDataTable : StringTable<ProductUnitRow>
         {
+            public ProductUnitDataTable() : base("ProductUnit", "Product", "EditionMain", "SetupUnit", "SetupUnitEditionMain")
+            {
+            }
+
+            public ProductUnitRow NewProductUnitRow() { return NewTypedRow(); }
+            public void AddProductUnitRow(ProductUnitRow row) { Rows.Add(row); }
+
+            public ProductUnitRow AddProductUnitRow(string product, string editionMain, string setupUnit, string setupUnitEditionMain)
+            {
+                return AddTypedRow(product, editionMain, setupUnit, setupUnitEditionMain);
+            }
         }
-        public partial class ProductLanguageDataTable : System.Data.DataTable
+
+        public partial class ProductUnitRow : TypedRow
         {
+            internal ProductUnitRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Product { get { return Get<string>("Product"); } set { Set("Product", value); } }
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string SetupUnit { get { return Get<string>("SetupUnit"); } set { Set("SetupUnit", value); } }
+            public string SetupUnitEditionMain { get { return Get<string>("SetupUnitEditionMain"); } set { Set("SetupUnitEditionMain", value); } }
         }
-        public partial class ProductLanguageRow : System.Data.DataRow
+
+        /// <summary>Client entries of the setup units.</summary>
+        public partial class UnitClientDataTable : StringTable<UnitClientRow>
         {
-            internal ProductLanguageRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            public UnitClientDataTable() : base("UnitClient", "SetupUnit", "SetupUnitEditionMain", "ClientEntry")
+            {
+            }
+
+            public UnitClientRow NewUnitClientRow() { return NewTypedRow(); }
+            public void AddUnitClientRow(UnitClientRow row) { Rows.Add(row); }
+
+            public UnitClientRow AddUnitClientRow(string setupUnit, string setupUnitEditionMain, string clientEntry)
+            {
+                return AddTypedRow(setupUnit, setupUnitEditionMain, clientEntry);
+            }
         }
-        public partial class ProductProductDataTable : System.Data.DataTable
+
+        public partial class UnitClientRow : TypedRow
         {
+            internal UnitClientRow(DataRowBuilder rb) : base(rb) { }
+
+            public string SetupUnit { get { return Get<string>("SetupUnit"); } set { Set("SetupUnit", value); } }
+            public string SetupUnitEditionMain { get { return Get<string>("SetupUnitEditionMain"); } set { Set("SetupUnitEditionMain", value); } }
+            public string ClientEntry { get { return Get<string>("ClientEntry"); } set { Set("ClientEntry", value); } }
         }
-        public partial class ProductProductRow : System.Data.DataRow
+
+        /// <summary>Main product of a child product.</summary>
+        public partial class ProductProductDataTable : StringTable<ProductProductRow>
         {
-            internal ProductProductRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            public ProductProductDataTable() : base("ProductProduct", "EditionName", "MainProduct", "ChildProduct")
+            {
+            }
+
+            public ProductProductRow NewProductProductRow() { return NewTypedRow(); }
+            public void AddProductProductRow(ProductProductRow row) { Rows.Add(row); }
         }
-        public partial class ProductRow : System.Data.DataRow
+
+        public partial class ProductProductRow : TypedRow
         {
-            internal ProductRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal ProductProductRow(DataRowBuilder rb) : base(rb) { }
+
+            public string EditionName { get { return Get<string>("EditionName"); } set { Set("EditionName", value); } }
+            public string MainProduct { get { return Get<string>("MainProduct"); } set { Set("MainProduct", value); } }
+            public string ChildProduct { get { return Get<string>("ChildProduct"); } set { Set("ChildProduct", value); } }
         }
-        public partial class ProductUnitDataTable : System.Data.DataTable
+
+        #endregion
+
+        #region Bundle, BundleProduct
+
+        /// <summary>Installed bundles.</summary>
+        public partial class BundleDataTable : StringTable<BundleRow>
         {
+            public BundleDataTable() : base("Bundle", "Name", "BundleTitle", "Release")
+            {
+            }
+
+            public BundleRow NewBundleRow() { return NewTypedRow(); }
+            public void AddBundleRow(BundleRow row) { Rows.Add(row); }
         }
-        public partial class ProductUnitRow : System.Data.DataRow
+
+        public partial class BundleRow : TypedRow
         {
-            internal ProductUnitRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal BundleRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Name { get { return Get<string>("Name"); } set { Set("Name", value); } }
+            public string BundleTitle { get { return Get<string>("BundleTitle"); } set { Set("BundleTitle", value); } }
+            public string Release { get { return Get<string>("Release"); } set { Set("Release", value); } }
         }
-        public partial class SetupUnitDataTable : System.Data.DataTable
+
+        /// <summary>Products of the bundles.</summary>
+        public partial class BundleProductDataTable : StringTable<BundleProductRow>
         {
+            public BundleProductDataTable() : base("BundleProduct", "Bundle", "EditionMain", "Product")
+            {
+            }
+
+            public BundleProductRow NewBundleProductRow() { return NewTypedRow(); }
+            public void AddBundleProductRow(BundleProductRow row) { Rows.Add(row); }
         }
-        public partial class SetupUnitRow : System.Data.DataRow
+
+        public partial class BundleProductRow : TypedRow
         {
-            internal SetupUnitRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal BundleProductRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Bundle { get { return Get<string>("Bundle"); } set { Set("Bundle", value); } }
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string Product { get { return Get<string>("Product"); } set { Set("Product", value); } }
         }
-        public partial class UnitClientDataTable : System.Data.DataTable
+
+        #endregion
+
+        #region LanguagePack, ProductLanguage
+
+        /// <summary>Installed language packs.</summary>
+        public partial class LanguagePackDataTable : StringTable<LanguagePackRow>
         {
+            public LanguagePackDataTable() : base("LanguagePack", "LanguageID", "LanguageName", "LanguageLCID", "Version")
+            {
+            }
+
+            public LanguagePackRow NewLanguagePackRow() { return NewTypedRow(); }
+            public void AddLanguagePackRow(LanguagePackRow row) { Rows.Add(row); }
         }
-        public partial class UnitClientRow : System.Data.DataRow
+
+        public partial class LanguagePackRow : TypedRow
         {
-            internal UnitClientRow(System.Data.DataRowBuilder rb) : base(rb) { }
+            internal LanguagePackRow(DataRowBuilder rb) : base(rb) { }
+
+            public string LanguageID { get { return Get<string>("LanguageID"); } set { Set("LanguageID", value); } }
+            public string LanguageName { get { return Get<string>("LanguageName"); } set { Set("LanguageName", value); } }
+            public string LanguageLCID { get { return Get<string>("LanguageLCID"); } set { Set("LanguageLCID", value); } }
+            public string Version { get { return Get<string>("Version"); } set { Set("Version", value); } }
         }
+
+        /// <summary>Installed languages of the products.</summary>
+        public partial class ProductLanguageDataTable : StringTable<ProductLanguageRow>
+        {
+            public ProductLanguageDataTable() : base("ProductLanguage", "Product", "EditionMain", "LanguageId", "Version")
+            {
+            }
+
+            public ProductLanguageRow NewProductLanguageRow() { return NewTypedRow(); }
+            public void AddProductLanguageRow(ProductLanguageRow row) { Rows.Add(row); }
+        }
+
+        public partial class ProductLanguageRow : TypedRow
+        {
+            internal ProductLanguageRow(DataRowBuilder rb) : base(rb) { }
+
+            public string Product { get { return Get<string>("Product"); } set { Set("Product", value); } }
+            public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
+            public string LanguageId { get { return Get<string>("LanguageId"); } set { Set("LanguageId", value); } }
+            public string Version { get { return Get<string>("Version"); } set { Set("Version", value); } }
+        }
+
+        #endregion
     }
 }
