@@ -46,7 +46,19 @@ namespace Siemens.Automation.Setup.Core
     {
         #region private members
         private readonly Stack<string> m_Context = new Stack<string>();
+        private readonly string m_SenderName;
         #endregion
+
+        /// <summary>A sender named after its type.</summary>
+        public MessageSender()
+        {
+        }
+
+        /// <summary>A sender with the given name (for callers that are no MessageSender).</summary>
+        public MessageSender(string senderName)
+        {
+            m_SenderName = senderName;
+        }
 
         /// <summary>Raised for every message of every sender.</summary>
         public static event EventHandler<MessageEventArgs> AllMessages;
@@ -82,7 +94,13 @@ namespace Siemens.Automation.Setup.Core
 
         public void RaiseLogMessage(LogMessageSeverity severity, string message, string detail)
         {
-            MessageEventArgs e = new MessageEventArgs(GetType().Name, severity, message, detail, Context);
+            RaiseLogMessage(severity, message, detail, Context);
+        }
+
+        /// <summary>Sends a message with an explicit context.</summary>
+        public void RaiseLogMessage(LogMessageSeverity severity, string message, string detail, string context)
+        {
+            MessageEventArgs e = new MessageEventArgs(m_SenderName ?? GetType().Name, severity, message, detail, context);
             EventHandler<MessageEventArgs> handler = Message;
             if (handler != null)
                 handler(this, e);
