@@ -145,10 +145,13 @@ namespace Siemens.Automation.Setup.Core.Tools
                         return Convert.ToUInt64(item["TotalPhysicalMemory"], CultureInfo.InvariantCulture);
                 }
             }
-            catch (Exception ex) when (ex is ManagementException || ex is COMException || ex is PlatformNotSupportedException
-                                       || ex is NotImplementedException || ex is TypeInitializationException || ex is DllNotFoundException)
+            catch (ManagementException)
             {
-                // no WMI here (Mono on Linux): the API value is used instead
+                // WMI failed: the callers use the API value instead
+            }
+            catch (NotImplementedException)
+            {
+                // no WMI in Mono
             }
             return 0;
         }
