@@ -581,7 +581,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                 Dictionary<InstallState, int> dicInstallStateOccurences = new Dictionary<InstallState, int>();
                 foreach (InstallState element in Enum.GetValues(typeof(InstallState)))
                 {
-                    dicInstallStateOccurences.Add(element, 0);
+                    dicInstallStateOccurences[element] = 0;
                 }
 
                 //refreh install state of all parts belonging to this feature
