@@ -1,7 +1,0 @@
-// Stand-in for Siemens.Automation.Setup.Core.Msi.ProdInvInfo of the maker's library Siemens.Automation.Setup.Core (not served anywhere).
-namespace Siemens.Automation.Setup.Core.Msi
-{
-    public class ProdInvInfo
-    {
-    }
-}
