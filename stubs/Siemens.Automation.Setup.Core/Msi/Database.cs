@@ -2,6 +2,7 @@
 // Reads .msi/.msp files for real through libmsi.
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Siemens.Automation.Setup.Core.Msi.Interop;
 
 namespace Siemens.Automation.Setup.Core.Msi
@@ -40,29 +41,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         {
             m_FilePath = filePath;
             m_Mode = mode;
-            string nativePath = NativePath(filePath);
-            if (!File.Exists(nativePath) && (mode & ~OpenDatabase.PatchFile) != OpenDatabase.Create)
-            {
-                Close();
-                throw new FileNotFoundException("Windows Installer database not found", filePath);
-            }
-            uint flags = 0;
-            switch (mode & ~OpenDatabase.PatchFile)
-            {
-                case OpenDatabase.ReadOnly: flags = LibMsi.DB_FLAGS_READONLY; break;
-                case OpenDatabase.Transact: flags = LibMsi.DB_FLAGS_TRANSACT; break;
-                case OpenDatabase.Create: flags = LibMsi.DB_FLAGS_CREATE; break;
-            }
-            if ((mode & OpenDatabase.PatchFile) != 0)
-                flags |= LibMsi.DB_FLAGS_PATCH;
-            IntPtr error;
-            m_Native = LibMsi.libmsi_database_new(LibMsi.Utf8(nativePath), flags, IntPtr.Zero, out error);
-            string message = LibMsi.TakeError(error);
-            if (m_Native == IntPtr.Zero || message != null)
-            {
-                Close();
-                throw MsiH.Fail(MSIERROR.ERROR_INSTALL_PACKAGE_INVALID, "Cannot open database '" + filePath + "': " + message);
-            }
+            Open();
         }
 
         #endregion
@@ -96,16 +75,51 @@ namespace Siemens.Automation.Setup.Core.Msi
 
         #region Methods
 
-        /// <summary>Prepares an SQL query (not executed yet).</summary>
+        /// <summary>Opens the file with libmsi (again, dropping transforms applied in memory).</summary>
+        private void Open()
+        {
+            OnClose();
+            string nativePath = NativePath(m_FilePath);
+            if (!File.Exists(nativePath) && (m_Mode & ~OpenDatabase.PatchFile) != OpenDatabase.Create)
+            {
+                Close();
+                throw new FileNotFoundException("Windows Installer database not found", m_FilePath);
+            }
+            uint flags = 0;
+            switch (m_Mode & ~OpenDatabase.PatchFile)
+            {
+                case OpenDatabase.ReadOnly: flags = LibMsi.DB_FLAGS_READONLY; break;
+                case OpenDatabase.Transact: flags = LibMsi.DB_FLAGS_TRANSACT; break;
+                case OpenDatabase.Create: flags = LibMsi.DB_FLAGS_CREATE; break;
+            }
+            if ((m_Mode & OpenDatabase.PatchFile) != 0)
+                flags |= LibMsi.DB_FLAGS_PATCH;
+            IntPtr error;
+            m_Native = LibMsi.libmsi_database_new(LibMsi.Utf8(nativePath), flags, IntPtr.Zero, out error);
+            string message = LibMsi.TakeError(error);
+            if (m_Native == IntPtr.Zero || message != null)
+            {
+                Close();
+                throw MsiH.Fail((m_Mode & OpenDatabase.PatchFile) != 0 ? MSIERROR.ERROR_PATCH_PACKAGE_INVALID : MSIERROR.ERROR_INSTALL_PACKAGE_INVALID,
+                    "Cannot open database '" + m_FilePath + "': " + (message ?? "no Windows Installer " + ((m_Mode & OpenDatabase.PatchFile) != 0 ? "patch" : "database")));
+            }
+        }
+
+        /// <summary>Prepares an SQL query (not executed yet). "ALTER TABLE _TransformView FREE" drops the transforms applied.</summary>
         public View OpenView(string query)
         {
+            if (Regex.IsMatch(query, @"^\s*ALTER\s+TABLE\s+`?_TransformView`?\s+FREE\s*$", RegexOptions.IgnoreCase))
+            {
+                Open();
+                return new View(query);
+            }
             return new View(this, query);
         }
 
         /// <summary>Prepares and executes an SQL query.</summary>
         public View OpenExecuteView(string query)
         {
-            View view = new View(this, query);
+            View view = OpenView(query);
             try
             {
                 view.Execute();

@@ -221,7 +221,7 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
             if (!Msi.MsiProductStore.IsInstalled(productCode))
                 return MSIERROR.ERROR_UNKNOWN_PRODUCT;
             string v = Msi.MsiProductStore.GetValue(productCode, PropertyName(property));
-            if (v == null)
+            if (v == null || property == INSTALLPROPERTY.INSTALLPROPERTY_PATCHSTATE || property == INSTALLPROPERTY.INSTALLPROPERTY_DISPLAYNAME)
                 return MSIERROR.ERROR_UNKNOWN_PROPERTY;
             value = v;
             return MSIERROR.ERROR_SUCCESS;

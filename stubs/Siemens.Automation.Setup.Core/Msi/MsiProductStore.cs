@@ -53,7 +53,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         public static List<string> GetProducts()
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(s_ProductsKey))
-                return new List<string>(key == null ? new string[0] : key.GetSubKeyNames());
+                return Codes(key);
         }
 
         /// <summary>A recorded value of a product (null if the product or the value is unknown).</summary>
@@ -176,7 +176,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         public static List<string> GetPatches(string productCode)
         {
             using (RegistryKey key = Open(productCode, "Patches", false))
-                return new List<string>(key == null ? new string[0] : key.GetSubKeyNames());
+                return Codes(key);
         }
 
         /// <summary>A recorded value of a patch of the product (null if unknown).</summary>
@@ -201,6 +201,18 @@ namespace Siemens.Automation.Setup.Core.Msi
         #endregion
 
         #region Helpers
+
+        /// <summary>The subkey names as normalized codes (Mono's registry keeps key names in lower case).</summary>
+        private static List<string> Codes(RegistryKey key)
+        {
+            List<string> result = new List<string>();
+            foreach (string name in key == null ? new string[0] : key.GetSubKeyNames())
+            {
+                if (Normalize(name) != null)
+                    result.Add(Normalize(name));
+            }
+            return result;
+        }
 
         private static RegistryKey Open(string productCode, string subKey, bool create)
         {

@@ -33,6 +33,12 @@ namespace Siemens.Automation.Setup.Core.Msi
             }
         }
 
+        /// <summary>A view that has nothing to do (a statement the Database carried out itself).</summary>
+        internal View(string query)
+        {
+            m_Query = query;
+        }
+
         #endregion
 
         #region Properties
@@ -69,6 +75,8 @@ namespace Siemens.Automation.Setup.Core.Msi
         public void Execute(Record parameters)
         {
             CheckOpen();
+            if (m_Native == IntPtr.Zero)
+                return;
             IntPtr error;
             bool ok = LibMsi.libmsi_query_execute(m_Native, parameters == null ? IntPtr.Zero : parameters.Native, out error);
             string message = LibMsi.TakeError(error);
@@ -87,6 +95,8 @@ namespace Siemens.Automation.Setup.Core.Msi
         public Record Fetch()
         {
             CheckOpen();
+            if (m_Native == IntPtr.Zero)
+                return null;
             IntPtr error;
             IntPtr native = LibMsi.libmsi_query_fetch(m_Native, out error);
             LibMsi.TakeError(error); // "no more items" comes as an error
