@@ -131,8 +131,8 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
             foreach (KeyValuePair<string, string> p in properties)
             {
                 DataRow row = dt.NewRow();
-                row[0] = p.Key;
-                row[1] = p.Value;
+                row[dt.Columns.Contains("Property") ? dt.Columns.IndexOf("Property") : 0] = p.Key;
+                row[dt.Columns.Contains("Value") ? dt.Columns.IndexOf("Value") : 1] = p.Value;
                 dt.Rows.Add(row);
             }
         }

@@ -164,14 +164,13 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
             }
             else
             {
-                List<string> replaced = FindRelatedProducts(session, productCode);
-                WriteRegistryValues(session, productCode);
-                bool anyFeature = RegisterProduct(session, productCode, package);
-                foreach (string old in replaced)
+                foreach (string old in FindRelatedProducts(session, productCode))
                 {
-                    Log(INSTALLOGMODE.INFO, "Removing the earlier product " + old);
+                    Log(INSTALLOGMODE.INFO, "RemoveExistingProducts: removing the earlier product " + old);
                     RemoveProduct(old);
                 }
+                WriteRegistryValues(session, productCode);
+                bool anyFeature = RegisterProduct(session, productCode, package);
                 if (!anyFeature && session.IsInstalled)
                 {
                     RemoveProduct(productCode); // the last feature was removed
@@ -274,6 +273,12 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
         private static bool RegisterProduct(MsiSession session, string productCode, string package)
         {
             string cached = MsiProductStore.GetValue(productCode, MsiProductStore.LocalPackage);
+            if (!string.IsNullOrEmpty(cached) && package != cached
+                && MsiProductStore.GetValue(productCode, MsiProductStore.VersionString) != session.GetProperty("ProductVersion"))
+            {
+                File.Delete(Database.NativePath(cached)); // a newer package of the same product (minor update) is cached instead
+                cached = null;
+            }
             if (string.IsNullOrEmpty(cached) || !File.Exists(Database.NativePath(cached)))
                 cached = CachePackage(package, ".msi");
             string installDate = MsiProductStore.GetValue(productCode, MsiProductStore.InstallDate) ?? DateTime.Now.ToString("yyyyMMdd");
