@@ -33,6 +33,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         private static string s_InstallDir;
         private static string s_SummaryFile;
         private static bool s_SystemHasBeenChanged;
+        private static int s_SetupLanguageId;
         #endregion
 
         #region public static properties
@@ -107,10 +108,13 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         {
             get
             {
+                if (s_SetupLanguageId > 0)
+                    return s_SetupLanguageId;
                 if (s_CommandLine != null && s_CommandLine.SetupLanguage > 0)
                     return s_CommandLine.SetupLanguage;
                 return 1033;
             }
+            set { s_SetupLanguageId = value; }
         }
 
         /// <summary>The installation directory of the products.</summary>
@@ -218,9 +222,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             CostingSize cost = s_ProductEnvironment.GetDiskCost(s_Parameterization.MediaContent, s_ProductLanguages, s_InstallDir);
             string root = Path.GetPathRoot(Path.GetFullPath(s_InstallDir));
             DriveInfo drive = Array.Find(InstallDrives, d => string.Equals(d.Name, root, StringComparison.OrdinalIgnoreCase));
-            bool sufficient = cost == null || drive == null || !drive.IsReady || drive.AvailableFreeSpace >= cost.Total;
+            bool sufficient = cost == null || drive == null || !drive.IsReady || drive.AvailableFreeSpace >= cost.TotalSize;
             if (!sufficient)
-                MessageSender.RaiseLogMessage("Installer", LogMessageSeverity.Error, "Not enough disk space on " + root, "needed: " + cost.Total, "IsDiskCostSufficient()");
+                MessageSender.RaiseLogMessage("Installer", LogMessageSeverity.Error, "Not enough disk space on " + root, "needed: " + cost.TotalSize, "IsDiskCostSufficient()");
             return sufficient;
         }
 

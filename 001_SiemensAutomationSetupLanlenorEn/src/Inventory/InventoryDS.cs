@@ -86,6 +86,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
             public string EditionMain { get { return Get<string>("EditionMain"); } set { Set("EditionMain", value); } }
             public string ProductCode { get { return Get<string>("ProductCode"); } set { Set("ProductCode", value); } }
             public string UpgradeCode { get { return Get<string>("UpgradeCode"); } set { Set("UpgradeCode", value); } }
+            public string ClientEntry { get { return Get<string>("ClientEntry"); } set { Set("ClientEntry", value); } }
             public string DisplayName { get { return Get<string>("DisplayName"); } set { Set("DisplayName", value); } }
             public string Release { get { return Get<string>("Release"); } set { Set("Release", value); } }
             public string TechnVersion { get { return Get<string>("TechnVersion"); } set { Set("TechnVersion", value); } }

@@ -20,6 +20,12 @@ namespace Siemens.Automation.Setup.Core
         }
 
         /// <summary>Flags from an enum value.</summary>
+        /// <summary>Manager of the flags of another enum's value.</summary>
+        public AttributesManager(Enum value)
+            : this(Convert.ToInt32(value))
+        {
+        }
+
         public AttributesManager(T value)
         {
             m_Value = Convert.ToInt64(value);

@@ -83,7 +83,18 @@ namespace Siemens.Automation.Setup.Core
         /// <summary>Adds an element; <paramref name="duplicate"/> says what happens when the name exists.</summary>
         public void Add(T item, DuplicateBehavior duplicate)
         {
-            string name = item.Name ?? string.Empty;
+            Add(item, item.Name, duplicate);
+        }
+
+        /// <summary>Adds an element under another name than its own; an element of that name is replaced.</summary>
+        public void Add(T item, string name)
+        {
+            Add(item, name, DuplicateBehavior.Replace);
+        }
+
+        private void Add(T item, string name, DuplicateBehavior duplicate)
+        {
+            name = name ?? string.Empty;
             T existing;
             if (m_ByName.TryGetValue(name, out existing))
             {
