@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Tools;
+using Siemens.Automation.Setup.Lanlenor.Engine.AddOn;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
+using Siemens.Automation.Setup.Lanlenor.Engine.Exec;
+using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prop;
 
@@ -17,6 +21,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
     {
         #region private members
         private const string s_SummaryFileName = "Summary.log";
+        private const string s_LogFileName = "LANLENOR.log";
+        private const string s_RecordFileName = "LANLENOR.rec";
         private static Installer s_Instance;
         private static Commandline s_CommandLine;
         private static LanlenorEnvironment s_LanlenorEnvironment;
@@ -34,6 +40,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         private static string s_SummaryFile;
         private static bool s_SystemHasBeenChanged;
         private static int s_SetupLanguageId;
+        private static bool s_ConfigurationLoaded;
         #endregion
 
         #region public static properties
@@ -133,7 +140,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         /// <summary>True while no product that fixes the installation directory is installed.</summary>
         public static bool InstallDirCanBeChanged
         {
-            get { return string.IsNullOrEmpty(s_CommandLine == null ? null : s_CommandLine.DestinationPath); }
+            get { return s_ProductEnvironment == null || s_ProductEnvironment.InstallationMode == ProductEnvironment.InstallMode.Install; }
         }
 
         /// <summary>The local drives of the system.</summary>
@@ -170,16 +177,70 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
 
         #region public static methods
         /// <summary>
-        /// Initializes the installer from the command line.
+        /// Runs the setup the command line asks for and returns its exit code.
+        /// </summary>
+        /// <param name="args">the command line arguments</param>
+        public static int Run(string[] args)
+        {
+            InitInstaller(args);
+            s_Instance.SetContext("Run()");
+            try
+            {
+                Install();
+            }
+            catch (Exception e)
+            {
+                s_Instance.RaiseLogMessage(e);
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.Global, InstallerError.FunctionFailed, e.Message));
+            }
+            Result.PrintOutSummary();
+            int exitCode = InstallerResult.GetExitCode(Result);
+            s_Instance.RaiseLogMessage(LogMessageSeverity.Exit, "LANLENOR ends with exit code " + exitCode);
+            CleanUpOnFinish();
+            s_Instance.RestoreContext();
+            return exitCode;
+        }
+
+        /// <summary>
+        /// Initializes the installer from the command line: the log file, the bundle's environment and configuration,
+        /// the state of an interrupted installation and the operating system.
         /// </summary>
         /// <param name="args">the command line arguments</param>
         public static void InitInstaller(string[] args)
         {
             s_Instance = new Installer();
             s_Result = null;
+            s_BundleProperties = null;
+            s_ProductEnvironment = null;
+            s_MsiEnvironment = null;
+            s_InstallDir = null;
+            s_SetupLanguageId = 0;
+            s_ProductLanguages = new NamedElements<ProductLanguage>();
             s_CommandLine = new Commandline(args ?? new string[0]);
-        }
+            if (s_CommandLine.PlayMode)
+                ApplyPlayFile(s_CommandLine.PlayModeFile);
 
+            LogFile log = LogFile.GetInstance();
+            if (s_CommandLine.LogLevel >= 0)
+                log.LogLevel = s_CommandLine.LogLevel;
+            log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile
+                : Path.Combine(Path.GetTempPath(), "Siemens_Installer_Assistant", DateTime.Now.ToString("yyyyMMdd_HHmmss"), s_LogFileName));
+            s_Instance.SetContext("InitInstaller()");
+            s_Instance.RaiseLogMessage(LogMessageSeverity.Startup, "LANLENOR started: " + s_CommandLine);
+
+            string installDir;
+            if (s_CommandLine.Properties.TryGetValue(WellKnownProductProperty.InstallDir.FriendlyName, out installDir))
+                s_InstallDir = installDir.Trim('"');
+            s_LanlenorEnvironment = new LanlenorEnvironment(s_CommandLine);
+            s_Parameterization = new RuntimeConfig();
+            s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
+            s_InterruptedInstallation = new InterruptedInstallation();
+            s_InterruptedInstallation.Deserialize();
+            s_SecurityEnvironment = new SecurityEnvironment();
+            s_OperatingSystem = new OS();
+            s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());
+            s_Instance.RestoreContext();
+        }
         /// <summary>
         /// The LCIDs of the product languages that are to be installed.
         /// </summary>
@@ -282,6 +343,130 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         public static void WriteExitCodeIntoSummaryLog(string text, int exitCode)
         {
             WriteIntoSummaryFile(string.Format("{0}: {1}", text, exitCode));
+        }
+        #endregion
+
+        #region private static methods
+        /// <summary>
+        /// Analyses the bundle and the system and executes the selected changes.
+        /// </summary>
+        private static void Install()
+        {
+            if (!s_ConfigurationLoaded)
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.InitInstaller, InstallerError.ResourcesFailed,
+                    "The configuration " + s_LanlenorEnvironment.LanlenorIniPath + " could not be loaded"));
+                return;
+            }
+            if (!s_CommandLine.NoOSCheck && s_OperatingSystem.ShowError)
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.InstallPlatformUnsupported,
+                    "The operating system is not supported: " + s_OperatingSystem.DisplayName));
+                return;
+            }
+
+            s_MsiEnvironment = new MsiEnvironment();
+            s_MsiEnvironment.Initialize();
+
+            List<ProductDs> productXmls = new List<ProductDs>();
+            InstallableItemList setupUnits = new InstallableItemList();
+            if (!s_CommandLine.ARPMode)
+            {
+                string resources = Path.Combine(s_LanlenorEnvironment.BundleDir, LanlenorEnvironment.s_ResourcesDir);
+                foreach (string xml in Directory.GetFiles(resources, "Product*.xml"))
+                {
+                    ProductDs ds = new ProductDs();
+                    ds.ReadXml(xml);
+                    productXmls.Add(ds);
+                }
+                foreach (string spfPath in Directory.GetFiles(s_LanlenorEnvironment.BundleDir, "*.spf", SearchOption.AllDirectories))
+                {
+                    SpfFile spf = new SpfFile();
+                    SetupUnitFromBundle unit = spf.LoadFile(spfPath) ? SetupUnitFactory.GetSetupUnit(spf) : null;
+                    if (unit != null && unit.Initialize(spf) && unit.InitializeMsi(s_MsiEnvironment))
+                        setupUnits.Add(unit);
+                    else
+                        s_Instance.RaiseLogMessage(LogMessageSeverity.Error, "Setup unit could not be initialized: " + spfPath);
+                }
+            }
+
+            s_ProductEnvironment = new ProductEnvironment();
+            InstallerResult productResult = s_ProductEnvironment.Initialize(productXmls, setupUnits);
+            Result.ChildResults.Add(productResult);
+            if (InstallerResult.GetWorstResult(productResult).Failed)
+                return;
+            if (string.IsNullOrEmpty(s_InstallDir) && s_ProductEnvironment.Products.Count > 0)
+                s_InstallDir = s_ProductEnvironment.Products[0].DefaultInstallDir;
+
+            AddOnCollector.Initialize(s_Instance);
+
+            if (s_CommandLine.RecordMode)
+            {
+                RecordPlayFile record = new RecordPlayFile();
+                record.refreshConfiguration();
+                string folder = !string.IsNullOrEmpty(s_CommandLine.DestinationPath) ? s_CommandLine.DestinationPath : Path.GetDirectoryName(LogFile.GetInstance().FullPath);
+                string recordPath = Path.Combine(folder, s_RecordFileName);
+                if (!record.WriteFile(recordPath))
+                    Result.ChildResults.Add(new InstallerResult(InstallerAction.Global, InstallerError.FunctionFailed, "The answers file could not be written: " + recordPath));
+                return;
+            }
+
+            ExecutionEngine engine = new ExecutionEngine();
+            InstallerResult executionResult = engine.Initialize(s_ProductEnvironment);
+            if (!executionResult.Failed)
+                engine.Start();
+        }
+
+        /// <summary>
+        /// Takes the command line parameters of an answers file written by /record; those of the command line win.
+        /// </summary>
+        private static void ApplyPlayFile(string path)
+        {
+            RecordPlayFile play = new RecordPlayFile();
+            if (!play.LoadFile(path))
+            {
+                s_CommandLine.RaiseLogMessage(LogMessageSeverity.Error, "The answers file could not be read: " + path);
+                return;
+            }
+            List<string> args = new List<string>();
+            foreach (RecordPlayFile.Parameter parameter in Enum.GetValues(typeof(RecordPlayFile.Parameter)))
+            {
+                string value = play.ReadValue(RecordPlayFile.Section.COMMANDLINEPARAMETER, parameter);
+                if (string.IsNullOrEmpty(value) || s_CommandLine.Properties.ContainsKey(parameter.ToString()))
+                    continue;
+                args.Add(parameter == RecordPlayFile.Parameter.lcid ? "/lcid=" + value : parameter + "=" + value.Trim('"'));
+            }
+            s_CommandLine.ParseCommandLineArgs(args.ToArray());
+        }
+
+        /// <summary>
+        /// Hands the files that are to be deleted after the end of this process (the list of /deleteonfinish= and the
+        /// entries collected during the run) to GalneVik, which waits for this process to end.
+        /// </summary>
+        private static void CleanUpOnFinish()
+        {
+            LanlenorCleanup cleanup = LanlenorCleanup.GetInstance();
+            string siwaList = s_CommandLine.SiWaCleanUpFile;
+            bool hasSiwaList = !string.IsNullOrEmpty(siwaList) && File.Exists(siwaList);
+            if (cleanup.Entries.Count == 0 && !hasSiwaList)
+                return;
+
+            string folder = Path.Combine(Path.GetTempPath(), "LanlenorCleanUp_" + Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(folder);
+            string listFile = Path.Combine(folder, "GalneVik.lst");
+            cleanup.WriteListFile(listFile);
+            if (hasSiwaList)
+                File.AppendAllLines(listFile, File.ReadAllLines(siwaList));
+
+            string galneVik = Path.Combine(folder, "GalneVik.exe");
+            File.WriteAllBytes(galneVik, Properties.Resources.GalneVik);
+            File.WriteAllBytes(galneVik + ".config", Properties.Resources.GalneVik_config);
+            string logDir = Path.GetDirectoryName(LogFile.GetInstance().FullPath);
+            ProcessStartInfo info = new ProcessStartInfo(galneVik,
+                string.Format("/pid {0} /lstfile \"{1}\" /logdir \"{2}\"", Process.GetCurrentProcess().Id, listFile, logDir));
+            info.UseShellExecute = false;
+            Process.Start(info);
+            s_Instance.RaiseLogMessage(LogMessageSeverity.Info, "GalneVik started to delete the entries of " + listFile);
         }
         #endregion
     }

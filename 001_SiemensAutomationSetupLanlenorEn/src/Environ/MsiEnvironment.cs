@@ -105,6 +105,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 		public IMsiSetup GetByPath(string msiFilePath)
 		{
 			ThrowExceptionIfNotInitialized();
+			msiFilePath = Path.GetFullPath(msiFilePath); // uniform as AddProduct stores it
 
 			foreach (IMsiSetup msiSetup in m_KnownProducts.Values)
 			{

@@ -13,12 +13,10 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Start
         /// </summary>
         public static int Main(string[] args)
         {
-            MessageSender.AllMessages += (sender, e) => Console.WriteLine(e.ToString());
-            Installer.InitInstaller(args);
-            foreach (string line in Installer.CommandLine.GetStringRepresentation())
-                Console.WriteLine(line);
-            Console.WriteLine("UI level: " + Installer.CommandLine.UiLevel);
-            return (int)InstallerError.Success;
+            int exitCode = Installer.Run(args);
+            Console.WriteLine("Log file: " + LogFile.GetInstance().FullPath);
+            Console.WriteLine("Exit code: " + exitCode);
+            return exitCode;
         }
     }
 }

@@ -60,12 +60,10 @@ namespace Siemens.Automation.Setup.Core
         FwUpgrade = 8 << 12,
         /// <summary>Feature MSI package.</summary>
         Feature = (9 << 12) | Msi,
-        /// <summary>Main package of an edition.</summary>
-        EditionMain = (10 << 12) | MainProduct,
         /// <summary>Main package of an edition that holds only the framework.</summary>
         EditionMainOnlyFramework = (11 << 12) | MainProduct,
-        /// <summary>Edition application (plus MSI of setup type edition).</summary>
-        Application = (12 << 12) | MainProduct | BundleProductPlus,
+        /// <summary>Edition application: the main package of an edition (plus MSI of setup type edition).</summary>
+        Application = (12 << 12) | MainProduct | BundleProductPlus, EditionMain = Application,
         /// <summary>Siemens shared module (REG_KEY).</summary>
         SharedModule = (13 << 12) | Msi | OtherApplications,
         /// <summary>Automation standard software (RK_AUTSW).</summary>
