@@ -5,14 +5,9 @@
 set -e
 BUNDLE=$(cd "${1:-$(dirname "$0")}" && pwd)
 
-# Package codes (summary information UUID) of the units, fixed so that a rebuild gives the same package.
+# Package code (summary information UUID) of a unit: fixed by its name, so that a rebuild gives the same package.
 package_code() {
-    case "$1" in
-        SampleMain)  echo "{B1D1D343-2467-45BD-9468-057EC9593AD8}" ;;
-        SampleCore)  echo "{2AE1FAE8-FCCE-4DBB-B3F3-3F992AF05147}" ;;
-        SampleTools) echo "{E66CDDB4-AD6A-477B-A1DC-354011004F73}" ;;
-        *) echo "no package code for setup unit $1" >&2; exit 1 ;;
-    esac
+    python3 -c "import uuid, sys; print('{%s}' % str(uuid.uuid3(uuid.NAMESPACE_DNS, 'SampleBundle.' + sys.argv[1])).upper())" "$1"
 }
 
 for idtdir in "$BUNDLE"/*/idt; do

@@ -95,7 +95,13 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
 
         private void AddFolder(WellKnownProperty property, Environment.SpecialFolder folder)
         {
-            new Property(property, WithBackslash(Environment.GetFolderPath(folder)), this);
+            string path = Environment.GetFolderPath(folder);
+            if (string.IsNullOrEmpty(path) && (folder == Environment.SpecialFolder.Windows || folder == Environment.SpecialFolder.System))
+            {
+                // no Windows folder on Linux: %windir% or the common application data (where the Windows Installer stand-in keeps its cache)
+                path = Environment.GetEnvironmentVariable("windir") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            }
+            new Property(property, WithBackslash(path), this);
         }
 
         private static string WithBackslash(string folder)
