@@ -1,7 +1,7 @@
 // Stand-in for Siemens.Automation.Setup.Core.CVersion of the maker's library Siemens.Automation.Setup.Core (not served anywhere).
 // A version "[V]a.b.c.d[.e...][_technversion]": numeric parts (compared numerically, missing parts count as 0) and
-// an optional technical version after '_' (e.g. "01.00.00.00_10.00.00.01"), which only CompareTechnVersion and
-// Compare(.., true) look at.
+// an optional technical version after '_' (e.g. "01.00.00.00_10.00.00.01"), which orders versions of equal numeric
+// parts (the maker's Prop/Condition/ConditionTest.cs: "01.00.00.00_10.00.00.01" <> "01.00.00.00_11.00.00.01", > "1").
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -136,13 +136,13 @@ namespace Siemens.Automation.Setup.Core
         #region comparison
         public int CompareTo(CVersion other)
         {
-            return Compare(this, other, false);
+            return Compare(this, other, true);
         }
 
         public override bool Equals(object obj)
         {
             CVersion other = obj as CVersion;
-            return !ReferenceEquals(other, null) && Compare(this, other, false) == 0;
+            return !ReferenceEquals(other, null) && Compare(this, other, true) == 0;
         }
 
         public override int GetHashCode()
@@ -156,12 +156,12 @@ namespace Siemens.Automation.Setup.Core
             return hash;
         }
 
-        public static bool operator ==(CVersion a, CVersion b) { return Compare(a, b, false) == 0; }
-        public static bool operator !=(CVersion a, CVersion b) { return Compare(a, b, false) != 0; }
-        public static bool operator <(CVersion a, CVersion b) { return Compare(a, b, false) < 0; }
-        public static bool operator >(CVersion a, CVersion b) { return Compare(a, b, false) > 0; }
-        public static bool operator <=(CVersion a, CVersion b) { return Compare(a, b, false) <= 0; }
-        public static bool operator >=(CVersion a, CVersion b) { return Compare(a, b, false) >= 0; }
+        public static bool operator ==(CVersion a, CVersion b) { return Compare(a, b, true) == 0; }
+        public static bool operator !=(CVersion a, CVersion b) { return Compare(a, b, true) != 0; }
+        public static bool operator <(CVersion a, CVersion b) { return Compare(a, b, true) < 0; }
+        public static bool operator >(CVersion a, CVersion b) { return Compare(a, b, true) > 0; }
+        public static bool operator <=(CVersion a, CVersion b) { return Compare(a, b, true) <= 0; }
+        public static bool operator >=(CVersion a, CVersion b) { return Compare(a, b, true) >= 0; }
         #endregion
 
         /// <summary>The complete version, see <see cref="Complete"/>.</summary>

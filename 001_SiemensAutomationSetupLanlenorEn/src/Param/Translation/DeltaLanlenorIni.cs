@@ -239,7 +239,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
                     }
                 }
                 // determine the name of file
-                result = Path.Combine(outputDirectory, s_NameConvention);                
+                result = Path.Combine(outputDirectory, string.Format(s_NameConvention_LCID, targetLanguageId));
 
                 if (!string.IsNullOrEmpty(result) && !lanlenorIniDelta.WriteFile(result))
                 {
