@@ -81,7 +81,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 				// previously installed
 				if (string.IsNullOrEmpty(s_InstallerDir))
 				{
-                    s_InstallerDir = Path.Combine(Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Installer");
+                    string systemDir = Environment.GetFolderPath(Environment.SpecialFolder.System); // empty under Mono on Linux, where the Windows Installer stand-in caches in CommonApplicationData\Installer
+                    s_InstallerDir = Path.Combine(systemDir.Length > 0 ? Path.GetDirectoryName(systemDir) : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Installer");
 				}
 				if (m_LocalPackage.StartsWith(s_InstallerDir, StringComparison.OrdinalIgnoreCase))
 				{
