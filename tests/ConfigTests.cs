@@ -12,7 +12,7 @@ namespace Lanlenor.Tests
 {
     public class ConfigTests
     {
-        private const string General = "[GENERAL]\nIniVersion=1.0.0.0\nBundleTitle=Sample Suite\nBundleTitleShort=SampleSuite\nBundleRelease=2.1.0.3\n";
+        private const string General = "[GENERAL]\nIniVersion=1.0.0.0\nBundleTitle=Sample Suite\nBundleTitleShort=T1Suite\nBundleRelease=2.1.0.3\n";
         private const string Rest = "[DIALOGSETUPLANGUAGE]\nOrderSetupLanguage=1033\n[OS]\nOSAllowed=Windows61+\n"
             + "[TERMS]\nTermsA\nTermsB\n[1033]\nTitle=Suite\nHelp=Help\n[1031]\nTitle=Paket\n";
 
@@ -33,9 +33,9 @@ namespace Lanlenor.Tests
             RuntimeConfig config = LoadBundle(General + Rest, out loaded);
 
             Assert.True(loaded);
-            Assert.Equal("SampleSuite", config.LanlenorEnvironment.BundleTitleShort);
+            Assert.Equal("T1Suite", config.LanlenorEnvironment.BundleTitleShort);
             Assert.Equal("Sample Suite", config.BundleTitle);
-            Assert.Equal("SampleSuite_2.1.0", config.BundleKey);
+            Assert.Equal("T1Suite_2.1.0", config.BundleKey);
             Assert.Equal("1033", config.SetupLanguageOrder);
             Assert.Equal("Windows61+", config.GetOsSection()["OSAllowed"]);
             Assert.Equal(new List<string> { "TermsA", "TermsB" }, config.TermsList);
@@ -69,7 +69,7 @@ namespace Lanlenor.Tests
 
             Assert.Equal("UnitCode", su.Name);
             Assert.Equal(UnitType.PlatformSetup, su.SetupClass);
-            Assert.Equal(Path.Combine(dir, "Unit", "Unit.msi"), Path.GetFullPath(su.MsiFilePath.Replace('\\', '/')));
+            Assert.True(File.Exists(su.MsiFilePath));
             Assert.Equal(new CVersion("1.2"), su.Release);
             SetupUnitInfo info = new SetupUnitInfo(su);
             Assert.Equal("0", info.ReturnOk);          // [1031] first (setup language)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi;
