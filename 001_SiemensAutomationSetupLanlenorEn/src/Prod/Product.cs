@@ -634,7 +634,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     // Initialize product's own language collection.
                     // Only languages, that are recognized by the running system, are added.
                     List<int> locales = new List<int>();
-                    foreach (CultureInfo info in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures))
+                    foreach (CultureInfo info in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures))
                         locales.Add(info.LCID);
                     locales.Add(1034); // Woraround to add this, because not all systems
                     // contains this as installed language.
