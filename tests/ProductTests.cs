@@ -186,6 +186,10 @@ namespace Lanlenor.Tests
             Assert.Equal(StateChangeForbiddenReason.Dependency, tools.SetRequest(SelectionAction.AddLocal).Reason);
             Assert.Equal(reason, Assert.Single(tools.LockedBy).lockDescription);
 
+            // A condition on the state of a component is a state condition (the product then recalculates once more).
+            tools = F(Build(ProductXml.Replace("[TechnVersion]&gt;=1.0.0", "[__CS_C_Core]='Local'")), "F_Tools");
+            Assert.Equal(StateChangeForbiddenReason.StateCondition, tools.ConfirmStateChange(SelectionAction.AddLocal).Reason);
+
             // A failed start condition (outside configurator mode) is reported with its message.
             Installer.InitInstaller(new string[0]);
             ProductInfo info = new ProductInfo();

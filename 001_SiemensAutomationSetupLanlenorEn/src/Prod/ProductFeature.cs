@@ -987,7 +987,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                             if (   failedCondition.ConditionValue.IndexOf("__UA_", StringComparison.OrdinalIgnoreCase) > 0
                                 || failedCondition.ConditionValue.IndexOf("__US_", StringComparison.OrdinalIgnoreCase) > 0
                                 || failedCondition.ConditionValue.IndexOf("__CA_", StringComparison.OrdinalIgnoreCase) > 0
-                                || failedCondition.ConditionValue.IndexOf("__CS__", StringComparison.OrdinalIgnoreCase) > 0)
+                                || failedCondition.ConditionValue.IndexOf("__CS_", StringComparison.OrdinalIgnoreCase) > 0)
                                 rd = new ReasonDetails(StateChangeForbiddenReason.StateCondition, this);
                         }
 
