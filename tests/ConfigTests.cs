@@ -58,7 +58,7 @@ namespace Lanlenor.Tests
         [Fact]
         public void SetupUnitReadsItsSpfFile()
         {
-            Installer.InitInstaller(new[] { "/lcid=1031" });
+            Installer.InitInstaller(new[] { "/lcid=1031", "/bundlepath=" + Path.GetTempPath() });
             string dir = TestData.NewDir("spf");
             string spf = TestData.Write(dir, "Unit/Unit.spf", "[GENERAL]\nSPFVersion=1.0.0.0\nSPFCode=UnitCode\nSetupType=PRODUCTPLUS\n"
                 + "[MSI]\nMSIFile=Unit.msi\n[VERSIONS]\nBuild=1.2.0.0\n[1033]\nReturnOk=0;3010\nReturnError=1603\n[1031]\nReturnOk=0\n");
@@ -79,7 +79,7 @@ namespace Lanlenor.Tests
         [Fact]
         public void SpfWithUnknownSetupTypeIsRejected()
         {
-            Installer.InitInstaller(new string[0]);
+            Installer.InitInstaller(new[] { "/bundlepath=" + Path.GetTempPath() });
             string spf = TestData.Write(TestData.NewDir("spf"), "Unit.spf", "[GENERAL]\nSPFVersion=1.0.0.0\nSPFCode=X\nSetupType=SOMETHING\n");
             Assert.False(new SetupUnitFromBundle().Initialize(spf));
         }

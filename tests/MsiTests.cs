@@ -46,7 +46,7 @@ namespace Lanlenor.Tests
 
         private static MsiEnvironment Environment()
         {
-            Installer.InitInstaller(new string[0]);
+            Installer.InitInstaller(new[] { "/bundlepath=" + System.IO.Path.GetTempPath() });
             MsiEnvironment env = new MsiEnvironment();
             env.Initialize();
             return env;

@@ -191,7 +191,7 @@ namespace Lanlenor.Tests
             Assert.Equal(StateChangeForbiddenReason.StateCondition, tools.ConfirmStateChange(SelectionAction.AddLocal).Reason);
 
             // A failed start condition (outside configurator mode) is reported with its message.
-            Installer.InitInstaller(new string[0]);
+            Installer.InitInstaller(new[] { "/bundlepath=" + Path.GetTempPath() });
             ProductInfo info = new ProductInfo();
             InstallerResult result = info.Initialize(ReadProduct(ProductXml.Replace("<Value>1.0.0.0</Value>", "<Value>0.9.0.0</Value>")), false);
 

@@ -636,9 +636,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     List<int> locales = new List<int>();
                     foreach (CultureInfo info in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures))
                         locales.Add(info.LCID);
-                    if (locales.Count == 0) // Mono knows no installed Win32 cultures: take the specific ones
-                        foreach (CultureInfo info in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
-                            locales.Add(info.LCID);
                     locales.Add(1034); // Woraround to add this, because not all systems
                     // contains this as installed language.
 
