@@ -235,7 +235,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_Parameterization = new RuntimeConfig();
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
             s_InterruptedInstallation = new InterruptedInstallation();
-            s_InterruptedInstallation.Deserialize();
+            if (s_CommandLine.AfterReboot) // the restart entry resumes an interrupted installation with /afterreboot
+                s_InterruptedInstallation.Deserialize();
             s_SecurityEnvironment = new SecurityEnvironment();
             s_OperatingSystem = new OS();
             s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());
