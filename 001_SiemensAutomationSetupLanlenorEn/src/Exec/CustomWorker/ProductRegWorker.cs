@@ -163,7 +163,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                         RaiseLogMessage("Looking for the product, which can define the ARP entry for the Edition: " + editionMainName);
                         foreach (Product product in m_Environ.Products)
                         {
-                            if (products.Contains(product.ProductCode))
+                            if (products.Exists(p => string.Equals(p, product.ProductCode, StringComparison.OrdinalIgnoreCase))) // Mono keeps registry key names in lower case
                             {
                                 //Looking for installed version, because the bundle contains the new version
                                 if (product.EditionMainPackage != null && !product.EditionMainPackage.IsFromMsiCache)
