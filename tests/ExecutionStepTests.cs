@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Siemens.Automation.Setup.Core;
+using Siemens.Automation.Setup.Core.Runtime.Worker;
+using Siemens.Automation.Setup.Lanlenor.Engine;
+using Siemens.Automation.Setup.Lanlenor.Engine.Exec;
+using Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker;
+using Siemens.Automation.Setup.Lanlenor.Engine.Exec.Result;
+using Xunit;
+
+namespace Lanlenor.Tests
+{
+    /// <summary>
+    /// The engine's own execution steps (product registration, checkpoint, immediate reboot, setup complete, inventory,
+    /// setup report, progress) and add-on notifications, in LANLENOR runs with the stand-ins of stubs/schtasks and stubs/regedit on PATH.
+    /// </summary>
+    public class ExecutionStepTests
+    {
+        private const string s_ArpKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Siemens Installer Assistant - SAMPLE_SUITE";
+        private const string s_TaskName = "ContinueAfterReboot_SampleSuite_1.0.0";
+
+        #region product registration, inventory
+
+        [Fact]
+        public void ProductRegistrationWritesTheArpEntryWhoseUninstallStringRemovesIt()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            // The edition's main package registers the edition (its folder and release) as a real EDITION_MAIN package does.
+            string suite = Directory.CreateDirectory(Path.Combine(run.Root, "suite", "bin")).Parent.FullName;
+            File.WriteAllBytes(Path.Combine(suite, "bin", "a.dll"), new byte[10240]);
+            File.WriteAllBytes(Path.Combine(suite, "b.txt"), new byte[2048]);
+            string edition = @"SOFTWARE\Siemens\Automation\_InstalledSW\SAMPLE_SUITE\EditionMain";
+            AddTable(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), TestData.Idt("Registry|Root|Key|Name|Value|Component_", "s72|i2|l255|L255|L0|s72", "Registry|Registry",
+                "EditionPath|2|" + edition + "|Path|" + suite + "|MainFiles", "EditionRelease|2|" + edition + "|Release|[ProductVersion]|MainFiles"));
+
+            string[] uninstall;
+            using (new Scope(run, null))
+            {
+                Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+                Assert.Equal("Sample Automation Suite V1.0", run.RegistryValue(s_ArpKey, "DisplayName"));
+                Assert.Equal("12", run.RegistryValue(s_ArpKey, "EstimatedSize")); // KiB of the edition's folder
+                // the UninstallString starts LANLENOR in ARP mode for the edition
+                string uninstallString = run.RegistryValue(s_ArpKey, "UninstallString");
+                Match m = Regex.Match(uninstallString, @" (/arpmode) (/afterreboot) (EditionKey)=""([^""]+)""$");
+                Assert.True(m.Success, uninstallString);
+                uninstall = new[] { "/qn", "/nooscheck", m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value + "=\"" + m.Groups[4].Value + "\"", "REMOVE=ALL" };
+                Assert.Equal(@"HKEY_LOCAL_MACHINE\SOFTWARE\SIEMENS\AUTOMATION\_INSTALLEDSW\SAMPLE_SUITE", m.Groups[4].Value);
+
+                Assert.True(run.Run(uninstall) == 0, run.Output + run.Log);
+            }
+            Assert.False(run.RegistryKeyExists(s_ArpKey), run.Log);
+        }
+
+        [Fact]
+        public void InventoryBeforeAndAfterListTheProductsInstalledThen()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+
+            string logDir = Path.GetDirectoryName(run.LogFile);
+            Func<string, string[]> products = context => XDocument.Load(Directory.GetFiles(logDir, "Inventory_*_" + context + ".xml").Single())
+                .Root.Elements("Product").Select(p => (string)p.Element("DisplayName")).ToArray();
+            Assert.Empty(products("A"));
+            Assert.Equal(new[] { "Sample Automation Suite" }, products("Z"));
+        }
+
+        #endregion
+
+        #region checkpoint, immediate reboot, setup complete
+
+        [Fact]
+        public void CheckpointOfTheProductRunsBetweenItsSetupUnits()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            // A checkpoint is a Product.xml setup unit entry "Checkpoint_<modes>_<what>" in the install order: I(nstall), R(eboot) and E(rrors).
+            string productXml = Path.Combine(bundle, "Resources", "Product_SampleSuite.xml");
+            XDocument product = XDocument.Load(productXml);
+            foreach (XElement unit in product.Root.Elements("SetupUnit"))
+                unit.Element("Index").Value = (int.Parse(unit.Element("Index").Value) * 10).ToString();
+            product.Root.Element("SetupUnit").AddAfterSelf(new XElement("SetupUnit", new XElement("SpfCode", "Checkpoint_I_RE_BeforeCore"), new XElement("Index", "15")));
+            product.Save(productXml);
+
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+
+            int main = run.Log.IndexOf("END executing step SetupUnit (SampleMain), Complete");
+            int checkpoint = run.Log.IndexOf("END executing step Checkpoint (RE), Complete");
+            int core = run.Log.IndexOf("START executing step SetupUnit (SampleCore)");
+            Assert.True(main >= 0 && main < checkpoint && checkpoint < core, run.Log);
+        }
+
+        [Fact]
+        public void CheckpointLooksForRebootsAndErrorsAsItsModeSays()
+        {
+            ExecutionStep reboot = new ExecutionStep(StepArt.SetupUnit, "A") { Result = new InstallResultClass("A", ResultCodeType.Success) { RebootRequest = RebootFlag.RebootRequired } };
+            ExecutionStep failed = new ExecutionStep(StepArt.SetupUnit, "B") { Result = new InstallResultClass("B", ResultCodeType.Error) };
+            List<ExecutionStep> steps = new List<ExecutionStep> { reboot, failed };
+
+            CheckpointWorker onlyErrors = new CheckpointWorker(steps, "e");
+            CheckpointWorker onlyReboots = new CheckpointWorker(steps, "R");
+            CheckpointWorker unknownMode = new CheckpointWorker(steps, "X"); // falls back to both
+            foreach (CheckpointWorker worker in new[] { onlyErrors, onlyReboots, unknownMode })
+                Assert.Equal(0, RunWorker(worker).ReturnValue);
+
+            Assert.True(onlyErrors.ErrorsFound && !onlyErrors.RebootNecessary);
+            Assert.True(!onlyReboots.ErrorsFound && onlyReboots.RebootNecessary);
+            Assert.True(unknownMode.ErrorsFound && unknownMode.RebootNecessary);
+        }
+
+        [Fact]
+        public void ImmediateRebootRegistersTheRestartTaskThatSetupIsCompleteRemoves()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = LanlenorRun.RepositoryPath(Path.Combine("stubs", "SampleBundle"));
+            using (new Scope(run, "windir"))
+            {
+                Installer.InitInstaller(new[] { "/qn", "/bundlepath=" + bundle, "/logfile=" + Path.Combine(run.Root, "LANLENOR.log") });
+
+                Assert.Equal((int)InstallerError.Success, RunWorker(new ImmediateRebootWorker(new List<ExecutionStep>())).ReturnValue);
+                string task = Path.Combine(run.Root, "windows", "System32", "Tasks", s_TaskName);
+                Assert.True(File.Exists(task));
+                Assert.Contains("/afterreboot /bundlepath=\"" + bundle + "\"", File.ReadAllText(task));
+                Assert.Contains("Schedule=onlogon", File.ReadAllText(task));
+                Assert.Contains(Installer.Result.ChildResults, r => r.Action == InstallerAction.ImmediateReboot && r.Result == InstallerError.NotCompleteRebootRequired);
+
+                Assert.Equal(0, RunWorker(new SetupIsCompleteWorker(null)).ReturnValue);
+                Assert.False(File.Exists(task));
+
+                // REBOOT=ReallySuppress: no restart entry
+                Installer.InitInstaller(new[] { "/qn", "/bundlepath=" + bundle, "/logfile=" + Path.Combine(run.Root, "LANLENOR.log"), "REBOOT=ReallySuppress" });
+                RunWorker(new ImmediateRebootWorker(new List<ExecutionStep>()));
+                Assert.False(File.Exists(task));
+            }
+        }
+
+        [Fact]
+        public void SetupIsCompleteRemovesTheRestartTaskOfTheInterruptedRun()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            string task = Path.Combine(run.Root, "windows", "System32", "Tasks", s_TaskName);
+            using (new Scope(run, "windir"))
+            {
+                Process.Start(new ProcessStartInfo("schtasks.exe", "/create /sc onlogon /tn " + s_TaskName + " /tr start.exe") { UseShellExecute = false }).WaitForExit();
+                Assert.True(File.Exists(task));
+
+                Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+            }
+            Assert.False(File.Exists(task));
+            Assert.Contains("Task successfully deleted.", run.Log);
+        }
+
+        #endregion
+
+        #region setup report, progress and add-ons
+
+        [Fact]
+        public void SetupReportPacksTheLogsBundleFilesAndRegistryExportIntoTheCab()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            using (new Scope(run, null))
+                Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+
+            Assert.Contains("END executing step SetupReport (), Complete", run.Log);
+            string logDir = Path.GetDirectoryName(run.LogFile);
+            string export = Directory.GetFiles(logDir, "HKLM_Siemens32@*.txt").Single();
+            Assert.StartsWith("REGEDIT4", File.ReadAllText(export));
+            Assert.Contains(@"[HKEY_LOCAL_MACHINE\Software\Siemens\", File.ReadAllText(export));
+            ProcessStartInfo list = new ProcessStartInfo("gcab", "-l \"" + Path.Combine(logDir, "Reports", "Setup_report.cab") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            string[] files;
+            using (Process gcab = Process.Start(list))
+                files = gcab.StandardOutput.ReadToEnd().Split('\n').Select(l => l.Split(' ')[0]).ToArray();
+            Assert.Subset(new HashSet<string>(files), new HashSet<string> { "LANLENOR.log", "Summary.log", "SampleMain.log", "LANLENOR2.ini", "SampleCore.spf", Path.GetFileName(export) });
+        }
+
+        [Fact]
+        public void AddOnInTheResourcesIsNotifiedOfEachStepAndTheProgress()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", "Lanlenor.AddOn.Probe.dll")), Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll"));
+
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+
+            Assert.Contains("ProbeAddOn notified: ExecutionStep Start SetupUnit (SampleMain)", run.Log);
+            Assert.Contains("ProbeAddOn notified: ExecutionStep Finish SetupUnit (SampleMain), Complete", run.Log);
+            Assert.Contains("ProbeAddOn notified: Execution Finish", run.Log);
+            // ExecutionTime: one progress event a step, rising to 100 %, with the remaining minutes
+            int[] progress = Regex.Matches(run.Log, @"ExecutionStep Progress progress=(\d+) minutes=\d").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.Equal(Regex.Matches(run.Log, "END executing step ").Count, progress.Length);
+            Assert.Equal(progress.OrderBy(p => p), progress);
+            Assert.Equal(100, progress.Last());
+        }
+
+        [Fact]
+        public void UnsignedAddOnIsRefusedWhenTheIniSaysAnInvalidSignatureIsAnError()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", "Lanlenor.AddOn.Probe.dll")), Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll"));
+            string ini = Path.Combine(bundle, "Resources", "LANLENOR2.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("[GENERAL]", "[GENERAL]\nInvalidAddonFormSignatureAction=1"));
+
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+
+            Assert.Contains("AddOn won't be loaded due invalid files's signature", run.Log);
+            Assert.DoesNotContain("ProbeAddOn", run.Log);
+        }
+
+        [Fact]
+        public void ResumedProgressStartsAtTheStoredPercentage()
+        {
+            // the weight added to the total weight T so that a resumed run starts at p % is p * T / (100 - p) (plus 1)
+            Assert.Equal(101f, ExecutionTime.CalculateProgressPercentage(300, 25));
+            Assert.Equal(1f, ExecutionTime.CalculateProgressPercentage(300, 0));
+            Assert.Equal(0f, ExecutionTime.CalculateProgressPercentage(300, 100));
+        }
+
+        #endregion
+
+        #region helpers
+
+        private static OperationCompletedEventArgs<int> RunWorker(InstallWorkerTemplate worker)
+        {
+            OperationCompletedEventArgs<int> completed = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                worker.Completed += (s, e) => { completed = e; done.Set(); };
+                worker.StartAsync();
+                Assert.True(done.WaitOne(60000));
+            }
+            Assert.Null(completed.Error);
+            return completed;
+        }
+
+        private static void AddTable(string msi, string idt)
+        {
+            string file = Path.Combine(Path.GetDirectoryName(msi), idt.Split('\n')[2].Split('\t')[0] + ".idt");
+            File.WriteAllText(file, idt);
+            using (Process p = Process.Start(new ProcessStartInfo("msibuild", "\"" + msi + "\" -i \"" + file + "\"") { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// For the scope: the stand-ins of stubs/schtasks and stubs/regedit first on PATH, the run's folder as the current
+        /// folder (the ARP folder is relative where Mono has no common program files folder) and, if asked, its Windows folder as %windir%.
+        /// </summary>
+        private sealed class Scope : IDisposable
+        {
+            private readonly string m_Path = Environment.GetEnvironmentVariable("PATH");
+            private readonly string m_Windir = Environment.GetEnvironmentVariable("windir");
+            private readonly string m_CurrentDirectory = Environment.CurrentDirectory;
+
+            public Scope(LanlenorRun run, string windir)
+            {
+                Environment.SetEnvironmentVariable("PATH", LanlenorRun.RepositoryPath(Path.Combine("stubs", "schtasks")) + Path.PathSeparator
+                    + LanlenorRun.RepositoryPath(Path.Combine("stubs", "regedit")) + Path.PathSeparator + m_Path);
+                if (windir != null)
+                    Environment.SetEnvironmentVariable(windir, Path.Combine(run.Root, "windows"));
+                Environment.CurrentDirectory = run.Root;
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("PATH", m_Path);
+                Environment.SetEnvironmentVariable("windir", m_Windir);
+                Environment.CurrentDirectory = m_CurrentDirectory;
+            }
+        }
+
+        #endregion
+    }
+}
