@@ -11,8 +11,8 @@ namespace Siemens.Automation.Setup.Core
         /// </summary>
         public static class SetupClassEnum
         {
-            /// <summary>A setup unit bound to an edition (edition main).</summary>
-            public const UnitType Edition = UnitType.EditionMain;
+            /// <summary>A setup package of an edition (edition main or edition client: BaseSetup, PlatformSetup).</summary>
+            public const UnitType Edition = UnitType.SetupPackage | UnitType.BundleProductPlus;
         }
     }
 }

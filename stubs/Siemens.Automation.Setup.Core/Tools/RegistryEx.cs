@@ -95,6 +95,7 @@ namespace Siemens.Automation.Setup.Core.Tools
         /// <summary>The path without its root key name.</summary>
         public static string GetRelativePath(string path)
         {
+            path = Separated(path);
             int root = FindRoot(path);
             if (root < 0)
                 return path.TrimStart('\\');
@@ -234,11 +235,19 @@ namespace Siemens.Automation.Setup.Core.Tools
         #endregion
 
         #region private methods
+        /// <summary>
+        /// Key paths the engine builds with Path.Combine have '\' on Windows but '/' on Linux: both separate keys here.
+        /// </summary>
+        private static string Separated(string path)
+        {
+            return path == null ? null : path.Replace('/', '\\');
+        }
+
         private static int FindRoot(string path)
         {
             if (string.IsNullOrEmpty(path))
                 return -1;
-            string first = path.TrimStart('\\').Split('\\')[0];
+            string first = Separated(path).TrimStart('\\').Split('\\')[0];
             for (int i = 0; i < s_RootNames.Length; i++)
             {
                 if (string.Equals(first, s_RootNames[i], StringComparison.OrdinalIgnoreCase)
@@ -275,6 +284,7 @@ namespace Siemens.Automation.Setup.Core.Tools
 
         private static void SplitLast(string path, out string parent, out string last)
         {
+            path = Separated(path);
             int slash = path.LastIndexOf('\\');
             parent = slash < 0 ? string.Empty : path.Substring(0, slash);
             last = slash < 0 ? path : path.Substring(slash + 1);
