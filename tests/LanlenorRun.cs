@@ -60,7 +60,8 @@ namespace Lanlenor.Tests
         {
             LogFile = Path.Combine(Root, "logs", (++m_Runs).ToString(), "LANLENOR.log");
             string exe = Path.Combine(Path.GetDirectoryName(typeof(Installer).Assembly.Location), "LANLENOR.exe");
-            string arguments = string.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a)) + " /logfile=" + LogFile;
+            // Mono splits the arguments as a shell does: '\' escapes, so each one is quoted with its '\' doubled
+            string arguments = string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\") + "\"")) + " /logfile=" + LogFile;
             int exitCode = Execute("mono", "\"" + exe + "\" " + arguments, p =>
             {
                 p.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -6,6 +6,8 @@ namespace Lanlenor.Tests
     {
         private const string s_ArpKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
         private const string s_MainProductCode = "{A88E1487-0831-4D3D-A9BF-81BF64FF33D5}";
+        private const string s_ToolsProductCode = "{1DBBC260-EE4F-4228-A5B2-6A696D045031}";
+        private const string s_EditionKey = @"EditionKey=HKEY_LOCAL_MACHINE\SOFTWARE\Siemens\Automation\_InstalledSW\SAMPLE_SUITE";
 
         [Fact]
         public void FirstInstallInstallsTheSelectedSetupUnits()
@@ -18,6 +20,24 @@ namespace Lanlenor.Tests
             Assert.True(exitCode == 0, run.Output + run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
             Assert.Contains("END executing step SetupUnit (SampleCore), Complete", run.Log);
+        }
+    
+        [Fact]
+        public void SecondRunModifiesAndArpModeUninstalls()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle));
+            Assert.Null(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle, "ADDLOCAL=F_Tools"));
+            Assert.Contains("INSTALLMODE = Modify", run.Log);
+            Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
+            Assert.NotNull(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+
+            Assert.Equal(0, run.Run("/qn", "/arpmode", s_EditionKey, "REMOVE=ALL"));
+            Assert.Null(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
+            Assert.Null(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
         }
     }
 }

@@ -234,6 +234,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_LanlenorEnvironment = new LanlenorEnvironment(s_CommandLine);
             s_Parameterization = new RuntimeConfig();
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
+            InitBundleProperties();
             s_InterruptedInstallation = new InterruptedInstallation();
             if (s_CommandLine.AfterReboot) // the restart entry resumes an interrupted installation with /afterreboot
                 s_InterruptedInstallation.Deserialize();
@@ -359,7 +360,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                     "The configuration " + s_LanlenorEnvironment.LanlenorIniPath + " could not be loaded"));
                 return;
             }
-            if (!s_CommandLine.NoOSCheck && s_OperatingSystem.ShowError)
+            if (!s_CommandLine.NoOSCheck && !s_CommandLine.ARPMode && s_OperatingSystem.ShowError) // ARP mode: no bundle ini, only what is installed
             {
                 Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.InstallPlatformUnsupported,
                     "The operating system is not supported: " + s_OperatingSystem.DisplayName));
@@ -391,6 +392,13 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                 }
             }
 
+            // installed packages that the bundle does not bring (all of them in ARP mode) come from the Windows Installer cache
+            foreach (IMsiSetup installed in new List<IMsiSetup>(s_MsiEnvironment.KnownProducts))
+            {
+                if (installed.IsFromMsiCache && !setupUnits.Contains(installed.Name))
+                    setupUnits.Add(new SetupUnitFromMsiCache(installed));
+            }
+
             s_ProductEnvironment = new ProductEnvironment();
             InstallerResult productResult = s_ProductEnvironment.Initialize(productXmls, setupUnits);
             Result.ChildResults.Add(productResult);
@@ -416,6 +424,23 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             InstallerResult executionResult = engine.Initialize(s_ProductEnvironment);
             if (!executionResult.Failed)
                 engine.Start();
+        }
+
+        /// <summary>
+        /// The bundle's properties the engine resolves: its folders, titles, log file and setup language.
+        /// </summary>
+        private static void InitBundleProperties()
+        {
+            BundleProperties props = BundleProperties;
+            new Property(WellKnownBundleProperty.ArpFolder, s_LanlenorEnvironment.ArpDir, props);
+            new Property(WellKnownBundleProperty.ResourcesFolder, s_LanlenorEnvironment.ResourcesDir, props);
+            new Property(WellKnownBundleProperty.BundleFolder, s_LanlenorEnvironment.BundleDir, props);
+            new Property(WellKnownBundleProperty.BundleTitle, s_LanlenorEnvironment.BundleTitle ?? string.Empty, props);
+            new Property(WellKnownBundleProperty.BundleTitleShort, s_LanlenorEnvironment.BundleTitleShort ?? string.Empty, props);
+            new Property(WellKnownBundleProperty.LogFileName, LogFile.GetInstance().FullPath, props);
+            new Property(WellKnownBundleProperty.LogLevel, LogFile.GetInstance().LogLevel.ToString(), props);
+            new Property(WellKnownBundleProperty.OpFile, Path.Combine(Path.GetTempPath(), "op.ini"), props);
+            new Property(WellKnownBundleProperty.SetupLanguage, SetupLanguageId.ToString(), props);
         }
 
         /// <summary>
