@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace Lanlenor.Tests
@@ -38,6 +40,38 @@ namespace Lanlenor.Tests
             Assert.Equal(0, run.Run("/qn", "/arpmode", s_EditionKey, "REMOVE=ALL"));
             Assert.Null(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
             Assert.Null(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+        }
+    
+        [Fact]
+        public void RecordedSelectionIsPlayedBack()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle, "ADDLOCAL=F_Main,F_Core,F_Tools"));
+            string record = Path.Combine(Path.GetDirectoryName(run.LogFile), "LANLENOR.rec");
+            Assert.True(File.Exists(record));
+            Assert.Null(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
+
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/play=" + record, "/bundlepath=" + bundle));
+            Assert.NotNull(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+        }
+
+        [Fact]
+        public void DeleteOnFinishListIsHandedToGalneVik()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle();
+            string folder = Directory.CreateDirectory(Path.Combine(run.Root, "siwa")).FullName;
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "x");
+            string list = Path.Combine(run.Root, "siwa.lst");
+            File.WriteAllText(list, "f=" + Path.Combine(folder, "a.txt") + "\nd=" + folder + "\n");
+
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle, "/deleteonfinish=" + list));
+
+            for (int i = 0; i < 50 && Directory.Exists(folder); i++)
+                Thread.Sleep(100); // GalneVik waits for LANLENOR's end
+            Assert.False(Directory.Exists(folder));
+            Assert.Contains("Directory deleted: " + folder, File.ReadAllText(Path.Combine(Path.GetDirectoryName(run.LogFile), "GalneVik.log")));
         }
     }
 }
