@@ -26,7 +26,7 @@ namespace Siemens.Automation.Setup.Core.Runtime.Worker
         public const int Timeout = 1460;
 
         private const int s_ErrorFileNotFound = 2;
-        private const int s_PollMilliseconds = 500;
+        private const int s_PollMilliseconds = 200;
         #endregion
 
         #region public properties
@@ -105,7 +105,7 @@ namespace Siemens.Automation.Setup.Core.Runtime.Worker
                         RaiseLogMessage(LogMessageSeverity.Information, "Started without waiting: " + exePath);
                         return 0;
                     }
-                    if (!WaitUntil(() => process.HasExited, deadline))
+                    if (!process.WaitForExit(Remaining(deadline)))
                     {
                         RaiseLogMessage(LogMessageSeverity.Warning, string.Format("\"{0}\" did not end within {1} s", exePath, seconds));
                         return Timeout;
@@ -143,6 +143,14 @@ namespace Siemens.Automation.Setup.Core.Runtime.Worker
         #endregion
 
         #region private methods
+        // Milliseconds left until the deadline (-1: no limit, as Process.WaitForExit takes it).
+        private static int Remaining(DateTime deadline)
+        {
+            if (deadline == DateTime.MaxValue)
+                return -1;
+            return (int)Math.Max(0, Math.Min(int.MaxValue, (deadline - DateTime.Now).TotalMilliseconds));
+        }
+
         // Polls the condition until it holds (true) or the deadline passes (false).
         private static bool WaitUntil(Func<bool> condition, DateTime deadline)
         {

@@ -53,8 +53,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
         #endregion
 
         /// <summary>
-        /// Reads the relations from the products of the environment: every classic component unit of a
-        /// product is a child of every other unit of that product. The client entry is the product code.
+        /// Reads the relations from the products of the environment: a classic component unit of a product is
+        /// a child of every other unit of that product that shares a product feature with it. The client entry
+        /// is the product code.
         /// </summary>
         public static List<ProductRelation> GetRelations(ProductEnvironment environ)
         {
@@ -81,7 +82,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
                     foreach (SetupUnit gc in components)
                     {
                         string id = pp.Name + "|" + gc.Name;
-                        if (known.Contains(id))
+                        if (known.Contains(id) || !ShareFeature(pp, gc))
                             continue;
                         known.Add(id);
 
@@ -94,6 +95,29 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
                 }
             }
             return relations;
+        }
+
+        /// <summary>True if both units belong to one product feature (unit, product file, component, feature).</summary>
+        private static bool ShareFeature(SetupUnit first, SetupUnit second)
+        {
+            List<InstallableItem> features = GetFeatures(first);
+            foreach (InstallableItem feature in GetFeatures(second))
+            {
+                if (features.Contains(feature))
+                    return true;
+            }
+            return false;
+        }
+
+        private static List<InstallableItem> GetFeatures(SetupUnit su)
+        {
+            List<InstallableItem> features = new List<InstallableItem>();
+            foreach (InstallableItem file in su.Containers)
+                foreach (InstallableItem component in file.Containers)
+                    foreach (InstallableItem feature in component.Containers)
+                        if (feature is ProductFeature && !features.Contains(feature))
+                            features.Add(feature);
+            return features;
         }
 
         /// <summary>True for a classic MSI component (the units AdsWorkerClassicComponent executes).</summary>
