@@ -275,11 +275,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                     {
                         // First path (Return Value)
                         string newerFileName = Path.Combine(rootFolder, Path.GetFileName(olderFileName));    // D:\Siemens\Automation\Portal_<InstanceID>\resources_pc\TIACOMPCHECK\CompatibilityCheck.exe
-                        newerFileName = newerFileName.ToLowerInvariant();
-                        olderFileName = olderFileName.ToLowerInvariant();
                         string resultPath = GetFilePathWithBiggerVersion(newerFileName, olderFileName, msg);
 
-                        if (!exePaths.Contains(resultPath))
+                        if (!exePaths.Exists(p => String.Equals(p, resultPath, StringComparison.OrdinalIgnoreCase))) // paths compared, not lower-cased: case-sensitive file systems
                         {
                             msg.RaiseLogMessage("Compatibility EXE path calculated: " + resultPath);
                             exePaths.Add(resultPath);
