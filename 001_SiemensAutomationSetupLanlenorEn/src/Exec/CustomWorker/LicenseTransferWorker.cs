@@ -269,7 +269,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 				Installer.SetupLanguageId,	// 1
 				doSource,	// 2
 				string.Empty,	// banner message		//3
-				Environment.SystemDirectory.Substring(0,1) + @":\",	// 4
+				Path.GetPathRoot(Environment.GetEnvironmentVariable("windir") ?? Path.GetTempPath()),	// 4 (the system drive; no system directory on Mono)
 				doSilent,	// 5
 				LicenseXmlString							//6
 				);
