@@ -68,7 +68,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
             {
                 List<SetupUnit> components = new List<SetupUnit>();
                 List<SetupUnit> packages = new List<SetupUnit>();
-                foreach (SetupUnit su in product.SetupUnits)
+                foreach (SetupUnit su in product.SetupUnitsThisProduct)
                 {
                     if (IsClassicComponent(su))
                         components.Add(su);
