@@ -385,7 +385,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                 {
                     SpfFile spf = new SpfFile();
                     SetupUnitFromBundle unit = spf.LoadFile(spfPath) ? SetupUnitFactory.GetSetupUnit(spf) : null;
-                    if (unit != null && unit.Initialize(spf) && unit.InitializeMsi(s_MsiEnvironment))
+                    if (unit != null && unit.Initialize(spf) && (unit.InitializeMsi(s_MsiEnvironment) || string.IsNullOrEmpty(unit.MsiFilePath))) // foreign and classic units have no .msi
                         setupUnits.Add(unit);
                     else
                         s_Instance.RaiseLogMessage(LogMessageSeverity.Error, "Setup unit could not be initialized: " + spfPath);
