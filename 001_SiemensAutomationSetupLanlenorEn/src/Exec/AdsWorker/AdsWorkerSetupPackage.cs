@@ -575,7 +575,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 
                 String logPath = Installer.Parameterization.Logfile_Path;
                 // handle Windows server releases, because there is no userprofile
-                if (logPath.StartsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
+                if (logPath.StartsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase)
+                    && !logPath.StartsWith(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), StringComparison.OrdinalIgnoreCase)) // Linux: an absolute path starts with the separator
                 {
                     logPath = logPath.Substring(1);
                     logPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + logPath;
