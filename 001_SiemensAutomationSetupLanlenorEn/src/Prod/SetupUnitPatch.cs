@@ -103,6 +103,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
 					RaiseLogMessage("Patch GUID: " + PatchGUID);
 					RaiseLogMessage("Target products: " + String.Join(",", TargetProducts));
+					bRet = true; // the patch is known: the unit can be used
 				}
 				catch (Exception ex)
 				{

@@ -410,22 +410,21 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
             return MSIERROR.ERROR_SUCCESS;
         }
 
-        /// <summary>PROPERTY=VALUE pairs; values may be quoted ("" inside quotes is a quote).</summary>
+        /// <summary>PROPERTY=VALUE pairs; a value is quoted and unquoted parts ("" inside quotes is a quote).</summary>
         private static Dictionary<string, string> ParseCommandLine(string commandLine)
         {
             Dictionary<string, string> result = new Dictionary<string, string>(StringComparer.Ordinal);
             if (string.IsNullOrWhiteSpace(commandLine))
                 return result;
             int pos = 0;
-            Regex pair = new Regex("\\G\\s*([A-Za-z_][A-Za-z0-9_.]*)=(\"(?:[^\"]|\"\")*\"|[^\\s\"]*)\\s*");
+            Regex pair = new Regex("\\G\\s*([A-Za-z_][A-Za-z0-9_.]*)=((?:\"(?:[^\"]|\"\")*\"|[^\\s\"]+)*)\\s*");
+            Regex segment = new Regex("\"((?:[^\"]|\"\")*)\"");
             while (pos < commandLine.Length)
             {
                 Match m = pair.Match(commandLine, pos);
                 if (!m.Success || m.Length == 0)
                     throw new FormatException("Invalid command line at: " + commandLine.Substring(pos));
-                string value = m.Groups[2].Value;
-                if (value.StartsWith("\""))
-                    value = value.Substring(1, value.Length - 2).Replace("\"\"", "\"");
+                string value = segment.Replace(m.Groups[2].Value, q => q.Groups[1].Value.Replace("\"\"", "\"")); // "a";"b" is a;b
                 result[m.Groups[1].Value] = value;
                 pos += m.Length;
             }

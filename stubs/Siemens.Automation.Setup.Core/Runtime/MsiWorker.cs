@@ -9,7 +9,7 @@ namespace Siemens.Automation.Setup.Core.Runtime.Worker
 {
     /// <summary>
     /// Installs, repairs or removes an MSI package: the command line is built from <see cref="Properties"/>
-    /// (<c>NAME="value" ...</c>), logging goes to <see cref="MsiLogFile"/> and the result is the MSIERROR as int.
+    /// (<c>NAME="value" ...</c>; a value the caller quoted goes as it is), logging goes to <see cref="MsiLogFile"/> and the result is the MSIERROR as int.
     /// </summary>
     public class MsiWorker : InstallWorkerTemplate
     {
@@ -40,7 +40,11 @@ namespace Siemens.Automation.Setup.Core.Runtime.Worker
                 {
                     if (commandLine.Length > 0)
                         commandLine.Append(' ');
-                    commandLine.Append(property.Key).Append("=\"").Append((property.Value ?? string.Empty).Replace("\"", "\"\"")).Append('"');
+                    string value = property.Value ?? string.Empty;
+                    if (value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\""))
+                        commandLine.Append(property.Key).Append('=').Append(value); // already quoted by the caller (PATCH="a.msp";"b.msp")
+                    else
+                        commandLine.Append(property.Key).Append("=\"").Append(value.Replace("\"", "\"\"")).Append('"');
                 }
                 return commandLine.ToString();
             }
