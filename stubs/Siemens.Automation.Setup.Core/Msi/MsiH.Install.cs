@@ -152,6 +152,7 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
                 MSIERROR result = session.RunSequence("InstallExecuteSequence");
                 if (result != MSIERROR.ERROR_SUCCESS)
                 {
+                    WriteResultFile(session, "Message=Error;0;" + GetExtendedErrorInfo());
                     Log(INSTALLOGMODE.ERROR, "Product: " + productName + " -- Installation failed.");
                     return result;
                 }
@@ -171,10 +172,10 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
                 }
                 WriteRegistryValues(session, productCode);
                 bool anyFeature = RegisterProduct(session, productCode, package);
-                if (!anyFeature && session.IsInstalled)
+                if (!anyFeature)
                 {
-                    RemoveProduct(productCode); // the last feature was removed
-                    Log(INSTALLOGMODE.INFO, "Product: " + productName + " -- Removal completed successfully.");
+                    RemoveProduct(productCode); // the last feature was removed, or a first install installed none: not registered
+                    Log(INSTALLOGMODE.INFO, "Product: " + productName + (session.IsInstalled ? " -- Removal completed successfully." : " -- No feature installed, the product is not registered."));
                 }
                 else
                 {
@@ -192,6 +193,17 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
                 Log(INSTALLOGMODE.PROPERTYDUMP, "Property(S): " + p.Key + " = " + p.Value);
             Log(INSTALLOGMODE.INFO, "MainEngineThread is returning 0");
             return MSIERROR.ERROR_SUCCESS;
+        }
+
+        /// <summary>
+        /// Writes a line into the result file the package was given in ADS_SIARESULT_FILE, as the Siemens custom actions
+        /// of a package report there (format read by the engine's InstallResultSetupPackage).
+        /// </summary>
+        private static void WriteResultFile(MsiSession session, string line)
+        {
+            string file = session.GetProperty("ADS_SIARESULT_FILE");
+            if (file.Length > 0)
+                File.AppendAllText(Database.NativePath(file), line + Environment.NewLine);
         }
 
         /// <summary>Upgrade table: sets the ActionProperty to the related installed products; returns those to remove.</summary>

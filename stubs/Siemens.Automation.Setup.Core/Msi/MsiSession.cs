@@ -247,7 +247,7 @@ namespace Siemens.Automation.Setup.Core.Msi
                 if (!IsInstalled && !listed)
                     want = levels[f[0]] > 0 && levels[f[0]] <= installLevel;
                 if (add.Contains(f[0]) || add.Contains("ALL"))
-                    want = levels[f[0]] > 0 || add.Contains(f[0]);
+                    want = levels[f[0]] > 0; // a disabled feature (level 0) is not installed, even when listed
                 if (remove.Contains(f[0]) || remove.Contains("ALL"))
                     want = false;
                 wanted[f[0]] = want;
