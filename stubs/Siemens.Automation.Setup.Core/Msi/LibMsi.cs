@@ -23,7 +23,6 @@ namespace Siemens.Automation.Setup.Core.Msi
         internal const uint DB_FLAGS_PATCH = 8;
 
         internal const int COL_INFO_NAMES = 0;
-        internal const int COL_INFO_TYPES = 1;
 
         internal const int PROPERTY_TYPE_EMPTY = 0;
         internal const int PROPERTY_TYPE_INT = 1;
@@ -44,10 +43,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         [DllImport(s_Lib)] internal static extern IntPtr libmsi_record_new(uint count);
         [DllImport(s_Lib)] internal static extern uint libmsi_record_get_field_count(IntPtr rec);
         [DllImport(s_Lib)] internal static extern bool libmsi_record_is_null(IntPtr rec, uint field);
-        [DllImport(s_Lib)] internal static extern int libmsi_record_get_int(IntPtr rec, uint field);
         [DllImport(s_Lib)] internal static extern IntPtr libmsi_record_get_string(IntPtr rec, uint field);
-        [DllImport(s_Lib)] internal static extern bool libmsi_record_set_int(IntPtr rec, uint field, int value);
-        [DllImport(s_Lib)] internal static extern bool libmsi_record_set_string(IntPtr rec, uint field, byte[] value);
         [DllImport(s_Lib)] internal static extern IntPtr libmsi_record_get_stream(IntPtr rec, uint field);
         [DllImport(s_Lib)] internal static extern IntPtr libmsi_summary_info_new(IntPtr db, uint updateCount, out IntPtr error);
         [DllImport(s_Lib)] internal static extern int libmsi_summary_info_get_property_type(IntPtr si, int prop, out IntPtr error);

@@ -67,24 +67,6 @@ namespace Siemens.Automation.Setup.Core.Msi
             return s ?? string.Empty;
         }
 
-        /// <summary>The field as integer (NullInteger for null).</summary>
-        public int GetInteger(int field)
-        {
-            return LibMsi.libmsi_record_get_int(Native, (uint)field);
-        }
-
-        /// <summary>Sets a string field.</summary>
-        public void SetString(int field, string value)
-        {
-            LibMsi.libmsi_record_set_string(Native, (uint)field, LibMsi.Utf8(value));
-        }
-
-        /// <summary>Sets an integer field.</summary>
-        public void SetInteger(int field, int value)
-        {
-            LibMsi.libmsi_record_set_int(Native, (uint)field, value);
-        }
-
         /// <summary>
         /// Reads the next bytes of a stream field into the buffer (as MsiRecordReadStream: successive calls continue);
         /// returns the number of bytes read, 0 at the end.

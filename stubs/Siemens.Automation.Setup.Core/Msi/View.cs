@@ -14,7 +14,6 @@ namespace Siemens.Automation.Setup.Core.Msi
         private IntPtr m_Native;
         private readonly string m_Query;
         private string[] m_ColumnNames;
-        private string[] m_ColumnTypes;
 
         #endregion
 
@@ -53,12 +52,6 @@ namespace Siemens.Automation.Setup.Core.Msi
         public string[] ColumnNames
         {
             get { return m_ColumnNames ?? (m_ColumnNames = ColumnInfo(LibMsi.COL_INFO_NAMES)); }
-        }
-
-        /// <summary>Column types of the selected columns in IDT notation (s72, i2, L0, v0, ...).</summary>
-        public string[] ColumnTypes
-        {
-            get { return m_ColumnTypes ?? (m_ColumnTypes = ColumnInfo(LibMsi.COL_INFO_TYPES)); }
         }
 
         #endregion

@@ -27,8 +27,7 @@ namespace Siemens.Automation.Setup.Core.Param
             ProductNo,
             Result,
             InstallException,
-            Warning,
-            Reboot
+            Warning
         }
         #endregion
 
@@ -89,23 +88,6 @@ namespace Siemens.Automation.Setup.Core.Param
         public void WriteEntryEnd(CitamisEntry entry)
         {
             WriteLine("END", entry);
-        }
-
-        /// <summary>Writes the line that opens a setup run.</summary>
-        public void WriteSetupStart(string setupName)
-        {
-            CitamisEntry entry = new CitamisEntry();
-            entry.AddAttribute(FormatTag.Name, setupName);
-            WriteLine("SETUPSTART", entry);
-        }
-
-        /// <summary>Writes the line that closes a setup run, with <see cref="InstallReboot"/>.</summary>
-        public void WriteSetupEnd(string setupName)
-        {
-            CitamisEntry entry = new CitamisEntry();
-            entry.AddAttribute(FormatTag.Name, setupName);
-            entry.AddAttribute(FormatTag.Reboot, InstallReboot ? "Yes" : "No");
-            WriteLine("SETUPEND", entry);
         }
         #endregion
 
