@@ -32,13 +32,14 @@ namespace Lanlenor.Tests
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = run.CopySampleBundle();
-            // The edition's main package registers the edition (its folder and release) as a real EDITION_MAIN package does.
+            // The edition's main package registers the edition's folder (here one with 12 KiB of files) and, as a real EDITION_MAIN package does, its release.
             string suite = Directory.CreateDirectory(Path.Combine(run.Root, "suite", "bin")).Parent.FullName;
             File.WriteAllBytes(Path.Combine(suite, "bin", "a.dll"), new byte[10240]);
             File.WriteAllBytes(Path.Combine(suite, "b.txt"), new byte[2048]);
-            string edition = @"SOFTWARE\Siemens\Automation\_InstalledSW\SAMPLE_SUITE\EditionMain";
-            AddTable(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), TestData.Idt("Registry|Root|Key|Name|Value|Component_", "s72|i2|l255|L255|L0|s72", "Registry|Registry",
-                "EditionPath|2|" + edition + "|Path|" + suite + "|MainFiles", "EditionRelease|2|" + edition + "|Release|[ProductVersion]|MainFiles"));
+            string registry = Path.Combine(bundle, "SampleMain", "idt", "Registry.idt");
+            File.WriteAllText(registry, File.ReadAllText(registry).Replace("[INSTALLDIR]", suite) + string.Join("\t", "RegEditionRelease", "2",
+                @"SOFTWARE\Siemens\Automation\_InstalledSW\SAMPLE_SUITE\EditionMain", "Release", "[ProductVersion]", "MainFiles") + "\n");
+            MsiBuild(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), registry);
 
             string[] uninstall;
             using (new Scope(run, null))
@@ -50,7 +51,7 @@ namespace Lanlenor.Tests
                 string uninstallString = run.RegistryValue(s_ArpKey, "UninstallString");
                 Match m = Regex.Match(uninstallString, @" (/arpmode) (/afterreboot) (EditionKey)=""([^""]+)""$");
                 Assert.True(m.Success, uninstallString);
-                uninstall = new[] { "/qn", "/nooscheck", m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value + "=\"" + m.Groups[4].Value + "\"", "REMOVE=ALL" };
+                uninstall = new[] { "/qn", "/nooscheck", m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value + "=" + m.Groups[4].Value, "REMOVE=ALL" };
                 Assert.Equal(@"HKEY_LOCAL_MACHINE\SOFTWARE\SIEMENS\AUTOMATION\_INSTALLEDSW\SAMPLE_SUITE", m.Groups[4].Value);
 
                 Assert.True(run.Run(uninstall) == 0, run.Output + run.Log);
@@ -243,11 +244,9 @@ namespace Lanlenor.Tests
             return completed;
         }
 
-        private static void AddTable(string msi, string idt)
+        private static void MsiBuild(string msi, string idt)
         {
-            string file = Path.Combine(Path.GetDirectoryName(msi), idt.Split('\n')[2].Split('\t')[0] + ".idt");
-            File.WriteAllText(file, idt);
-            using (Process p = Process.Start(new ProcessStartInfo("msibuild", "\"" + msi + "\" -i \"" + file + "\"") { UseShellExecute = false }))
+            using (Process p = Process.Start(new ProcessStartInfo("msibuild", "\"" + msi + "\" -i \"" + idt + "\"") { UseShellExecute = false }))
             {
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
