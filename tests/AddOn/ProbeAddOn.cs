@@ -1,4 +1,3 @@
-#if LANLENOR_ADDON // built by Lanlenor.AddOn.Probe.csproj only (the test project compiles every .cs below tests/)
 using System;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Lanlenor.Engine;
@@ -37,4 +36,3 @@ namespace Lanlenor.AddOn.Probe
         }
     }
 }
-#endif
