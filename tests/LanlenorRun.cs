@@ -67,6 +67,7 @@ namespace Lanlenor.Tests
                 p.EnvironmentVariables["MONO_IOMAP"] = "all";
                 p.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
                 p.EnvironmentVariables["windir"] = Path.Combine(Root, "windows");
+                p.EnvironmentVariables["CommonProgramFiles"] = Path.Combine(Root, "common");
             });
             Log = File.Exists(LogFile) ? File.ReadAllText(LogFile) : string.Empty;
             return exitCode;

@@ -69,6 +69,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
             m_DebugMode = System.Diagnostics.Debugger.IsAttached || cmd.ConfiguratorMode;
             m_ArpDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            if (string.IsNullOrEmpty(m_ArpDir)) // no Common Files folder on Linux
+                m_ArpDir = Environment.GetEnvironmentVariable("CommonProgramFiles") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             m_ArpDir = General.CombinePath(m_ArpDir, s_LanlenorARPFolder);
             m_ArpDir = Path.Combine(m_ArpDir, thisVersion.FileMajorPart.ToString());
 

@@ -31,7 +31,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
             AddFolder(WellKnownProperty.System32Folder, Environment.SpecialFolder.System);
             new Property(WellKnownProperty.TempFolder, WithBackslash(Path.GetTempPath()), this);
             new Property("CSIDL_COMMON_STARTUP", Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), this);
-            new Property(WellKnownProperty.CommonDir, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Siemens"), this);
+            new Property(WellKnownProperty.CommonDir, Path.Combine(this[WellKnownProperty.CommonFilesFolder.FriendlyName].Value, "Siemens"), this);
 
             OperatingSystem os = Environment.OSVersion;
             new Property(WellKnownProperty.OsPlatform, Environment.Is64BitOperatingSystem ? "x64" : "x86", this);
@@ -100,6 +100,11 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
             {
                 // no Windows folder on Linux: %windir% or the common application data (where the Windows Installer stand-in keeps its cache)
                 path = Environment.GetEnvironmentVariable("windir") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            }
+            else if (string.IsNullOrEmpty(path) && folder == Environment.SpecialFolder.CommonProgramFiles)
+            {
+                // no Common Files folder on Linux: as LanlenorEnvironment's ARP folder
+                path = Environment.GetEnvironmentVariable("CommonProgramFiles") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             }
             new Property(property, WithBackslash(path), this);
         }
