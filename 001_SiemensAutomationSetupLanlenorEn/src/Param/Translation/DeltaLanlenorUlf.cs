@@ -77,7 +77,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
                 }
 
                 List<CultureInfo> allCulturesIncludingNeutral = new List<CultureInfo>(CultureInfo.GetCultures(CultureTypes.AllCultures));
-                allCulturesIncludingNeutral.Add(new CultureInfo(1034)); // workaround to include the locale 1034 (Spanish, traditional sort), which is not enumerated with all cultures
+                if (targetLanguageId == 1034) allCulturesIncludingNeutral.Add(new CultureInfo(1034)); // workaround to include the locale 1034 (Spanish, traditional sort), which is not enumerated with all cultures
 
                 CultureInfo targetCultureInfo = null;
 
@@ -92,7 +92,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
 
                 if (targetCultureInfo != null)
                 {
-                    result = Path.Combine(outputDirectory, s_NameConvention);
+                    result = Path.Combine(outputDirectory, string.Format(s_NameConvention_LCID, targetLanguageId));
 
                     using (StreamReader fsSource = new StreamReader(lanlenorUlfPath))
                     using (StreamWriter fsDestination = new StreamWriter(result, false, Encoding.Unicode))

@@ -128,7 +128,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
                     outputFilename = outputFilename.Replace("Product_", "");
                     outputFilename = outputFilename.Replace("Product-", "");
 
-                    result = Path.Combine(outputDirectory, String.Format(s_NameConvention, outputFilename));
+                    result = Path.Combine(outputDirectory, String.Format(s_NameConvention_LCID, outputFilename, targetLanguageId));
 
                     msgSdr.RaiseLogMessage("Output path: " + result);
 
@@ -194,7 +194,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
 
                             #region LCID can be instantiated as valid culture info
                             List<CultureInfo> allCultures = new List<CultureInfo>(CultureInfo.GetCultures(CultureTypes.AllCultures));
-                            allCultures.Add(new CultureInfo(1034));
+                            if (lcid == 1034) allCultures.Add(new CultureInfo(1034));
                             CultureInfo ci = null;
                             foreach (CultureInfo cInf in allCultures)
                             {

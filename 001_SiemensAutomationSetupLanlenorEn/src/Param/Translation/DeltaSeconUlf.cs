@@ -73,7 +73,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
 
 				// Determine exactly one CultureInfo for the specified language identifier.
 				List<CultureInfo> cultures = new List<CultureInfo>(CultureInfo.GetCultures(CultureTypes.AllCultures));
-				cultures.Add(new CultureInfo(1034));
+				if (targetLanguageId == 1034) cultures.Add(new CultureInfo(1034));
 				CultureInfo targetLanguage = null;
 				foreach (CultureInfo ci in cultures)
 				{
@@ -87,7 +87,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
 				// Create the delta file.
 				if (targetLanguage != null)
 				{
-					delta = Path.Combine(outputDirectory, s_NameConvention);
+					delta = Path.Combine(outputDirectory, string.Format(s_NameConvention_LCID, targetLanguageId));
 					using (StreamReader reader = new StreamReader(seconUlfPath))
 					{
 						using (StreamWriter writer = new StreamWriter(delta, false, Encoding.Unicode))
