@@ -79,5 +79,59 @@ namespace Lanlenor.Tests
             Assert.Equal("Sample", ds.PropertyResource.FindByLCID_Property(1036, "Vendor").Value);
         }
         #endregion
+
+        #region terms
+        [Fact]
+        public void TermsCheckSortsFailedTermsIntoErrorWarningAndInformation()
+        {
+            Installer.InitInstaller(new[] { "/bundlepath=" + Path.GetTempPath() });
+            string key = @"SOFTWARE\T3_" + Guid.NewGuid().ToString("N");
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
+                k.SetValue("Version", "1.5");
+            string file = TestData.Write(TestData.NewDir("term"), "present.txt", "x");
+            List<string> terms = new List<string>
+            {
+                @"{REGISTRY};{HKLM\" + key + @"\Version};{REGSZ};{>=};{2.0};{TermRegistry};{1}",
+                @"{REGISTRY};{HKLM\" + key + @"\Version};{REGSZ};{>=};{1.2};{TermRegistryOk};{1}",
+                "{FILE};{" + file + "};{EXIST};{};{TermFile}",
+                "{PROCESS};{REQUIRED};{no-such-process.exe};{TermProcess}",
+                "{RAM};{1};{TermRam}",
+                "{RAM};{100000000};{TermRamWarn};{WARN}",
+                "{condition=[BundleTitle]~='none'};{MESSAGE};{TermSkipped}"
+            };
+            CheckTerms check = new CheckTerms();
+
+            bool ok = check.Check(terms);
+            bool okWithoutFailures = new CheckTerms().Check(terms.GetRange(1, 2));
+            Registry.LocalMachine.DeleteSubKeyTree(key);
+
+            Assert.False(ok);
+            Assert.Equal("[TermRegistry]", check.ErrorMessage);
+            Assert.Equal("[TermRamWarn]", check.WarningMessage);
+            Assert.Equal("[TermProcess]", check.InformationMessage);
+            PropertyList texts = new PropertyList();
+            new Property("TermRegistry", "Version {TermValue} is too old.", texts);
+            Assert.Equal("Version 1.5 is too old.", check.ResolveMessage(texts));
+            Assert.True(okWithoutFailures);
+        }
+        #endregion
+
+        #region conditions
+        [Fact]
+        public void ConditionSelfTestPassesAllItsCases()
+        {
+            // Its table expects the Program Files folder under two names, which a Linux host lacks: the test gives them.
+            GlobalProperties global = GlobalProperties.GetInstance();
+            foreach (string name in new[] { "ProgramFilesFolder", "ProgramFiles" })
+                if (string.IsNullOrEmpty(global.ResolvePlaceholders("[" + name + "]")))
+                    global.SetPropertyValue(name, "/opt/");
+
+            ConditionTest.Test();
+
+            Func<string, int> count = name => (int)typeof(ConditionTest).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(0, count("countFailed"));
+            Assert.True(count("countTests") >= 76);   // 76 cases, 3 more on OS major version 5 or 6
+        }
+        #endregion
     }
 }
