@@ -116,6 +116,89 @@ namespace Lanlenor.Tests
         }
         #endregion
 
+        #region product environment
+        /// <summary>The sample product on setup units read from .spf files (plus packages), as the program builds them from a bundle.</summary>
+        static ProductEnvironment BuildFromBundle(params string[] xmls)
+        {
+            Installer.InitInstaller(new[] { "/configurator" });
+            string dir = TestData.NewDir("bundle");
+            InstallableItemList units = new InstallableItemList();
+            foreach (string name in new[] { "SampleMain", "SampleCore", "SampleTools" })
+            {
+                TestData.Write(dir, name + "/" + name + ".msi", "");
+                SetupUnitFromBundle unit = new SetupUnitFromBundle();
+                Assert.True(unit.Initialize(TestData.Write(dir, name + "/" + name + ".spf",
+                    "[GENERAL]\nSPFVersion=1.0.0.0\nSPFCode=" + name + "\nSetupType=PRODUCTPLUS\n[MSI]\nMSIFile=" + name + ".msi\n[VERSIONS]\nBuild=1.0.0.0\n")));
+                units.Add(unit);
+            }
+            ProductEnvironment env = new ProductEnvironment();
+            Assert.False(env.Initialize(xmls.Select(ProductTests.ReadProduct).ToList(), units).Failed);
+            return env;
+        }
+
+        // as in ProductTests: MB per feature of each unit; CoreDocs only with language 1033
+        const string MediaXml = @"<MediaContentDs>
+  <SetupUnit><Media>0</Media><SetupUnit>SampleMain</SetupUnit></SetupUnit>
+  <SetupUnit><Media>0</Media><SetupUnit>SampleCore</SetupUnit></SetupUnit>
+  <SetupUnit><Media>0</Media><SetupUnit>SampleTools</SetupUnit></SetupUnit>
+  <Feature><Media_>0</Media_><SetupUnit_>SampleMain</SetupUnit_><Feature>Main</Feature><LCID>0</LCID><CostInstallDir>12</CostInstallDir><CostSystem>2</CostSystem><CostTemp>5</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
+  <Feature><Media_>0</Media_><SetupUnit_>SampleCore</SetupUnit_><Feature>Core</Feature><LCID>0</LCID><CostInstallDir>40</CostInstallDir><CostSystem>1</CostSystem><CostTemp>10</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
+  <Feature><Media_>0</Media_><SetupUnit_>SampleCore</SetupUnit_><Feature>CoreDocs</Feature><LCID>1033</LCID><CostInstallDir>8</CostInstallDir><CostSystem>0</CostSystem><CostTemp>2</CostTemp><UpgradeFactor>1</UpgradeFactor></Feature>
+  <Feature><Media_>0</Media_><SetupUnit_>SampleTools</SetupUnit_><Feature>Tools</Feature><LCID>0</LCID><CostInstallDir>20</CostInstallDir><CostSystem>0</CostSystem><CostTemp>4</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
+</MediaContentDs>";
+
+        static MediaContentDs Media()
+        {
+            MediaContentDs media = new MediaContentDs();
+            media.ReadXml(new StringReader(MediaXml));
+            return media;
+        }
+
+        static decimal[] Sizes(CostingSize cost)
+        {
+            return new[] { cost.SystemSize / MB, cost.InstallDirSize / MB, cost.TempSize / MB };
+        }
+
+        [Fact]
+        public void DiskCost2AndArpSizeCountTheUnitsToInstall()
+        {
+            ProductEnvironment env = BuildFromBundle(ProductTests.ProductXml);
+
+            Assert.Equal(new decimal[] { 3, 52, 15 }, Sizes(env.GetDiskCost2(Media(), Installer.ProductLanguages, Path.GetTempPath())));
+            Assert.Equal(new decimal[] { 3, 52, 15 }, Sizes(env.GetARPSize(Media(), Installer.ProductLanguages, Path.GetTempPath(), "SAMPLE_SUITE")));
+            Assert.Equal(new decimal[] { 0, 0, 0 }, Sizes(env.GetARPSize(Media(), Installer.ProductLanguages, Path.GetTempPath(), "OTHER")));
+        }
+
+        [Fact]
+        public void FeaturesAreRequestedAndDescribedByName()
+        {
+            string second = ProductTests.ProductXml.Replace("{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}", "{11111111-2222-3333-4444-555555555555}")
+                .Replace("Sample Automation Suite", "Second Suite").Replace("SAMPLE_SUITE", "SECOND_SUITE");
+            InstallerResult result;
+            ProductEnvironment env = ProductTests.Build(out result, ProductTests.ProductXml.Replace("<Title>Core</Title>", "<Title>Core</Title><Description>The core</Description>"), second);
+            Assert.False(result.Failed, result.ErrorMessage);
+
+            List<ProductFeature> tools = env.FindFeatures("F_Tools"), core = env.FindFeatures("F_Core");
+            Assert.Equal(2, core.Count);
+            Assert.Empty(env.FindFeatures("f_core"));
+
+            env.ToggleRequest("F_Tools");
+            env.SetRequest("F_Core", SelectionAction.Remove);   // refused: F_Tools requires it
+            Assert.Equal(new[] { SelectionAction.AddLocal, SelectionAction.AddLocal }, tools.Select(f => f.Request).ToArray());
+            Assert.Equal(new[] { SelectionAction.AddLocal, SelectionAction.AddLocal }, core.Select(f => f.Request).ToArray());
+            Assert.Equal("Core", env.GetNodeTitleString("F_Core"));
+            Assert.Equal("The core", env.GetNodeDescriptionString("F_Core"));
+            Assert.Equal("Second Suite", env.GetNodeDescriptionFromProperty("F_Core", "ProductName"));
+            Assert.Equal("Tools" + Environment.NewLine, env.GetNodeLockString("F_Core"));   // locked by the feature that requires it
+
+            env.ToggleRequest("F_Tools");
+            env.SetRequest("F_Core", SelectionAction.Remove);
+            Assert.Equal(new[] { SelectionAction.Null, SelectionAction.Null }, tools.Select(f => f.Request).ToArray());
+            Assert.Equal(new[] { SelectionAction.Remove, SelectionAction.Remove }, core.Select(f => f.Request).ToArray());
+            Assert.Equal(string.Empty, env.GetNodeLockString("F_Core"));
+        }
+        #endregion
+
         #region conditions
         [Fact]
         public void ConditionSelfTestPassesAllItsCases()

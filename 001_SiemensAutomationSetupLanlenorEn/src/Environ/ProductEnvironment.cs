@@ -2076,7 +2076,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                             switch (intentedState)
                             {
                                 case SelectionAction.AddLocal:
-                                    if (ps == SelectionAction.Null || ps == SelectionAction.AddLocal)
+                                    if (ps == SelectionAction.Reinstall || ps == SelectionAction.AddLocal)
                                     {
                                         if (monkey == SelectionAction.Null || monkey == SelectionAction.AddLocal)
                                         {
@@ -2126,7 +2126,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
             List<ProductFeature> features = new List<ProductFeature>();
 
             string strValue = "";
-            features = Installer.ProductEnvironment.FindFeatures(strProductFeatureName);
+            features = FindFeatures(strProductFeatureName);
 
             if (features.Count > 0)
             {
@@ -2164,7 +2164,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
             List<ProductFeature> features = new List<ProductFeature>();
 
             string strValue = "";
-            features = Installer.ProductEnvironment.FindFeatures(strProductFeatureName);
+            features = FindFeatures(strProductFeatureName);
             foreach (ProductFeature pf in features)
             {
                 if (pf.IsForegnFeature == false)
@@ -2185,7 +2185,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
             string strValue = "";
             List<InstallableItemLock> lockValues = new List<InstallableItemLock>();
             bool isLocked = false;
-            features = Installer.ProductEnvironment.FindFeatures(strProductFeatureName);
+            features = FindFeatures(strProductFeatureName);
             if (features.Count > 0)
             {
                 foreach (ProductFeature pf in features)
