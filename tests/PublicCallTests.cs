@@ -164,6 +164,7 @@ namespace Lanlenor.Tests
         {
             ProductEnvironment env = BuildFromBundle(ProductTests.ProductXml);
 
+            // SampleMain and SampleCore are to be installed (Main, Core); CoreDocs only with its language, not selected.
             Assert.Equal(new decimal[] { 3, 52, 15 }, Sizes(env.GetDiskCost2(Media(), Installer.ProductLanguages, Path.GetTempPath())));
             Assert.Equal(new decimal[] { 3, 52, 15 }, Sizes(env.GetARPSize(Media(), Installer.ProductLanguages, Path.GetTempPath(), "SAMPLE_SUITE")));
             Assert.Equal(new decimal[] { 0, 0, 0 }, Sizes(env.GetARPSize(Media(), Installer.ProductLanguages, Path.GetTempPath(), "OTHER")));
