@@ -118,7 +118,15 @@ namespace Siemens.Automation.Setup.Core.Tools
                         continue;
                     if (!Has(RunningProcessInfoFlags.IncludeAllUsers) && SessionOf(process) != currentSession)
                         continue;
-                    RunningProcess info = new RunningProcess(process);
+                    RunningProcess info;
+                    try
+                    {
+                        info = new RunningProcess(process);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        continue; // the process ended meanwhile
+                    }
                     if (info.FullPath == null && !Has(RunningProcessInfoFlags.IncludeKernelProcesses))
                         continue;
                     if (!Has(RunningProcessInfoFlags.IncludeExecTestProcesses)

@@ -686,12 +686,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
             List<string> filesList = new List<string>();
 
             // Copy resourcess
-            filesList.AddRange(Directory.GetFiles(config.LanlenorEnvironment.ResourcesDir, @"lanlenor2*.ulf"));
+            filesList.AddRange(Directory.GetFiles(config.LanlenorEnvironment.ResourcesDir, @"LANLENOR2*.ulf"));
             filesList.AddRange(Directory.GetFiles(config.LanlenorEnvironment.ResourcesDir, @"*.png"));
             filesList.AddRange(Directory.GetFiles(config.LanlenorEnvironment.ResourcesDir, @"*.ico"));
             foreach (string resDir in config.LanlenorEnvironment.ResourcesDirOptional)
             {
-                filesList.AddRange(Directory.GetFiles(resDir, @"lanlenor2_*.ulf"));
+                filesList.AddRange(Directory.GetFiles(resDir, @"LANLENOR2_*.ulf"));
                 filesList.AddRange(Directory.GetFiles(resDir, @"*.png"));
                 filesList.AddRange(Directory.GetFiles(resDir, @"*.ico"));
             }
