@@ -42,7 +42,6 @@ namespace Lanlenor.Tests
             MsiBuild(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), registry);
 
             string[] uninstall;
-            using (new Scope(run, null))
             {
                 Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
                 Assert.Equal("Sample Automation Suite V1.0", run.RegistryValue(s_ArpKey, "DisplayName"));
@@ -169,8 +168,7 @@ namespace Lanlenor.Tests
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = run.CopySampleBundle();
-            using (new Scope(run, null))
-                Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
             Assert.Contains("END executing step SetupReport (), Complete", run.Log);
             string logDir = Path.GetDirectoryName(run.LogFile);

@@ -8,8 +8,8 @@ using Siemens.Automation.Setup.Lanlenor.Engine;
 namespace Lanlenor.Tests
 {
     /// <summary>
-    /// Runs LANLENOR.exe as a user runs it (mono, MONO_IOMAP=all) in a folder of its own: its own registry
-    /// (MONO_REGISTRY_PATH), Windows folder (windir) and log folders, on a copy of the sample bundle.
+    /// Runs LANLENOR.exe as a user runs it (mono, MONO_IOMAP=all, the stand-ins schtasks.exe and regedit.exe on PATH) in a folder
+    /// of its own: its own registry (MONO_REGISTRY_PATH), Windows and Common Files folders and log folders, on a copy of the sample bundle.
     /// </summary>
     public sealed class LanlenorRun
     {
@@ -40,8 +40,8 @@ namespace Lanlenor.Tests
             throw new DirectoryNotFoundException(relative);
         }
 
-        /// <summary>Copies the sample bundle into this run's folder and builds its .msi files there.</summary>
-        public string CopySampleBundle()
+        /// <summary>Copies the sample bundle into this run's folder, lets <paramref name="change"/> change the copy, and builds its .msi files there.</summary>
+        public string CopySampleBundle(Action<string> change = null)
         {
             string bundle = Path.Combine(Root, "bundle");
             string source = RepositoryPath(Path.Combine("stubs", "SampleBundle"));
@@ -51,6 +51,8 @@ namespace Lanlenor.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
+            if (change != null)
+                change(bundle);
             Assert(Execute("sh", Path.Combine(bundle, "build-msi.sh") + " " + bundle, null) == 0, "build-msi.sh failed: " + Output);
             return bundle;
         }
@@ -68,6 +70,8 @@ namespace Lanlenor.Tests
                 p.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
                 p.EnvironmentVariables["windir"] = Path.Combine(Root, "windows");
                 p.EnvironmentVariables["CommonProgramFiles"] = Path.Combine(Root, "common");
+                p.EnvironmentVariables["PATH"] = RepositoryPath(Path.Combine("stubs", "schtasks")) + Path.PathSeparator
+                    + RepositoryPath(Path.Combine("stubs", "regedit")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             });
             Log = File.Exists(LogFile) ? File.ReadAllText(LogFile) : string.Empty;
             return exitCode;

@@ -73,5 +73,32 @@ namespace Lanlenor.Tests
             Assert.False(Directory.Exists(folder));
             Assert.Contains("Directory deleted: " + folder, File.ReadAllText(Path.Combine(Path.GetDirectoryName(run.LogFile), "GalneVik.log")));
         }
+    
+        [Fact]
+        public void ImmediateRebootIsResumedAfterReboot()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir =>
+            {
+                // SampleMain asks for a reboot; a checkpoint (R) after it reboots at once
+                File.WriteAllText(Path.Combine(dir, "SampleMain", "idt", "InstallExecuteSequence.idt"),
+                    "Action\tCondition\tSequence\ns72\tS255\tI2\nInstallExecuteSequence\tAction\nScheduleReboot\t\t6600\n");
+                string product = Path.Combine(dir, "Resources", "Product_SampleSuite.xml");
+                File.WriteAllText(product, File.ReadAllText(product)
+                    .Replace("<SpfCode>SampleCore</SpfCode>\n    <Index>2</Index>", "<SpfCode>SampleCore</SpfCode>\n    <Index>20</Index>")
+                    .Replace("<SpfCode>SampleTools</SpfCode>\n    <Index>3</Index>", "<SpfCode>SampleTools</SpfCode>\n    <Index>30</Index>")
+                    .Replace("</ProductDs>", "<SetupUnit><SpfCode>Checkpoint_I_R_AfterMain</SpfCode><Index>15</Index></SetupUnit></ProductDs>"));
+            });
+            string task = Path.Combine(run.Root, "windows", "System32", "Tasks", "ContinueAfterReboot_SampleSuite_1.0.0");
+
+            Assert.Equal(13010 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle)); // NotCompleteRebootRequired
+            Assert.Contains("/afterreboot", File.ReadAllText(task));
+            Assert.Null(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName")); // SampleCore not yet
+
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/afterreboot", "/bundlepath=" + bundle));
+            Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
+            Assert.NotNull(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName"));
+            Assert.False(File.Exists(task));
+        }
     }
 }

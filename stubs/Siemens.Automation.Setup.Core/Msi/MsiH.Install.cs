@@ -191,8 +191,9 @@ namespace Siemens.Automation.Setup.Core.Msi.Interop
             }
             foreach (KeyValuePair<string, string> p in session.Properties)
                 Log(INSTALLOGMODE.PROPERTYDUMP, "Property(S): " + p.Key + " = " + p.Value);
-            Log(INSTALLOGMODE.INFO, "MainEngineThread is returning 0");
-            return MSIERROR.ERROR_SUCCESS;
+            MSIERROR returned = session.RebootScheduled ? MSIERROR.ERROR_SUCCESS_REBOOT_REQUIRED : MSIERROR.ERROR_SUCCESS;
+            Log(INSTALLOGMODE.INFO, "MainEngineThread is returning " + (int)returned);
+            return returned;
         }
 
         /// <summary>

@@ -110,6 +110,9 @@ namespace Siemens.Automation.Setup.Core.Msi
             return m_Properties.TryGetValue(name, out value) ? value : string.Empty;
         }
 
+        /// <summary>True once the sequence ran the action ScheduleReboot: the installation ends with ERROR_SUCCESS_REBOOT_REQUIRED.</summary>
+        public bool RebootScheduled { get; private set; }
+
         /// <summary>Runs the rows of a sequence table in order; returns the first failure.</summary>
         public MSIERROR RunSequence(string table)
         {
@@ -356,6 +359,9 @@ namespace Siemens.Automation.Setup.Core.Msi
                 case "CostInitialize":
                 case "CostFinalize":
                     Cost();
+                    return MSIERROR.ERROR_SUCCESS;
+                case "ScheduleReboot":
+                    RebootScheduled = true;
                     return MSIERROR.ERROR_SUCCESS;
                 case "LaunchConditions":
                     foreach (string[] lc in Select("SELECT `Condition`, `Description` FROM `LaunchCondition`"))
