@@ -32,13 +32,12 @@ namespace Lanlenor.Tests
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = run.CopySampleBundle();
-            // The edition's main package registers the edition's folder (here one with 12 KiB of files) and, as a real EDITION_MAIN package does, its release.
+            // The edition's main package registers the edition's folder (here one with 12 KiB of files) and its release.
             string suite = Directory.CreateDirectory(Path.Combine(run.Root, "suite", "bin")).Parent.FullName;
             File.WriteAllBytes(Path.Combine(suite, "bin", "a.dll"), new byte[10240]);
             File.WriteAllBytes(Path.Combine(suite, "b.txt"), new byte[2048]);
             string registry = Path.Combine(bundle, "SampleMain", "idt", "Registry.idt");
-            File.WriteAllText(registry, File.ReadAllText(registry).Replace("[INSTALLDIR]", suite) + string.Join("\t", "RegEditionRelease", "2",
-                @"SOFTWARE\Siemens\Automation\_InstalledSW\SAMPLE_SUITE\EditionMain", "Release", "[ProductVersion]", "MainFiles") + "\n");
+            File.WriteAllText(registry, File.ReadAllText(registry).Replace("[INSTALLDIR]", suite));
             MsiBuild(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), registry);
 
             string[] uninstall;

@@ -1,6 +1,7 @@
 // Stand-in for an install session of msi.dll (MsiOpenPackage handle) of the maker's library Siemens.Automation.Setup.Core (not served anywhere).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Siemens.Automation.Setup.Core.Msi.Interop;
@@ -26,6 +27,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         #endregion
 
         #region Construction
+
 
         /// <summary>Opens a session on the database with the properties of the command line.</summary>
         public MsiSession(Database database, bool ownsDatabase, IDictionary<string, string> commandLine)
@@ -62,7 +64,67 @@ namespace Siemens.Automation.Setup.Core.Msi
                 foreach (KeyValuePair<string, string> p in commandLine)
                     m_Properties[p.Key] = p.Value;
             }
+            Dictionary<string, string[]> directories = new Dictionary<string, string[]>(StringComparer.Ordinal);
+            foreach (string[] row in Select("SELECT `Directory`, `Directory_Parent`, `DefaultDir` FROM `Directory`"))
+                directories[row[0]] = row;
+            foreach (string directory in directories.Keys)
+                ResolveDirectory(directory, directories);
             Cost();
+        }
+
+        /// <summary>The path of a system folder of the Directory table; null for another directory.</summary>
+        private static string SystemFolder(string name)
+        {
+            switch (name)
+            {
+                case "ProgramFilesFolder": case "ProgramFiles64Folder": return Folder(Environment.SpecialFolder.ProgramFiles, "ProgramFiles");
+                case "CommonFilesFolder": case "CommonFiles64Folder": return Folder(Environment.SpecialFolder.CommonProgramFiles, "CommonProgramFiles");
+                case "WindowsFolder": return Folder(Environment.SpecialFolder.Windows, "windir");
+                case "SystemFolder": case "System64Folder": return Folder(Environment.SpecialFolder.System, "windir");
+                case "CommonAppDataFolder": return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                case "AppDataFolder": return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                case "TempFolder": return Path.GetTempPath();
+                default: return null;
+            }
+        }
+
+        private static string Folder(Environment.SpecialFolder folder, string variable)
+        {
+            string path = Environment.GetFolderPath(folder);
+            return path.Length > 0 ? path : Environment.GetEnvironmentVariable(variable) ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        }
+
+        /// <summary>
+        /// Sets the property of a directory of the Directory table, as CostFinalize does, unless it is set: a system folder is the
+        /// machine's (where Linux has none: %ProgramFiles%, %CommonProgramFiles%, %windir%, else the common application data),
+        /// the root (TARGETDIR) is ROOTDRIVE, any other its parent's path plus its target name.
+        /// </summary>
+        private string ResolveDirectory(string name, Dictionary<string, string[]> directories)
+        {
+            string value;
+            if (m_Properties.TryGetValue(name, out value) && value.Length > 0)
+                return value;
+            string[] row;
+            string system = SystemFolder(name);
+            if (system != null)
+            {
+                value = system;
+            }
+            else if (!directories.TryGetValue(name, out row) || string.IsNullOrEmpty(row[1]) || row[1] == name)
+            {
+                value = m_Properties.TryGetValue("ROOTDRIVE", out value) ? value : Path.GetPathRoot(Path.GetTempPath());
+            }
+            else
+            {
+                string target = row[2].Split(':')[0];
+                target = target.Substring(target.IndexOf('|') + 1);
+                value = ResolveDirectory(row[1], directories);
+                if (target != "." && target != "SourceDir")
+                    value = value.TrimEnd('\\', '/') + "\\" + target;
+            }
+            value = value.TrimEnd('\\', '/') + "\\";
+            m_Properties[name] = value;
+            return value;
         }
 
         #endregion
