@@ -243,6 +243,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());
             s_Instance.RestoreContext();
         }
+
         /// <summary>
         /// The LCIDs of the product languages that are to be installed.
         /// </summary>
