@@ -55,7 +55,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
             new Property("USERNAME", Environment.UserName, this);
             new Property("USERDOMAIN", Environment.UserDomainName, this);
             new Property("COMPUTERNAME", Environment.MachineName, this);
-            new Property(WellKnownProperty.UserNameLoggedIn, Environment.UserDomainName + @"\" + Environment.UserName, this);
+            new Property(WellKnownProperty.UserNameLoggedIn, Environment.UserName, this); // as USERNAME unless the setup runs impersonated
             new Property(WellKnownProperty.ComputerNameIsAlphaNum, IsAlphaNumeric(Environment.MachineName) ? "1" : "0", this);
 
             new Property(WellKnownProperty.LanlenorVersion, Assembly.GetExecutingAssembly().GetName().Version.ToString(), this);
