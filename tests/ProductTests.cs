@@ -48,7 +48,7 @@ namespace Lanlenor.Tests
   <StartCondition><Condition>CondReleaseSupported</Condition><Attributes>0</Attributes></StartCondition>
 </ProductDs>";
 
-        const string MediaXml = @"<MediaContentDs>
+        internal const string MediaXml = @"<MediaContentDs>
   <SetupUnit><Media>0</Media><SetupUnit>SampleMain</SetupUnit></SetupUnit>
   <SetupUnit><Media>0</Media><SetupUnit>SampleCore</SetupUnit></SetupUnit>
   <SetupUnit><Media>0</Media><SetupUnit>SampleTools</SetupUnit></SetupUnit>
@@ -57,7 +57,7 @@ namespace Lanlenor.Tests
   <Feature><Media_>0</Media_><SetupUnit_>SampleCore</SetupUnit_><Feature>CoreDocs</Feature><LCID>1033</LCID><CostInstallDir>8</CostInstallDir><CostSystem>0</CostSystem><CostTemp>2</CostTemp><UpgradeFactor>1</UpgradeFactor></Feature>
   <Feature><Media_>0</Media_><SetupUnit_>SampleTools</SetupUnit_><Feature>Tools</Feature><LCID>0</LCID><CostInstallDir>20</CostInstallDir><CostSystem>0</CostSystem><CostTemp>4</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
 </MediaContentDs>";
-        const decimal MB = 1024 * 1024;
+        internal const decimal MB = 1024 * 1024;
         #endregion
 
         #region helpers

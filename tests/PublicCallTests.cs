@@ -21,7 +21,6 @@ namespace Lanlenor.Tests
     /// <summary>The public calls of the setup program's dialogs and translation tooling (which this code does not hold).</summary>
     public class PublicCallTests
     {
-        const decimal MB = 1024 * 1024;
 
         #region translation deltas
         const string Ulf = "[GENERAL]\nLanguageID=1033\nPrimLanguage=9\nGroupLanguage=1033\nHasPicture=1\nSetupLanguageText=Setup language: &English\n[TEXTS]\nTitle=Setup\n";
@@ -136,27 +135,16 @@ namespace Lanlenor.Tests
             return env;
         }
 
-        // as in ProductTests: MB per feature of each unit; CoreDocs only with language 1033
-        const string MediaXml = @"<MediaContentDs>
-  <SetupUnit><Media>0</Media><SetupUnit>SampleMain</SetupUnit></SetupUnit>
-  <SetupUnit><Media>0</Media><SetupUnit>SampleCore</SetupUnit></SetupUnit>
-  <SetupUnit><Media>0</Media><SetupUnit>SampleTools</SetupUnit></SetupUnit>
-  <Feature><Media_>0</Media_><SetupUnit_>SampleMain</SetupUnit_><Feature>Main</Feature><LCID>0</LCID><CostInstallDir>12</CostInstallDir><CostSystem>2</CostSystem><CostTemp>5</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
-  <Feature><Media_>0</Media_><SetupUnit_>SampleCore</SetupUnit_><Feature>Core</Feature><LCID>0</LCID><CostInstallDir>40</CostInstallDir><CostSystem>1</CostSystem><CostTemp>10</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
-  <Feature><Media_>0</Media_><SetupUnit_>SampleCore</SetupUnit_><Feature>CoreDocs</Feature><LCID>1033</LCID><CostInstallDir>8</CostInstallDir><CostSystem>0</CostSystem><CostTemp>2</CostTemp><UpgradeFactor>1</UpgradeFactor></Feature>
-  <Feature><Media_>0</Media_><SetupUnit_>SampleTools</SetupUnit_><Feature>Tools</Feature><LCID>0</LCID><CostInstallDir>20</CostInstallDir><CostSystem>0</CostSystem><CostTemp>4</CostTemp><UpgradeFactor>0.5</UpgradeFactor></Feature>
-</MediaContentDs>";
-
         static MediaContentDs Media()
         {
             MediaContentDs media = new MediaContentDs();
-            media.ReadXml(new StringReader(MediaXml));
+            media.ReadXml(new StringReader(ProductTests.MediaXml)); // MB per feature of each unit; CoreDocs only with language 1033
             return media;
         }
 
         static decimal[] Sizes(CostingSize cost)
         {
-            return new[] { cost.SystemSize / MB, cost.InstallDirSize / MB, cost.TempSize / MB };
+            return new[] { cost.SystemSize / ProductTests.MB, cost.InstallDirSize / ProductTests.MB, cost.TempSize / ProductTests.MB };
         }
 
         [Fact]
