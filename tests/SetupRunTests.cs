@@ -22,6 +22,7 @@ namespace Lanlenor.Tests
             Assert.True(exitCode == 0, run.Output + run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
             Assert.Contains("END executing step SetupUnit (SampleCore), Complete", run.Log);
+            Assert.DoesNotContain("Unspecified", File.ReadAllText(Path.Combine(Path.GetDirectoryName(run.LogFile), "Summary.log"))); // each unit's kind once
         }
     
         [Fact]
@@ -34,12 +35,14 @@ namespace Lanlenor.Tests
 
             Assert.Equal(0, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle, "ADDLOCAL=F_Tools"));
             Assert.Contains("INSTALLMODE = Modify", run.Log);
+            Assert.DoesNotContain("RESTORING interrupted installation", run.Log); // the complete first run left nothing to resume
             Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
 
             Assert.Equal(0, run.Run("/qn", "/arpmode", s_EditionKey, "REMOVE=ALL"));
             Assert.Null(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
             Assert.Null(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+            Assert.False(run.RegistryKeyExists(@"SOFTWARE\Siemens\Automation\_InstalledSW\Global\Bundles\SampleSuite"));
         }
     
         [Fact]
@@ -91,13 +94,14 @@ namespace Lanlenor.Tests
             });
             string task = Path.Combine(run.Root, "windows", "System32", "Tasks", "ContinueAfterReboot_SampleSuite_1.0.0");
 
-            Assert.Equal(13010 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle)); // NotCompleteRebootRequired
+            Assert.Equal(13010 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle, "ADDLOCAL=F_Tools")); // NotCompleteRebootRequired
             Assert.Contains("/afterreboot", File.ReadAllText(task));
             Assert.Null(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName")); // SampleCore not yet
 
             Assert.Equal(0, run.Run("/qn", "/nooscheck", "/afterreboot", "/bundlepath=" + bundle));
             Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName"));
+            Assert.NotNull(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName")); // the selection of the interrupted run
             Assert.False(File.Exists(task));
         }
     }

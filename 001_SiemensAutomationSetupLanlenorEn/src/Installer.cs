@@ -66,7 +66,11 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         public static ProductEnvironment ProductEnvironment { get { return s_ProductEnvironment; } }
 
         /// <summary>The saved state of an installation interrupted by a reboot.</summary>
-        public static InterruptedInstallation InterruptedInstallation { get { return s_InterruptedInstallation; } }
+        public static InterruptedInstallation InterruptedInstallation
+        {
+            get { return s_InterruptedInstallation; }
+            set { s_InterruptedInstallation = value; }
+        }
 
         /// <summary>The security control (SeCon) environment.</summary>
         public static SecurityEnvironment SecurityEnvironment { get { return s_SecurityEnvironment; } }
@@ -236,8 +240,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
             InitBundleProperties();
             s_InterruptedInstallation = new InterruptedInstallation();
-            if (s_CommandLine.AfterReboot) // the restart entry resumes an interrupted installation with /afterreboot
-                s_InterruptedInstallation.Deserialize();
             s_SecurityEnvironment = new SecurityEnvironment();
             s_OperatingSystem = new OS();
             s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());

@@ -209,7 +209,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
                                             if (Installer.CommandLine.ARPMode)
                                             {
                                                 string loadedProductCode = loadedAddOn.GetBundleProductCode();
-                                                if (!string.IsNullOrEmpty(loadedProductCode) && !bundleProductCodesWithRespectToArpMode.Contains(loadedAddOn.GetBundleProductCode()))
+                                                if (!string.IsNullOrEmpty(loadedProductCode) && !bundleProductCodesWithRespectToArpMode.Exists(c => string.Equals(c, loadedProductCode, StringComparison.OrdinalIgnoreCase))) // Mono keeps registry key names in lower case
                                                 {
                                                     sender.RaiseLogMessage(LogMessageSeverity.Report, "AddOn won't be loaded due to false required bundle product code");
                                                     continue;

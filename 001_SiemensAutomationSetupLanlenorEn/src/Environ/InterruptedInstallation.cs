@@ -225,7 +225,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                     foreach (PropertyInfo property in properties)
                     {
-                        if (valueNames.Contains(property.Name))
+                        if (valueNames.Exists(n => string.Equals(n, property.Name, StringComparison.OrdinalIgnoreCase))) // Mono keeps registry key names in lower case
                         {
                             if (property.PropertyType == typeof(Dictionary<string, SelectionAction>))
                             {

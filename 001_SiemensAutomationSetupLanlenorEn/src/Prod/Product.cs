@@ -1367,7 +1367,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     string productsRegKey = General.CombinePath(regKey, "Products");
                     RaiseLogMessage(LogMessageSeverity.Information_OptionalInformation, "Checking bundle: " + productsRegKey);
                     List<string> productsNames = RegistryEx.GetSubKeyNames(productsRegKey);
-                    if (productsNames.Contains(ProductCode))
+                    if (productsNames.Exists(p => string.Equals(p, ProductCode, StringComparison.OrdinalIgnoreCase))) // Mono keeps registry key names in lower case
                     {
                         productsRegKey = General.CombinePath(productsRegKey, this.ProductCode);
                         string editionMain = RegistryEx.GetValue<string>(General.CombinePath(productsRegKey, "EditionMain"), null);

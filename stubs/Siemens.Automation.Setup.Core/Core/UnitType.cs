@@ -3,12 +3,12 @@
 // (ExecutionEngine picks the worker by Product|Msi, GeneralComponent|Msi, Patch, SetupPackage, Executable;
 // ProductEnvironment tests BundleProductPlus and OtherApplications; InventoryBase tests UnitTypeQuery).
 // The higher bits number the kinds that callers only compare with '==' or use as switch labels.
+// No [Flags]: a kind prints as its one name (Mono lists every zero-valued alias in a flags enum's ToString).
 namespace Siemens.Automation.Setup.Core
 {
     /// <summary>
     /// Kind of a setup unit or MSI package: category flags plus a kind number.
     /// </summary>
-    [System.Flags]
     public enum UnitType
     {
         #region no kind

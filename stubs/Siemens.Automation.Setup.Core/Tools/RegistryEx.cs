@@ -138,10 +138,10 @@ namespace Siemens.Automation.Setup.Core.Tools
             }
         }
 
-        /// <summary>Deletes a key that has no sub keys; false if it does not exist or cannot be deleted.</summary>
+        /// <summary>Deletes a key with its sub keys (a bundle's entry with its Products key, a component with its Clients); false if it does not exist.</summary>
         public static bool DeleteKey(string keyPath)
         {
-            return DeleteKey(keyPath, false);
+            return DeleteKey(keyPath, true);
         }
 
         /// <summary>Deletes a key, with <paramref name="recursive"/> also its sub keys.</summary>

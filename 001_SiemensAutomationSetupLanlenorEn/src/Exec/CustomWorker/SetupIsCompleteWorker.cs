@@ -33,6 +33,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
             ExecutionEngine execEngine = args[0] as ExecutionEngine;
             // Delete empty message file for Reboot in Interrupted Installation
             Installer.InterruptedInstallation.Remove();
+            Installer.InterruptedInstallation = null; // its life ends here: the later steps write no progress for a next run to resume
 
             // Delete AutoLogon and (Re-)Boot Start
             Siemens.Automation.Setup.Lanlenor.Engine.Environ.InterruptedInstallation.RemoveRestartEntry();
