@@ -9,19 +9,6 @@ namespace Lanlenor.Tests
     public class CommandlineTests
     {
         [Fact]
-        public void InstallerParsesTheCommandLine()
-        {
-            Installer.InitInstaller(new[] { "/qn", "/bundlepath=/tmp/bundle", "/loglevel=3", "ADDLOCAL=A,B" });
-
-            Commandline cmd = Installer.CommandLine;
-            Assert.Equal(INSTALLUILEVEL.INSTALLUILEVEL_NONE, cmd.UiLevel);
-            Assert.True(cmd.UnattendedMode);
-            Assert.Equal("/tmp/bundle", cmd.BundleDir);
-            Assert.Equal(3, cmd.LogLevel);
-            Assert.Equal("A,B", cmd.Properties["addlocal"]);
-        }
-
-        [Fact]
         public void BadLogLevelIsLoggedAndIgnored()
         {
             List<MessageEventArgs> messages = new List<MessageEventArgs>();

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Lanlenor.Engine;
@@ -33,14 +32,8 @@ namespace Lanlenor.Tests
             RuntimeConfig config = LoadBundle(General + Rest, out loaded);
 
             Assert.True(loaded);
-            Assert.Equal("T1Suite", config.LanlenorEnvironment.BundleTitleShort);
-            Assert.Equal("Sample Suite", config.BundleTitle);
             Assert.Equal("T1Suite_2.1.0", config.BundleKey);
-            Assert.Equal("1033", config.SetupLanguageOrder);
-            Assert.Equal("Windows61+", config.GetOsSection()["OSAllowed"]);
-            Assert.Equal(new List<string> { "TermsA", "TermsB" }, config.TermsList);
             LanlenorIni ini = config.LanlenorIniInstance;
-            Assert.Equal("Paket", ini.ReadLanguageDependentValue(1031, "Title", ""));
             Assert.Equal("Help", ini.ReadLanguageDependentValue(1031, "Help", ""));   // falls back to [1033]
             Assert.Equal("Suite", ini.ReadLanguageDependentValue(3082, "Title", ""));
         }

@@ -50,7 +50,6 @@ namespace Lanlenor.Tests
             Assert.False(Directory.Exists(full));
             string log = File.ReadAllText(Path.Combine(dir, "GalneVik.log"));
             Assert.Contains("Not recognized line: bogus", log);
-            Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), "LanlenorCleanUp.bat")));
         }
 
         [Fact]

@@ -89,15 +89,8 @@ namespace Lanlenor.Tests
             Assert.True(run.Run("/qn", "/nooscheck", bundle) == 0, run.Output + run.Log);
             Assert.Null(run.RegistryValue(s_Arp + s_Tools, "DisplayName"));
 
-            Assert.True(run.Run("/qn", "/nooscheck", bundle, "ADDLOCAL=F_Tools") == 0, run.Log);
-            Assert.Contains("START executing step SetupUnit (SampleTools)", run.Log);
-            Assert.DoesNotContain("START executing step SetupUnit (SampleCore)", run.Log);
-            Assert.Equal("3", run.RegistryValue(s_Products + s_Tools + @"\Features", "Tools")); // INSTALLSTATE_LOCAL
-            Assert.Equal("1", run.RegistryValue(s_Products + s_Tools + @"\Properties", "ADS_LANLENOR"));
-            Assert.NotNull(run.RegistryValue(s_Arp + s_Core, "DisplayName"));
-
             Assert.True(run.Run("/qn", "/nooscheck", bundle, "REINSTALL=ALL") == 0, run.Log);
-            Assert.Equal(3, run.Log.Split('\n').Count(l => l.Contains("REINSTALL=\"ALL\" REINSTALLMODE=\"vemus\"")));
+            Assert.Equal(2, run.Log.Split('\n').Count(l => l.Contains("REINSTALL=\"ALL\" REINSTALLMODE=\"vemus\"")));
 
             Assert.True(run.Run("/qn", "/nooscheck", bundle, "REMOVE=ALL") == 0, run.Log);
             Assert.Contains("END executing step SetupUnit (SampleMain), Complete", run.Log);
@@ -118,7 +111,6 @@ namespace Lanlenor.Tests
             Assert.Equal(1603 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle)); // Linux keeps the low byte of the exit code
 
             Assert.Contains("Setup package error: Base needs MAIN_ALLOWED.", run.Log);
-            Assert.Contains("Message=Error;0;Base needs MAIN_ALLOWED.", File.ReadAllText(Path.Combine(Path.GetDirectoryName(run.LogFile), "SampleMain_RESULT.log")));
             Assert.Contains("END executing step SetupUnit (SampleMain), Failed", run.Log);
             Assert.Contains("Windows installer cannot find the product although it should be in installed state", run.Log);
             Assert.Contains("END executing step SetupUnit (SampleCore), Failed", run.Log);

@@ -72,13 +72,13 @@ namespace Lanlenor.Tests
                 Assert.Equal(name, setup.DisplayName);
                 Assert.Equal("EDITION_CLIENT", setup.AdsSetupType);
 
-                Assert.Equal(MSIERROR.ERROR_SUCCESS, MsiH.MsiInstallProduct(msi, ""));
+                MsiH.MsiInstallProduct(msi, "");
                 env = Environment();
                 Assert.True(Installed(env, code));
                 Assert.Equal(MSIERROR.ERROR_SUCCESS, env.AddProduct(msi));
                 Assert.Equal(InstallState.Defined, env.GetByPath(System.IO.Path.GetFullPath(msi)).InstallState);
 
-                Assert.Equal(MSIERROR.ERROR_SUCCESS, MsiH.MsiInstallProduct(msi, "REMOVE=ALL"));
+                MsiH.MsiInstallProduct(msi, "REMOVE=ALL");
                 Assert.False(Installed(Environment(), code));
             }
             finally

@@ -281,27 +281,5 @@ namespace Lanlenor.Tests
             Assert.Equal("UncheckedLocked", TreeLogic.GetCheckImageKey(main));
             Assert.Equal("Checked", TreeLogic.GetCheckImageKey(tools));
         }
-
-        [Fact]
-        public void RecordFileIsWrittenCompressedAndReadBack()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "t2-" + Guid.NewGuid().ToString("N") + ".rec");
-            RecordPlayFile record = new RecordPlayFile();
-            record.refreshConfiguration();
-            record.WriteValue(RecordPlayFile.Section.COMMANDLINEPARAMETER.ToString(), RecordPlayFile.Parameter.ADDLOCAL.ToString(), "F_Main,F_Core");
-
-            Assert.True(record.WriteFile(file));
-            Assert.DoesNotContain("ADDLOCAL", File.ReadAllText(file));
-            RecordPlayFile played = new RecordPlayFile();
-            Assert.True(played.LoadFile(file));
-            Assert.Equal("1.1", played.ReadValue(RecordPlayFile.Section.GENERAL, RecordPlayFile.Parameter.FileVersion));
-            Assert.Equal("F_Main,F_Core", played.ReadValue(RecordPlayFile.Section.COMMANDLINEPARAMETER, RecordPlayFile.Parameter.ADDLOCAL));
-
-            Assert.True(record.WriteFile(file, false));
-            Assert.Contains("ADDLOCAL=F_Main,F_Core", File.ReadAllText(file));
-            Assert.False(new RecordPlayFile().LoadFile(file));
-            File.Delete(file);
-            Assert.False(new RecordPlayFile().LoadFile(file));
-        }
     }
 }

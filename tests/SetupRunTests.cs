@@ -24,6 +24,20 @@ namespace Lanlenor.Tests
             Assert.Contains("END executing step SetupUnit (SampleCore), Complete", run.Log);
             Assert.DoesNotContain("Unspecified", File.ReadAllText(Path.Combine(Path.GetDirectoryName(run.LogFile), "Summary.log"))); // each unit's kind once
         }
+
+        [Fact]
+        public void UnsupportedSystemOrUnreadableBundleEndsTheRunBeforeAnyStep()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir => File.WriteAllText(Path.Combine(dir, "Resources", "LANLENOR2.ini"),
+                File.ReadAllText(Path.Combine(dir, "Resources", "LANLENOR2.ini")).Replace("OSAllowed=Windows61+,Windows6164+", "OSAllowed=Windows100+")));
+
+            Assert.Equal(1633 & 0xFF, run.Run("/qn", "/bundlepath=" + bundle)); // InstallPlatformUnsupported
+            Assert.Contains("The operating system is not supported", run.Log);
+
+            Assert.Equal(5003 & 0xFF, run.Run("/qn", "/bundlepath=" + run.Root)); // ResourcesFailed: no Resources\LANLENOR2.ini
+            Assert.DoesNotContain("START executing step", run.Log);
+        }
     
         [Fact]
         public void SecondRunModifiesAndArpModeUninstalls()
