@@ -2585,6 +2585,20 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                 unitsToReturn = RemoveUninstallableUnits(unitsToReturn);
             }
 
+            // Units without MSI package (installed by their own programs, versions from the SPF file) are not
+            // part of the machine inventory and its uninstall order: they are removed in reverse install order.
+            for (int i = m_InstallOrder.Count - 1; i >= 0; i--)
+            {
+                if (SetupUnits.Contains(m_InstallOrder[i]) && !m_UninstallOrder.Contains(m_InstallOrder[i]))
+                {
+                    SetupUnit su = (SetupUnit)SetupUnits[m_InstallOrder[i]];
+                    if (su.Action == SelectionAction.Remove && su.MsiSetup == null)
+                    {
+                        unitsToReturn.Add(su);
+                    }
+                }
+            }
+
             foreach (String setupUnit in InstallOrder)
             {
                 if (SetupUnits.Contains(setupUnit))
