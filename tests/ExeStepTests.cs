@@ -22,7 +22,14 @@ namespace Lanlenor.Tests
         // Installs the given features of Sample Extras; COMMONDIR (where the sample programs write) is the run's own.
         private static int Install(LanlenorRun run, string features)
         {
-            return run.Run("/qn", "/nooscheck", "/bundlepath=" + run.CopySampleBundle(), "ADDLOCAL=" + features,
+            return Change(run, "ADDLOCAL=" + features);
+        }
+
+        // Runs with the property (ADDLOCAL=..., REMOVE=...) on the run's copy of the sample bundle, made by its first run.
+        private static int Change(LanlenorRun run, string property)
+        {
+            string bundle = Path.Combine(run.Root, "bundle");
+            return run.Run("/qn", "/nooscheck", "/bundlepath=" + (Directory.Exists(bundle) ? bundle : run.CopySampleBundle()), property,
                 "COMMONDIR=" + Path.Combine(run.Root, "common"));
         }
 
@@ -39,6 +46,12 @@ namespace Lanlenor.Tests
             // the entry before the package ran first, the one after it second
             Assert.Equal(new[] { "before 0", "after 1" }, File.ReadAllLines(Path.Combine(run.Root, "common", "SampleExtras", "StartAppl.log")));
             Assert.Contains("END executing step SetupUnit (ExtrasForeign), Complete", run.Log);
+            // the installed units are recognised: the same selection again runs no setup unit
+            Assert.True(Install(run, "F_Foreign,F_ExtrasMain") == 0, run.Output + run.Log);
+            Assert.DoesNotContain("START executing step SetupUnit", run.Log);
+            // the removal reaches the foreign unit's worker, which leaves the product installed
+            Assert.True(Change(run, "REMOVE=F_Foreign") == 0, run.Output + run.Log);
+            Assert.Contains("Uninstall of the foreign product won't be executed", run.Log);
         }
 
         [Fact]
@@ -54,6 +67,11 @@ namespace Lanlenor.Tests
             Assert.Equal("1", run.RegistryValue(@"SOFTWARE\Siemens\Setup", "SetupSucceeded"));
             Assert.Contains("END executing step SetupUnit (ExtrasGlobal), Complete", run.Log);
             Assert.Contains("END executing step SetupUnit (ExtrasClassic), Complete", run.Log);
+            // the removal leaves the classic product; the global component, used by no client now, goes through its uninstall string
+            Assert.True(Change(run, "REMOVE=F_Classic") == 0, run.Output + run.Log);
+            Assert.Contains("Prepared worker for ExtrasClassic (Remove): Skip", run.Log);
+            Assert.Contains("END executing step SetupUnit (ExtrasGlobal), Complete", run.Log);
+            Assert.False(run.RegistryKeyExists(@"SOFTWARE\Siemens\AUTSW\ExtrasGlobal"), run.Log);
         }
 
         [Fact]
