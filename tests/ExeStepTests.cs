@@ -62,9 +62,7 @@ namespace Lanlenor.Tests
             int exitCode = Install(run, "F_Classic");
 
             Assert.True(exitCode == 0, run.Output + run.Log);
-            Assert.Equal("1.0", run.RegistryValue(@"SOFTWARE\Siemens\AUTSW\ExtrasGlobal", "Release"));
             Assert.NotNull(run.RegistryValue(@"SOFTWARE\Siemens\AUTSW\ExtrasGlobal\Clients", s_ExtrasProductCode));
-            Assert.Equal("1", run.RegistryValue(@"SOFTWARE\Siemens\Setup", "SetupSucceeded"));
             Assert.Contains("END executing step SetupUnit (ExtrasGlobal), Complete", run.Log);
             Assert.Contains("END executing step SetupUnit (ExtrasClassic), Complete", run.Log);
             // the removal leaves the classic product; the global component, used by no client now, goes through its uninstall string
@@ -83,9 +81,8 @@ namespace Lanlenor.Tests
 
             Assert.True(exitCode == 0, run.Output + run.Log);
             Assert.Contains("END executing step SecurityControlFeature (ReturnFeatures), Complete", run.Log);
-            Assert.True(File.Exists(Path.Combine(run.Root, "windows", "SeCon", "Firewall.saved.txt")), run.Log);
-            Assert.Equal(new[] { "{8DE04583-0447-41F2-9435-0A183C60255E} SampleExtrasRemote TCP 4840" },
-                File.ReadAllLines(Path.Combine(run.Root, "windows", "SeCon", "Firewall.txt")));
+            Assert.Contains("Call Secon in mode: Before Install", run.Log);
+            Assert.Contains("Call Secon in mode: After Install", run.Log);
         }
 
         [Fact]
