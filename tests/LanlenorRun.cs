@@ -57,13 +57,13 @@ namespace Lanlenor.Tests
             return bundle;
         }
 
-        /// <summary>Runs LANLENOR.exe with the arguments and a log file of its own; returns the exit code.</summary>
+        /// <summary>Runs LANLENOR.exe with the arguments and a log file of its own (a /logfile= of the arguments wins); returns the exit code.</summary>
         public int Run(params string[] args)
         {
             LogFile = Path.Combine(Root, "logs", (++m_Runs).ToString(), "LANLENOR.log");
             string exe = Path.Combine(Path.GetDirectoryName(typeof(Installer).Assembly.Location), "LANLENOR.exe");
             // Mono splits the arguments as a shell does: '\' escapes, so each one is quoted with its '\' doubled
-            string arguments = string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\") + "\"")) + " /logfile=" + LogFile;
+            string arguments = "/logfile=" + LogFile + " " + string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\") + "\""));
             int exitCode = Execute("mono", "\"" + exe + "\" " + arguments, p =>
             {
                 p.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -54,6 +56,9 @@ namespace Lanlenor.Tests
 
             Assert.Equal(0, run.Run("/qn", "/nooscheck", "/play=" + record, "/bundlepath=" + bundle));
             Assert.NotNull(run.RegistryValue(s_ArpKey + s_ToolsProductCode, "DisplayName"));
+
+            run.Run("/qn", "/nooscheck", "/play=" + record + ".missing", "/bundlepath=" + bundle);
+            Assert.Contains("The answers file could not be read: " + record + ".missing", run.Log);
         }
 
         [Fact]
@@ -99,6 +104,34 @@ namespace Lanlenor.Tests
             Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName"));
             Assert.False(File.Exists(task));
+        }
+
+        [Fact]
+        public void LogGoesWhereTheIniSaysUnlessTheCommandLineSaysOtherwise()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string folder = Path.Combine(run.Root, "inilogs");
+            string bundle = run.CopySampleBundle(dir => ChangeIni(dir, "Level=3", "OEMLogPath=" + folder + "\nName=Sample\nFileCount=2\nLevel=1"));
+            TestData.Write(folder, "Sample_20000101_000000.log", "oldest");
+            TestData.Write(folder, "Sample_20000102_000000.log", "older");
+
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle, "/logfile=")); // no log file of the run's own
+            string[] logs = Directory.GetFiles(folder, "Sample_*.log").OrderBy(file => file).ToArray();
+            Assert.Equal(2, logs.Length); // FileCount: the oldest is deleted
+            Assert.EndsWith("Sample_20000102_000000.log", logs[0]);
+            string log = File.ReadAllText(logs[1]);
+            Assert.Contains("| WARNING |", log);
+            Assert.DoesNotContain("| INFO    |", log);
+
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle, "/loglevel=2"));
+            Assert.Contains("| INFO    |", run.Log);
+        }
+
+        /// <summary>Replaces a text of the bundle copy's LANLENOR2.ini.</summary>
+        private static void ChangeIni(string bundle, string text, string replacement)
+        {
+            string ini = Path.Combine(bundle, "Resources", "LANLENOR2.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace(text, replacement));
         }
     }
 }

@@ -21,7 +21,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
     {
         #region private members
         private const string s_SummaryFileName = "Summary.log";
-        private const string s_LogFileName = "LANLENOR.log";
         private const string s_RecordFileName = "LANLENOR.rec";
         private static Installer s_Instance;
         private static Commandline s_CommandLine;
@@ -216,15 +215,10 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_InstallDir = null;
             s_SetupLanguageId = 0;
             s_ProductLanguages = new NamedElements<ProductLanguage>();
+            LogFile log = LogFile.GetInstance(); // keeps what is reported until the log file is opened
             s_CommandLine = new Commandline(args ?? new string[0]);
             if (s_CommandLine.PlayMode)
                 ApplyPlayFile(s_CommandLine.PlayModeFile);
-
-            LogFile log = LogFile.GetInstance();
-            if (s_CommandLine.LogLevel >= 0)
-                log.LogLevel = s_CommandLine.LogLevel;
-            log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile
-                : Path.Combine(Path.GetTempPath(), "Siemens_Installer_Assistant", DateTime.Now.ToString("yyyyMMdd_HHmmss"), s_LogFileName));
             s_Instance.SetContext("InitInstaller()");
             s_Instance.RaiseLogMessage(LogMessageSeverity.Startup, "LANLENOR started: " + s_CommandLine);
 
@@ -234,6 +228,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_LanlenorEnvironment = new LanlenorEnvironment(s_CommandLine);
             s_Parameterization = new RuntimeConfig();
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
+            log.LogLevel = s_CommandLine.LogLevel >= 0 ? s_CommandLine.LogLevel : s_Parameterization.Logfile_Level;
+            log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile : NewLogFile());
             InitBundleProperties();
             s_InterruptedInstallation = new InterruptedInstallation();
             if (s_CommandLine.AfterReboot) // the restart entry resumes an interrupted installation with /afterreboot
@@ -425,6 +421,20 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             InstallerResult executionResult = engine.Initialize(s_ProductEnvironment);
             if (!executionResult.Failed)
                 engine.Start();
+        }
+
+        /// <summary>
+        /// A new log file in the folder and under the name of the bundle's [LOGFILE] section; the oldest logs there are deleted,
+        /// so that no more than its FileCount are kept.
+        /// </summary>
+        private static string NewLogFile()
+        {
+            string folder = s_Parameterization.Logfile_Path, name = s_Parameterization.Logfile_Name;
+            List<string> logs = new List<string>(Directory.Exists(folder) ? Directory.GetFiles(folder, name + "_*.log") : new string[0]);
+            logs.Sort();
+            for (int i = 0; i <= logs.Count - s_Parameterization.Logfile_FileCount; i++)
+                File.Delete(logs[i]);
+            return Path.Combine(folder, name + DateTime.Now.ToString("_yyyyMMdd_HHmmss") + ".log");
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for Siemens.Automation.Setup.Core.LogFile of the maker's library Siemens.Automation.Setup.Core (not served anywhere).
 // The setup's log: listens to MessageSender.AllMessages and writes every message whose severity is within LogLevel.
-// Messages sent before Open() are kept in memory and written when the file is opened.
+// Messages sent before Open() are kept in memory and those within LogLevel written when the file is opened.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,7 @@ namespace Siemens.Automation.Setup.Core
         private static readonly object s_Lock = new object();
         private static LogFile s_Instance;
 
-        private readonly List<string> m_PendingLines = new List<string>();
+        private readonly List<KeyValuePair<int, string>> m_PendingLines = new List<KeyValuePair<int, string>>();
         private readonly Stack<string> m_Sections = new Stack<string>();
         private StreamWriter m_Writer;
         private string m_FullPath = Path.Combine(Path.GetTempPath(), "LANLENOR.log");
@@ -89,7 +89,7 @@ namespace Siemens.Automation.Setup.Core
         #endregion
 
         #region methods
-        /// <summary>Creates the folder of <paramref name="fullPath"/>, opens the file for appending and writes the messages kept so far.</summary>
+        /// <summary>Creates the folder of <paramref name="fullPath"/>, opens the file for appending and writes the messages kept so far that are within LogLevel.</summary>
         public void Open(string fullPath)
         {
             lock (s_Lock)
@@ -102,8 +102,11 @@ namespace Siemens.Automation.Setup.Core
                 FileStream stream = new FileStream(fullPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
                 m_Writer = new StreamWriter(stream) { AutoFlush = true };
                 m_FullPath = fullPath;
-                foreach (string line in m_PendingLines)
-                    m_Writer.WriteLine(line);
+                foreach (KeyValuePair<int, string> line in m_PendingLines)
+                {
+                    if (line.Key <= m_LogLevel)
+                        m_Writer.WriteLine(line.Value);
+                }
                 m_PendingLines.Clear();
             }
         }
@@ -169,14 +172,14 @@ namespace Siemens.Automation.Setup.Core
                 else if (level == (int)LogMessageSeverity.Warning)
                     m_Warnings++;
             }
-            if (level > m_LogLevel)
+            if (level > m_LogLevel && m_Writer != null)
                 return;
 
             string text = e.Message;
             if (!string.IsNullOrEmpty(e.Detail))
                 text += " - " + e.Detail;
             WriteLine(string.Format("{0} | {1,-7} | {2} | {3} | {4}", e.Time.ToString(s_TimeStampFormat), LevelName(level),
-                e.Sender, e.Context, text));
+                e.Sender, e.Context, text), level);
         }
 
         private static string LevelName(int level)
@@ -192,14 +195,14 @@ namespace Siemens.Automation.Setup.Core
             }
         }
 
-        private void WriteLine(string line)
+        private void WriteLine(string line, int level = -1)
         {
             lock (s_Lock)
             {
                 if (m_Writer != null)
                     m_Writer.WriteLine(line);
                 else
-                    m_PendingLines.Add(line);
+                    m_PendingLines.Add(new KeyValuePair<int, string>(level, line));
             }
         }
         #endregion
