@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Siemens.Automation.Setup.Lanlenor.Engine.Param;
 using Xunit;
 
 namespace Lanlenor.Tests
@@ -107,6 +108,25 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
+        public void SetupLanguageIsTheUsersIfTheBundleOffersItElseItsFirst()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir => ChangeIni(dir, "OrderSetupLanguage=1033", "OrderSetupLanguage=1036;1031"));
+            string language = Environment.GetEnvironmentVariable("LC_ALL");
+            try
+            {
+                Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8"); // the kernel32 stand-in's user UI language
+                Assert.Equal("1031", RecordedLcid(run, bundle));
+                Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
+                Assert.Equal("1036", RecordedLcid(run, bundle));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LC_ALL", language);
+            }
+        }
+
+        [Fact]
         public void LogGoesWhereTheIniSaysUnlessTheCommandLineSaysOtherwise()
         {
             LanlenorRun run = new LanlenorRun();
@@ -125,6 +145,14 @@ namespace Lanlenor.Tests
 
             Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle, "/loglevel=2"));
             Assert.Contains("| INFO    |", run.Log);
+        }
+
+        private static string RecordedLcid(LanlenorRun run, string bundle)
+        {
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle));
+            RecordPlayFile record = new RecordPlayFile();
+            Assert.True(record.LoadFile(Path.Combine(Path.GetDirectoryName(run.LogFile), "LANLENOR.rec")));
+            return record.ReadValue(RecordPlayFile.Section.COMMANDLINEPARAMETER, RecordPlayFile.Parameter.lcid);
         }
 
         /// <summary>Replaces a text of the bundle copy's LANLENOR2.ini.</summary>

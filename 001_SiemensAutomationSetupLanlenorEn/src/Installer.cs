@@ -230,12 +230,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
             log.LogLevel = s_CommandLine.LogLevel >= 0 ? s_CommandLine.LogLevel : s_Parameterization.Logfile_Level;
             log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile : NewLogFile());
+            s_OperatingSystem = new OS();
+            List<string> languages = new List<string>(s_Parameterization.SetupLanguageOrder.Split(';'));
+            if (s_CommandLine.SetupLanguage <= 0 && languages[0].Length > 0) // the user's UI language if the bundle offers it, else its first
+                s_SetupLanguageId = int.Parse(languages.Contains(s_OperatingSystem.LcidUserUi.ToString()) ? s_OperatingSystem.LcidUserUi.ToString() : languages[0]);
             InitBundleProperties();
             s_InterruptedInstallation = new InterruptedInstallation();
             if (s_CommandLine.AfterReboot) // the restart entry resumes an interrupted installation with /afterreboot
                 s_InterruptedInstallation.Deserialize();
             s_SecurityEnvironment = new SecurityEnvironment();
-            s_OperatingSystem = new OS();
             s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());
             s_Instance.RestoreContext();
         }
