@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -105,6 +106,57 @@ namespace Lanlenor.Tests
             Assert.DoesNotContain("START executing step SetupUnit (SampleMain)", run.Log);
             Assert.NotNull(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName"));
             Assert.False(File.Exists(task));
+        }
+
+        [Fact]
+        public void FailedErrorTermEndsTheRunUnlessNoTermsCheck()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string missing = Path.Combine(run.Root, "missing.txt");
+            string bundle = run.CopySampleBundle(dir => ChangeIni(dir, "[1033]", "[TERMS]\n{FILE};{" + missing + "};{EXIST};{};{TermX}\n\n[1033]\nTermX=The sample needs " + missing));
+
+            Assert.Equal(5001 & 0xFF, run.Run("/record", "/bundlepath=" + bundle)); // PrerequisitesFailure
+            Assert.Contains("ErrorMessage - The sample needs " + missing, run.Log);
+
+            Assert.Equal(0, run.Run("/record", "/notermscheck", "/bundlepath=" + bundle));
+        }
+
+        [Fact]
+        public void CheckAdminEndsTheRunOfAUserWhoIsNoAdministrator()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir => ChangeIni(dir, "CheckAdmin=0", "CheckAdmin=1"));
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle)); // root
+
+            // the user nobody: "mono" starts LANLENOR in a user namespace of its own
+            string path = Environment.GetEnvironmentVariable("PATH");
+            string mono = path.Split(Path.PathSeparator).Select(dir => Path.Combine(dir, "mono")).First(File.Exists);
+            string user = TestData.Write(run.Root, "user/mono", "#!/bin/sh\nexec unshare -U " + mono + " \"$@\"\n");
+            Process.Start("chmod", "+x " + user).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(user) + Path.PathSeparator + path);
+            try
+            {
+                Assert.Equal(5, run.Run("/record", "/bundlepath=" + bundle)); // AccessDenied
+                Assert.Contains("ErrorMessage - The setup needs administrator rights", run.Log);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void InternetExplorerOlderThanMinVersionEndsTheRun()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir => ChangeIni(dir, "[OS]", "[IE]\nCheck=1\nMinVersion=11.0\n\n[OS]"));
+
+            Assert.Equal(5002 & 0xFF, run.Run("/record", "/bundlepath=" + bundle)); // InvalidIeVersion: the run's registry has none
+            Assert.Contains("ErrorMessage - Internet Explorer 0.0.0.0 is older than 11.0.0.0", run.Log);
+
+            TestData.Write(run.Root, "registry/LocalMachine/software/microsoft/internet explorer/values.xml",
+                "<values><value name=\"svcVersion\" type=\"string\">11.0.9600.19035</value></values>");
+            Assert.Equal(0, run.Run("/record", "/bundlepath=" + bundle));
         }
 
         [Fact]

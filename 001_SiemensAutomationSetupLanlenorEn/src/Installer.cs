@@ -366,6 +366,19 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                     "The operating system is not supported: " + s_OperatingSystem.DisplayName));
                 return;
             }
+            if (s_Parameterization.General_CheckAdmin && !General.UserIsAdministrator())
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.AccessDenied, "The setup needs administrator rights"));
+                return;
+            }
+            if (s_Parameterization.IE_Check && s_Parameterization.IE_MinVersion != null && InternetExplorerVersion() < s_Parameterization.IE_MinVersion)
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.InvalidIeVersion,
+                    "Internet Explorer " + InternetExplorerVersion() + " is older than " + s_Parameterization.IE_MinVersion));
+                return;
+            }
+            if (!s_CommandLine.NoTermsCheck && !CheckBundleTerms())
+                return;
 
             s_MsiEnvironment = new MsiEnvironment();
             s_MsiEnvironment.Initialize();
@@ -424,6 +437,35 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             InstallerResult executionResult = engine.Initialize(s_ProductEnvironment);
             if (!executionResult.Failed)
                 engine.Start();
+        }
+
+        /// <summary>
+        /// Checks the terms of the bundle's [TERMS] section: a failed error term fails the run, failed warning and information terms
+        /// are logged. Their texts are the values of the setup language in LANLENOR2.ini (else the term's name).
+        /// </summary>
+        private static bool CheckBundleTerms()
+        {
+            CheckTerms terms = new CheckTerms();
+            if (terms.Check(s_Parameterization.TermsList))
+                return true;
+            PropertyList texts = new PropertyList(BundleProperties);
+            foreach (string term in Property.FindPlaceholders(terms.ErrorMessage + terms.WarningMessage + terms.InformationMessage))
+                new Property(term, s_Parameterization.LanlenorIniInstance.ReadLanguageDependentValue(SetupLanguageId, term, term), texts);
+            if (!string.IsNullOrEmpty(terms.ErrorMessage))
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.PrerequisitesFailure, terms.ResolveMessage(texts)));
+                return false;
+            }
+            s_Instance.RaiseLogMessage(string.IsNullOrEmpty(terms.WarningMessage) ? LogMessageSeverity.Info : LogMessageSeverity.Warning, terms.ResolveMessage(texts));
+            return true;
+        }
+
+        /// <summary>The version of Internet Explorer that the registry holds (svcVersion, else Version); 0 without one.</summary>
+        private static CVersion InternetExplorerVersion()
+        {
+            const string ieKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer";
+            string version = (Registry.GetValue(ieKey, "svcVersion", null) ?? Registry.GetValue(ieKey, "Version", null)) as string;
+            return CVersion.IsValidVersionString(version) ? new CVersion(version) : CVersion.Zero;
         }
 
         /// <summary>
