@@ -160,6 +160,20 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
+        public void NoLockCheckDoesNotLookForBlockers()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string bundle = run.CopySampleBundle(dir => File.WriteAllText(Path.Combine(dir, "SampleMain", "idt", "ADS_LANLENOR_FileProcessInUse.idt"),
+                "Index\tName\tType\tPath\tAppName\ni2\ts255\ti2\tS255\tS255\nADS_LANLENOR_FileProcessInUse\tIndex\n1\tLANLENOR.exe\t1\t\tSample Suite\n")); // LANLENOR itself
+
+            Assert.Equal(1603 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle));
+            Assert.Contains("Running processes or locked files block the installation: Sample Suite (LANLENOR.exe)", run.Log);
+
+            Assert.Equal(0, run.Run("/qn", "/nooscheck", "/nolockcheck", "/bundlepath=" + bundle));
+            Assert.NotNull(run.RegistryValue(s_ArpKey + s_MainProductCode, "DisplayName"));
+        }
+
+        [Fact]
         public void SetupLanguageIsTheUsersIfTheBundleOffersItElseItsFirst()
         {
             LanlenorRun run = new LanlenorRun();

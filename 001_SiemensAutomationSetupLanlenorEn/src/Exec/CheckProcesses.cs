@@ -24,6 +24,11 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
         {
             MessageSender log = new MessageSender("CheckProcesses");
             log.SetContext("CheckForRunningProcesses()");
+            if (Installer.CommandLine.NoLockCheck)
+            {
+                log.RaiseLogMessage("Blocking processes and locked files are not looked for (/nolockcheck)");
+                units = new List<SetupUnit>();
+            }
 
             List<string> blockers = new List<string>();
             List<string> runningNames = GetRunningProcessNames();
