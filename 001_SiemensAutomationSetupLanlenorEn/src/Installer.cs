@@ -21,7 +21,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
     {
         #region private members
         private const string s_SummaryFileName = "Summary.log";
-        private const string s_LogFileName = "LANLENOR.log";
         private const string s_RecordFileName = "LANLENOR.rec";
         private static Installer s_Instance;
         private static Commandline s_CommandLine;
@@ -220,15 +219,10 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_InstallDir = null;
             s_SetupLanguageId = 0;
             s_ProductLanguages = new NamedElements<ProductLanguage>();
+            LogFile log = LogFile.GetInstance(); // keeps what is reported until the log file is opened
             s_CommandLine = new Commandline(args ?? new string[0]);
             if (s_CommandLine.PlayMode)
                 ApplyPlayFile(s_CommandLine.PlayModeFile);
-
-            LogFile log = LogFile.GetInstance();
-            if (s_CommandLine.LogLevel >= 0)
-                log.LogLevel = s_CommandLine.LogLevel;
-            log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile
-                : Path.Combine(Path.GetTempPath(), "Siemens_Installer_Assistant", DateTime.Now.ToString("yyyyMMdd_HHmmss"), s_LogFileName));
             s_Instance.SetContext("InitInstaller()");
             s_Instance.RaiseLogMessage(LogMessageSeverity.Startup, "LANLENOR started: " + s_CommandLine);
 
@@ -238,10 +232,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             s_LanlenorEnvironment = new LanlenorEnvironment(s_CommandLine);
             s_Parameterization = new RuntimeConfig();
             s_ConfigurationLoaded = s_Parameterization.Initialize(s_LanlenorEnvironment);
+            log.LogLevel = s_CommandLine.LogLevel >= 0 ? s_CommandLine.LogLevel : s_Parameterization.Logfile_Level;
+            log.Open(!string.IsNullOrEmpty(s_CommandLine.LogFile) ? s_CommandLine.LogFile : NewLogFile());
+            s_OperatingSystem = new OS();
+            List<string> languages = new List<string>(s_Parameterization.SetupLanguageOrder.Split(';'));
+            if (s_CommandLine.SetupLanguage <= 0 && languages[0].Length > 0) // the user's UI language if the bundle offers it, else its first
+                s_SetupLanguageId = int.Parse(languages.Contains(s_OperatingSystem.LcidUserUi.ToString()) ? s_OperatingSystem.LcidUserUi.ToString() : languages[0]);
             InitBundleProperties();
             s_InterruptedInstallation = new InterruptedInstallation();
             s_SecurityEnvironment = new SecurityEnvironment();
-            s_OperatingSystem = new OS();
             s_OperatingSystem.Initialize(s_ConfigurationLoaded ? s_Parameterization.GetOsSection() : new Dictionary<string, string>());
             s_Instance.RestoreContext();
         }
@@ -369,6 +368,19 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                     "The operating system is not supported: " + s_OperatingSystem.DisplayName));
                 return;
             }
+            if (s_Parameterization.General_CheckAdmin && !General.UserIsAdministrator())
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.AccessDenied, "The setup needs administrator rights"));
+                return;
+            }
+            if (s_Parameterization.IE_Check && s_Parameterization.IE_MinVersion != null && InternetExplorerVersion() < s_Parameterization.IE_MinVersion)
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.InvalidIeVersion,
+                    "Internet Explorer " + InternetExplorerVersion() + " is older than " + s_Parameterization.IE_MinVersion));
+                return;
+            }
+            if (!s_CommandLine.NoTermsCheck && !CheckBundleTerms())
+                return;
 
             s_MsiEnvironment = new MsiEnvironment();
             s_MsiEnvironment.Initialize();
@@ -427,6 +439,49 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
             InstallerResult executionResult = engine.Initialize(s_ProductEnvironment);
             if (!executionResult.Failed)
                 engine.Start();
+        }
+
+        /// <summary>
+        /// Checks the terms of the bundle's [TERMS] section: a failed error term fails the run, failed warning and information terms
+        /// are logged. Their texts are the values of the setup language in LANLENOR2.ini (else the term's name).
+        /// </summary>
+        private static bool CheckBundleTerms()
+        {
+            CheckTerms terms = new CheckTerms();
+            if (terms.Check(s_Parameterization.TermsList))
+                return true;
+            PropertyList texts = new PropertyList(BundleProperties);
+            foreach (string term in Property.FindPlaceholders(terms.ErrorMessage + terms.WarningMessage + terms.InformationMessage))
+                new Property(term, s_Parameterization.LanlenorIniInstance.ReadLanguageDependentValue(SetupLanguageId, term, term), texts);
+            if (!string.IsNullOrEmpty(terms.ErrorMessage))
+            {
+                Result.ChildResults.Add(new InstallerResult(InstallerAction.PrerequisitesAnalyze, InstallerError.PrerequisitesFailure, terms.ResolveMessage(texts)));
+                return false;
+            }
+            s_Instance.RaiseLogMessage(string.IsNullOrEmpty(terms.WarningMessage) ? LogMessageSeverity.Info : LogMessageSeverity.Warning, terms.ResolveMessage(texts));
+            return true;
+        }
+
+        /// <summary>The version of Internet Explorer that the registry holds (svcVersion, else Version); 0 without one.</summary>
+        private static CVersion InternetExplorerVersion()
+        {
+            const string ieKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer";
+            string version = (Registry.GetValue(ieKey, "svcVersion", null) ?? Registry.GetValue(ieKey, "Version", null)) as string;
+            return CVersion.IsValidVersionString(version) ? new CVersion(version) : CVersion.Zero;
+        }
+
+        /// <summary>
+        /// A new log file in the folder and under the name of the bundle's [LOGFILE] section; the oldest logs there are deleted,
+        /// so that no more than its FileCount are kept.
+        /// </summary>
+        private static string NewLogFile()
+        {
+            string folder = s_Parameterization.Logfile_Path, name = s_Parameterization.Logfile_Name;
+            List<string> logs = new List<string>(Directory.Exists(folder) ? Directory.GetFiles(folder, name + "_*.log") : new string[0]);
+            logs.Sort();
+            for (int i = 0; i <= logs.Count - s_Parameterization.Logfile_FileCount; i++)
+                File.Delete(logs[i]);
+            return Path.Combine(folder, name + DateTime.Now.ToString("_yyyyMMdd_HHmmss") + ".log");
         }
 
         /// <summary>
