@@ -843,6 +843,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                             }
                             if (m_CurrentStep.Step == StepArt.Citamis)
                             {
+                                ((CitamisWorker)worker).FailedSteps = GetListOfFailedSteps();
                                 InstallerResult immediateRebootResult = Installer.Result.FindResult(InstallerAction.ImmediateReboot);
                                 if (immediateRebootResult != null)
                                 {

@@ -27,7 +27,8 @@ namespace Siemens.Automation.Setup.Core.Param
             ProductNo,
             Result,
             InstallException,
-            Warning
+            Warning,
+            Reboot
         }
         #endregion
 
@@ -52,7 +53,7 @@ namespace Siemens.Automation.Setup.Core.Param
             get { return m_FilePath; }
         }
 
-        /// <summary>Set when the setup ends with a reboot; written into the SETUPEND line.</summary>
+        /// <summary>Set when the setup ends with an immediate reboot; the bundle's end entry writes it (Reboot).</summary>
         public bool InstallReboot { get; set; }
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Param;
 using Siemens.Automation.Setup.Core.Runtime.Worker;
@@ -9,7 +10,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 {
     /// <summary>
     /// Execution step Citamis: writes the start ("Before") and the end ("After") entry of the bundle
-    /// into the Citamis file, when Citamis is active (Citamis.GetInstance() not null).
+    /// into the Citamis file, when Citamis is active (Citamis.GetInstance() not null). The end entry says
+    /// the run's result (from the steps that failed) and whether it ends in an immediate reboot.
     /// </summary>
     public class CitamisWorker : InstallWorkerTemplate
     {
@@ -26,6 +28,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
             m_Config = config;
             m_Context = context;
         }
+
+        /// <summary>The steps that failed so far (set by the engine before the step starts).</summary>
+        public List<StepArt> FailedSteps { get; set; }
 
         protected override object[] GetStartArguments()
         {
@@ -66,7 +71,10 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
             else
             {
                 RaiseLogMessage("Writing Citamis end entry of the bundle");
-                entry.AddAttribute(Citamis.FormatTag.InstallException, "No");
+                bool failed = FailedSteps != null && FailedSteps.Count > 0;
+                entry.AddAttribute(Citamis.FormatTag.Result, failed ? "1" : "0");
+                entry.AddAttribute(Citamis.FormatTag.InstallException, failed ? "Yes" : "No");
+                entry.AddAttribute(Citamis.FormatTag.Reboot, citamis.InstallReboot ? "Yes" : "No");
                 citamis.WriteEntryEnd(entry);
             }
             RestoreContext();
