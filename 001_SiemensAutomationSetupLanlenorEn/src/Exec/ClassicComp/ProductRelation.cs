@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Lanlenor.Engine.Environ;
+using Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems;
 using Siemens.Automation.Setup.Lanlenor.Engine.Prod;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
@@ -55,7 +56,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
         /// <summary>
         /// Reads the relations from the products of the environment: a classic component unit of a product is
         /// a child of every other unit of that product that shares a product feature with it. The client entry
-        /// is the product code.
+        /// is the product code; NeedChildAfter comes from the package's CLASSICCOMP condition of the component.
         /// </summary>
         public static List<ProductRelation> GetRelations(ProductEnvironment environ)
         {
@@ -90,11 +91,25 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
                         string shortName = msi != null && !string.IsNullOrEmpty(msi.RegKeyShortName) ? msi.RegKeyShortName : gc.Name;
                         SetupUnitFromBundle gcBundle = gc as SetupUnitFromBundle;
                         bool critical = gcBundle == null || new SetupUnitInfo(gcBundle).Critical;
-                        relations.Add(new ProductRelation(pp.Name, gc.Name, shortName, clientEntry, critical, false));
+                        relations.Add(new ProductRelation(pp.Name, gc.Name, shortName, clientEntry, critical, NeedsChildAfter(pp, gc)));
                     }
                 }
             }
             return relations;
+        }
+
+        /// <summary>True if a CLASSICCOMP condition of the package (ADS_LANLENOR_Conditions) names the component with CriticalFlag.NeedGCAfter.</summary>
+        private static bool NeedsChildAfter(SetupUnit pp, SetupUnit gc)
+        {
+            MsiSetupPlus plus = pp.MsiSetup as MsiSetupPlus;
+            if (plus == null || plus.Conditions == null)
+                return false;
+            foreach (ConditionItem condition in plus.Conditions)
+            {
+                if (condition.Name == ConditionType.CLASSICCOMP && string.Equals(condition.Condition, gc.Name, StringComparison.OrdinalIgnoreCase))
+                    return condition.Critical.IsSet(CriticalFlag.NeedGCAfter);
+            }
+            return false;
         }
 
         /// <summary>True if both units belong to one product feature (unit, product file, component, feature).</summary>
