@@ -9,7 +9,7 @@ namespace Lanlenor.Tests
 {
     /// <summary>
     /// Runs LANLENOR.exe as a user runs it (mono, MONO_IOMAP=all, the stand-ins schtasks.exe and regedit.exe on PATH) in a folder
-    /// of its own: its own registry (MONO_REGISTRY_PATH), Windows and Common Files folders and log folders, on a copy of the sample bundle.
+    /// of its own: its own registry (MONO_REGISTRY_PATH), Windows and Common Files folders, HOME and log folders, on a copy of the sample bundle.
     /// </summary>
     public sealed class LanlenorRun
     {
@@ -70,6 +70,7 @@ namespace Lanlenor.Tests
                 p.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
                 p.EnvironmentVariables["windir"] = Path.Combine(Root, "windows");
                 p.EnvironmentVariables["CommonProgramFiles"] = Path.Combine(Root, "common");
+                p.EnvironmentVariables["HOME"] = Path.Combine(Root, "home");
                 p.EnvironmentVariables["PATH"] = RepositoryPath(Path.Combine("stubs", "schtasks")) + Path.PathSeparator
                     + RepositoryPath(Path.Combine("stubs", "regedit")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             });

@@ -159,12 +159,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
                                 {
                                     sender.RaiseLogMessage(LogMessageSeverity.Report, "AddOn has a valid signature");
                                 }
-                                else if (Installer.LanlenorEnvironment.InvalidAddOnFormSignatureError != InvalidAddOnFormSignature.Error)
-                                {
-                                    // LANLENOR2.ini [GENERAL] InvalidAddonFormSignatureAction: 0 warns, 1 refuses, else (default 2) no action
-                                    sender.RaiseLogMessage(Installer.LanlenorEnvironment.InvalidAddOnFormSignatureError == InvalidAddOnFormSignature.Warning ? LogMessageSeverity.Warning : LogMessageSeverity.Report,
-                                        "AddOn has no valid signature; it is loaded as the invalid signature action is " + Installer.LanlenorEnvironment.InvalidAddOnFormSignatureError);
-                                }
                                 else
                                 {
                                     sender.RaiseLogMessage(LogMessageSeverity.Report, "AddOn won't be loaded due invalid files's signature");
