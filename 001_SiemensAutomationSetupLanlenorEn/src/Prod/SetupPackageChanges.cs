@@ -1,5 +1,5 @@
-// Proposal (engine side, src/Prod/SetupPackageChanges.cs): feature changes of a plus setup package's MSI.
-// Not compiled here: it needs the engine's types (SetupUnitFromBundle, ProductFile, ProductComponent, MsiSetupPlus).
+// The engine's class the first commit lacks, written from its callers (ProductEnvironment's disk cost and ARP size, AdsWorkerSetupPackage):
+// the feature changes of a plus setup package's MSI.
 using System.Collections.Generic;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi.Interop;
