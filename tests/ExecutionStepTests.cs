@@ -38,7 +38,7 @@ namespace Lanlenor.Tests
             File.WriteAllBytes(Path.Combine(suite, "b.txt"), new byte[2048]);
             string registry = Path.Combine(bundle, "SampleMain", "idt", "Registry.idt");
             File.WriteAllText(registry, File.ReadAllText(registry).Replace("[INSTALLDIR]", suite));
-            MsiBuild(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), registry);
+            MsiBuild(Path.Combine(bundle, "SampleMain", "SampleMain.msi"), "-i \"" + registry + "\"");
 
             string[] uninstall;
             {
@@ -62,14 +62,16 @@ namespace Lanlenor.Tests
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = run.CopySampleBundle();
+            // SampleCore's package is a 64-bit one (platform x64 in its summary information)
+            MsiBuild(Path.Combine(bundle, "SampleCore", "SampleCore.msi"), "-s SampleCore \"Sample Company\" \"x64;1033\" {4F1E0C2A-6B7D-4E55-9C1B-2D3A4B5C6D7E}");
 
             Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
             string logDir = Path.GetDirectoryName(run.LogFile);
-            Func<string, string[]> products = context => XDocument.Load(Directory.GetFiles(logDir, "Inventory_*_" + context + ".xml").Single())
-                .Root.Elements("Product").Select(p => (string)p.Element("DisplayName")).ToArray();
-            Assert.Empty(products("A"));
-            Assert.Equal(new[] { "Sample Automation Suite" }, products("Z"));
+            Func<string, XElement> inventory = context => XDocument.Load(Directory.GetFiles(logDir, "Inventory_*_" + context + ".xml").Single()).Root;
+            Assert.Empty(inventory("A").Elements("Product"));
+            Assert.Equal(new[] { "Sample Automation Suite" }, inventory("Z").Elements("Product").Select(p => (string)p.Element("DisplayName")));
+            Assert.Equal(new[] { "SampleCore True", "SampleMain False" }, inventory("Z").Elements("SetupUnit").Select(u => u.Element("Name").Value + " " + u.Element("Is64Bit").Value).OrderBy(u => u));
         }
 
         #endregion
@@ -77,10 +79,13 @@ namespace Lanlenor.Tests
         #region checkpoint, immediate reboot, setup complete
 
         [Fact]
-        public void CheckpointOfTheProductRunsBetweenItsSetupUnits()
+        public void CheckpointAfterAUnitThatAsksForARebootRebootsAtOnceAndTheCitamisEndEntrySaysSo()
         {
             LanlenorRun run = new LanlenorRun();
-            string bundle = run.CopySampleBundle();
+            string bundle = run.CopySampleBundle(dir =>
+                // SampleMain asks for a reboot
+                File.WriteAllText(Path.Combine(dir, "SampleMain", "idt", "InstallExecuteSequence.idt"),
+                    "Action\tCondition\tSequence\ns72\tS255\tI2\nInstallExecuteSequence\tAction\nScheduleReboot\t\t6600\n"));
             // A checkpoint is a Product.xml setup unit entry "Checkpoint_<modes>_<what>" in the install order: I(nstall), R(eboot) and E(rrors).
             string productXml = Path.Combine(bundle, "Resources", "Product_SampleSuite.xml");
             XDocument product = XDocument.Load(productXml);
@@ -89,12 +94,15 @@ namespace Lanlenor.Tests
             product.Root.Element("SetupUnit").AddAfterSelf(new XElement("SetupUnit", new XElement("SpfCode", "Checkpoint_I_RE_BeforeCore"), new XElement("Index", "15")));
             product.Save(productXml);
 
-            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == (13010 & 0xFF), run.Output + run.Log); // NotCompleteRebootRequired
 
             int main = run.Log.IndexOf("END executing step SetupUnit (SampleMain), Complete");
             int checkpoint = run.Log.IndexOf("END executing step Checkpoint (RE), Complete");
-            int core = run.Log.IndexOf("START executing step SetupUnit (SampleCore)");
-            Assert.True(main >= 0 && main < checkpoint && checkpoint < core, run.Log);
+            Assert.True(main >= 0 && main < checkpoint, run.Log);
+            Assert.DoesNotContain("START executing step SetupUnit (SampleCore)", run.Log);
+            string end = File.ReadAllLines(Path.Combine(run.Root, "windows", "Citamis.str")).Last();
+            Assert.StartsWith("END;", end);
+            Assert.EndsWith(";UnitType=BU;Version=1.0.0.0;ProductNo=SampleSuite_1.0.0;Result=0;InstallException=No;Reboot=Yes", end);
         }
 
         [Fact]
@@ -185,11 +193,15 @@ namespace Lanlenor.Tests
         public void AddOnInTheResourcesIsNotifiedOfEachStepAndTheProgress()
         {
             LanlenorRun run = new LanlenorRun();
-            string bundle = run.CopySampleBundle();
-            File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", "Lanlenor.AddOn.Probe.dll")), Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll"));
+            string bundle = CopySampleBundleWithAddOn(run);
+            // the run trusts the root of the add-on's signature (and its revocation list) in the Mono certificate store of its HOME
+            string trust = Directory.CreateDirectory(Path.Combine(run.Root, "home", ".config", ".mono", "certs", "Trust")).FullName;
+            foreach (string file in new[] { "root.cer", "root.crl" })
+                File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", file)), Path.Combine(trust, file));
 
             Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
+            Assert.Contains("AddOn has a valid signature", run.Log);
             Assert.Contains("ProbeAddOn notified: ExecutionStep Start SetupUnit (SampleMain)", run.Log);
             Assert.Contains("ProbeAddOn notified: ExecutionStep Finish SetupUnit (SampleMain), Complete", run.Log);
             Assert.Contains("ProbeAddOn notified: Execution Finish", run.Log);
@@ -201,13 +213,10 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
-        public void UnsignedAddOnIsRefusedWhenTheIniSaysAnInvalidSignatureIsAnError()
+        public void AddOnWithoutAValidSignatureIsNotLoaded()
         {
             LanlenorRun run = new LanlenorRun();
-            string bundle = run.CopySampleBundle();
-            File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", "Lanlenor.AddOn.Probe.dll")), Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll"));
-            string ini = Path.Combine(bundle, "Resources", "LANLENOR2.ini");
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace("[GENERAL]", "[GENERAL]\nInvalidAddonFormSignatureAction=1"));
+            string bundle = CopySampleBundleWithAddOn(run); // signed, but this run does not trust the root
 
             Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
@@ -241,9 +250,16 @@ namespace Lanlenor.Tests
             return completed;
         }
 
-        private static void MsiBuild(string msi, string idt)
+        private static string CopySampleBundleWithAddOn(LanlenorRun run)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("msibuild", "\"" + msi + "\" -i \"" + idt + "\"") { UseShellExecute = false }))
+            string bundle = run.CopySampleBundle();
+            File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", "Lanlenor.AddOn.Probe.dll")), Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll"));
+            return bundle;
+        }
+
+        private static void MsiBuild(string msi, string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("msibuild", "\"" + msi + "\" " + arguments) { UseShellExecute = false }))
             {
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
