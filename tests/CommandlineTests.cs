@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi.Interop;
@@ -26,9 +27,11 @@ namespace Lanlenor.Tests
         {
             List<MessageEventArgs> messages = new List<MessageEventArgs>();
             Commandline cmd = new Commandline(null);
-            cmd.Message += (s, e) => messages.Add(e);
+            EventHandler<MessageEventArgs> collect = (s, e) => { if (s == cmd) messages.Add(e); };
+            MessageSender.AllMessages += collect;
 
             cmd.ParseCommandLineArgs(new[] { "/loglevel=high" });
+            MessageSender.AllMessages -= collect;
 
             Assert.Equal(-1, cmd.LogLevel);
             Assert.Contains(messages, m => m.Severity == LogMessageSeverity.Error);

@@ -70,7 +70,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
         {
             internal FeatureRow(DataRowBuilder rb) : base(rb) { }
 
-            public string SetupUnit_ { get { return Get<string>("SetupUnit_"); } set { Set("SetupUnit_", value); } }
             public string Feature { get { return Get<string>("Feature"); } set { Set("Feature", value); } }
             public int LCID { get { return Get<int>("LCID"); } set { Set("LCID", value); } }
             public long CostInstallDir { get { return Get<long>("CostInstallDir"); } set { Set("CostInstallDir", value); } }

@@ -151,12 +151,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
             this[column] = value ?? DBNull.Value;
         }
 
-        /// <summary>Sets the column to DBNull.</summary>
-        protected void SetNull(string column)
-        {
-            this[column] = DBNull.Value;
-        }
-
         /// <summary>Parent row through the named relation (null when the row has none or the relation is absent).</summary>
         protected T Parent<T>(string relation) where T : DataRow
         {

@@ -61,12 +61,6 @@ namespace Siemens.Automation.Setup.Core
             m_Value |= Convert.ToInt64(flag);
         }
 
-        /// <summary>Clears the bits of <paramref name="flag"/>.</summary>
-        public void Clear(T flag)
-        {
-            m_Value &= ~Convert.ToInt64(flag);
-        }
-
         public override string ToString()
         {
             return Value.ToString();

@@ -12,21 +12,13 @@ namespace Siemens.Automation.Setup.Core
     public class EnumClass
     {
         #region private members
-        private readonly int m_Value;
         private readonly string m_FriendlyName;
         #endregion
 
         /// <summary>Creates a value.</summary>
         protected EnumClass(int value, string friendlyName)
         {
-            m_Value = value;
             m_FriendlyName = friendlyName;
-        }
-
-        /// <summary>The number of the value.</summary>
-        public int Value
-        {
-            get { return m_Value; }
         }
 
         /// <summary>The friendly name of the value.</summary>

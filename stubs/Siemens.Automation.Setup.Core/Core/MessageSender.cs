@@ -1,6 +1,6 @@
 // Stand-in for Siemens.Automation.Setup.Core.MessageSender of the maker's library (not served anywhere).
 // Base of every engine class that logs: a context stack and log messages with a severity.
-// Every message goes to the instance event and to the static event AllMessages, which the LogFile listens to.
+// Every message goes to the static event AllMessages, which the LogFile listens to.
 using System;
 using System.Collections.Generic;
 
@@ -63,9 +63,6 @@ namespace Siemens.Automation.Setup.Core
         /// <summary>Raised for every message of every sender.</summary>
         public static event EventHandler<MessageEventArgs> AllMessages;
 
-        /// <summary>Raised for the messages of this sender.</summary>
-        public event EventHandler<MessageEventArgs> Message;
-
         /// <summary>The current context (method) of this sender.</summary>
         public string Context
         {
@@ -100,11 +97,7 @@ namespace Siemens.Automation.Setup.Core
         /// <summary>Sends a message with an explicit context.</summary>
         public void RaiseLogMessage(LogMessageSeverity severity, string message, string detail, string context)
         {
-            MessageEventArgs e = new MessageEventArgs(m_SenderName ?? GetType().Name, severity, message, detail, context);
-            EventHandler<MessageEventArgs> handler = Message;
-            if (handler != null)
-                handler(this, e);
-            Publish(this, e);
+            Publish(this, new MessageEventArgs(m_SenderName ?? GetType().Name, severity, message, detail, context));
         }
 
         public void RaiseLogMessage(Exception exception)

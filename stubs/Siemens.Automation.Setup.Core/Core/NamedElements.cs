@@ -111,13 +111,6 @@ namespace Siemens.Automation.Setup.Core
             m_ByName[name] = item;
         }
 
-        /// <summary>Adds the elements of another collection.</summary>
-        public void AddRange(IEnumerable<T> items)
-        {
-            foreach (T item in items)
-                Add(item);
-        }
-
         /// <summary>Removes the element of the given name; false if there was none.</summary>
         public bool Remove(string name)
         {
@@ -161,18 +154,6 @@ namespace Siemens.Automation.Setup.Core
             if (name != null && m_ByName.TryGetValue(name, out existing))
                 return existing;
             return default(T);
-        }
-
-        /// <summary>Index of the element, -1 if it is not in the collection.</summary>
-        public int IndexOf(T item)
-        {
-            return m_Items.IndexOf(item);
-        }
-
-        /// <summary>The elements as an array, in order.</summary>
-        public T[] ToArray()
-        {
-            return m_Items.ToArray();
         }
 
         public IEnumerator<T> GetEnumerator()

@@ -14,11 +14,5 @@ namespace Siemens.Automation.Setup.Core
             : base(message)
         {
         }
-
-        /// <summary>Creates the exception with a message and its cause.</summary>
-        public SetupException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
     }
 }

@@ -54,12 +54,6 @@ namespace Siemens.Automation.Setup.Core.Msi
             get { return m_FilePath; }
         }
 
-        /// <summary>The mode the database was opened with.</summary>
-        public OpenDatabase Mode
-        {
-            get { return m_Mode; }
-        }
-
         /// <summary>True for a patch package (.msp).</summary>
         public bool IsPatch
         {

@@ -26,9 +26,6 @@ namespace Siemens.Automation.Setup.Core.Msi
         /// <summary>ProductVersion of the language pack.</summary>
         public string Version { get; private set; }
 
-        /// <summary>Product code of the language pack.</summary>
-        public string ProductCode { get; private set; }
-
         /// <summary>EditionKey of the language pack ("" if none).</summary>
         public string EditionMain { get; private set; }
 
@@ -63,7 +60,6 @@ namespace Siemens.Automation.Setup.Core.Msi
                     LanguageLcidString = id.ToString(CultureInfo.InvariantCulture),
                     LanguageName = LanguageNameOf(id),
                     Version = Get(p, "ProductVersion"),
-                    ProductCode = productCode,
                     EditionMain = Get(p, "EditionKey")
                 };
                 LanguagePackInfo known;

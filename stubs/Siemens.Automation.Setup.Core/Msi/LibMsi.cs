@@ -24,7 +24,6 @@ namespace Siemens.Automation.Setup.Core.Msi
 
         internal const int COL_INFO_NAMES = 0;
 
-        internal const int PROPERTY_TYPE_EMPTY = 0;
         internal const int PROPERTY_TYPE_INT = 1;
         internal const int PROPERTY_TYPE_STRING = 2;
         internal const int PROPERTY_TYPE_FILETIME = 3;

@@ -88,8 +88,6 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
         {
             internal _SummaryInformationRow(DataRowBuilder rb) : base(rb) { }
 
-            public int PropertyId => Get<int>("PropertyId");
-            public string Value => Get<string>("Value");
         }
 
         /// <summary>MSI table Feature (tree through Feature_Parent; root features have Feature_Parent "").</summary>
@@ -142,14 +140,7 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
         {
             internal FileRow(DataRowBuilder rb) : base(rb) { }
 
-            public string File => Get<string>("File");
-            public string Component_ => Get<string>("Component_");
-            public string FileName => Get<string>("FileName");
             public int FileSize => Get<int>("FileSize");
-            public string Version => Get<string>("Version");
-            public string Language => Get<string>("Language");
-            public int Attributes => Get<int>("Attributes");
-            public int Sequence => Get<int>("Sequence");
         }
 
         #endregion

@@ -14,14 +14,8 @@ namespace Siemens.Automation.Setup.Core.Msi
     {
         #region Properties
 
-        /// <summary>Path of the .msp file.</summary>
-        public string FilePath { get; private set; }
-
         /// <summary>The patch code.</summary>
         public string PatchCode { get; private set; }
-
-        /// <summary>Codes of the patches this patch obsoletes.</summary>
-        public string[] ObsoletedPatches { get; private set; }
 
         /// <summary>Codes of the products the patch targets.</summary>
         public string[] TargetProductCodes { get; private set; }
@@ -58,7 +52,7 @@ namespace Siemens.Automation.Setup.Core.Msi
         /// <summary>Reads the patch information (throws if the file is no patch).</summary>
         internal static MsiPatchInfo Read(string mspPath)
         {
-            MsiPatchInfo info = new MsiPatchInfo { FilePath = mspPath, Metadata = new Dictionary<string, string>(StringComparer.Ordinal) };
+            MsiPatchInfo info = new MsiPatchInfo { Metadata = new Dictionary<string, string>(StringComparer.Ordinal) };
             using (Database db = new Database(mspPath, OpenDatabase.ReadOnly | OpenDatabase.PatchFile))
             {
                 using (SummaryInformation si = new SummaryInformation(db))
@@ -70,7 +64,6 @@ namespace Siemens.Automation.Setup.Core.Msi
                     if (codes.Count == 0 || MsiProductStore.Normalize(codes[0]) == null)
                         throw MsiH.Fail(MSIERROR.ERROR_PATCH_PACKAGE_INVALID, "No patch code in the revision number of " + mspPath);
                     info.PatchCode = MsiProductStore.Normalize(codes[0]);
-                    info.ObsoletedPatches = codes.GetRange(1, codes.Count - 1).ToArray();
                     info.TargetProductCodes = si.GetString(PropertyId.PID_TEMPLATE).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     info.Transforms = si.GetString(PropertyId.PID_LASTAUTHOR);
                 }

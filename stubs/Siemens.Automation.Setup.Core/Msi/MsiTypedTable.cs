@@ -8,7 +8,7 @@ using System.Reflection;
 namespace Siemens.Automation.Setup.Core.Msi.Schema
 {
     /// <summary>
-    /// Base of the typed tables of <see cref="MsiDS"/>: rows of type <typeparamref name="TRow"/>, Count, indexer, enumeration.
+    /// Base of the typed tables of <see cref="MsiDS"/>: rows of type <typeparamref name="TRow"/>, enumeration.
     /// String columns default to "" (an empty MSI string is null), other columns to DBNull.
     /// </summary>
     public abstract class MsiTypedTable<TRow> : DataTable, IEnumerable<TRow> where TRow : DataRow
@@ -42,18 +42,6 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
         #endregion
 
         #region Rows
-
-        /// <summary>Number of rows.</summary>
-        public int Count
-        {
-            get { return Rows.Count; }
-        }
-
-        /// <summary>Row at the given position.</summary>
-        public TRow this[int index]
-        {
-            get { return (TRow)Rows[index]; }
-        }
 
         /// <summary>Enumerates the rows as <typeparamref name="TRow"/>.</summary>
         public IEnumerator<TRow> GetEnumerator()

@@ -11,9 +11,6 @@ namespace Siemens.Automation.Setup.Core.Msi
     {
         #region Fields
 
-        /// <summary>Value of an integer field that is null (MSI_NULL_INTEGER).</summary>
-        public const int NullInteger = unchecked((int)0x80000000);
-
         private IntPtr m_Native;
         private readonly Dictionary<int, IntPtr> m_Streams = new Dictionary<int, IntPtr>();
 

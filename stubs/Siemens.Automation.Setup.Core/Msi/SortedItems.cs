@@ -49,12 +49,6 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
             get { return m_ByKey[key]; }
         }
 
-        /// <summary>Keys in index order.</summary>
-        public List<TKey> Keys
-        {
-            get { return m_Items.ConvertAll(i => i.Key); }
-        }
-
         /// <summary>Adds an item at the place of its index (after items with the same index); replaces an item with the same key.</summary>
         public void Add(TItem item)
         {
@@ -68,38 +62,10 @@ namespace Siemens.Automation.Setup.Core.Msi.Schema
             m_ByKey[item.Key] = item;
         }
 
-        /// <summary>Removes the item with the key.</summary>
-        public bool Remove(TKey key)
-        {
-            TItem item;
-            if (!m_ByKey.TryGetValue(key, out item))
-                return false;
-            m_ByKey.Remove(key);
-            return m_Items.Remove(item);
-        }
-
         /// <summary>True if an item has the key.</summary>
         public bool ContainsKey(TKey key)
         {
             return m_ByKey.ContainsKey(key);
-        }
-
-        /// <summary>True if an item has the key.</summary>
-        public bool Contains(TKey key)
-        {
-            return m_ByKey.ContainsKey(key);
-        }
-
-        /// <summary>The item with the key, or false.</summary>
-        public bool TryGetValue(TKey key, out TItem item)
-        {
-            return m_ByKey.TryGetValue(key, out item);
-        }
-
-        /// <summary>The items in index order.</summary>
-        public TItem[] ToArray()
-        {
-            return m_Items.ToArray();
         }
 
         /// <inheritdoc/>

@@ -42,12 +42,6 @@ namespace Siemens.Automation.Setup.Core.Msi
 
         #region Properties
 
-        /// <summary>The SQL text of the view.</summary>
-        public string Query
-        {
-            get { return m_Query; }
-        }
-
         /// <summary>Names of the selected columns.</summary>
         public string[] ColumnNames
         {

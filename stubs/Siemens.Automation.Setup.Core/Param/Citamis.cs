@@ -47,12 +47,6 @@ namespace Siemens.Automation.Setup.Core.Param
         #endregion
 
         #region public properties
-        /// <summary>Full path of Citamis.str.</summary>
-        public string FilePath
-        {
-            get { return m_FilePath; }
-        }
-
         /// <summary>Set when the setup ends with an immediate reboot; the bundle's end entry writes it (Reboot).</summary>
         public bool InstallReboot { get; set; }
         #endregion

@@ -83,27 +83,6 @@ namespace Siemens.Automation.Setup.Core.Param
         }
         #endregion
 
-        #region public methods
-        /// <summary>
-        /// Copies the keys of a section of another file into this file, each into the section that
-        /// defines it here (keys this file does not define are skipped).
-        /// </summary>
-        public void ReadFromSection(IIniFile source, string sectionName)
-        {
-            IIniSection section = source != null ? source[sectionName] : null;
-            if (section == null)
-                return;
-            foreach (string key in section.Keys)
-            {
-                SectionValueDefinition value = FindValueDefinition(key);
-                if (value != null)
-                    WriteValue(value, section.GetValue(key, string.Empty));
-                else
-                    RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("Key [{0}] {1} is not defined for {2}, skipped", sectionName, key, GetType().Name));
-            }
-        }
-        #endregion
-
         #region protected methods
         /// <summary>True for sections whose names are made at run time (e.g. language sections); they are not reported as unknown.</summary>
         protected virtual bool IsDynamicSection(string sectionName)
@@ -173,17 +152,6 @@ namespace Siemens.Automation.Setup.Core.Param
                 }
             }
             return valid;
-        }
-
-        private SectionValueDefinition FindValueDefinition(string key)
-        {
-            foreach (List<SectionValueDefinition> values in m_Values.Values)
-            {
-                SectionValueDefinition value = values.Find(v => string.Equals(v.FriendlyName, key, StringComparison.OrdinalIgnoreCase));
-                if (value != null)
-                    return value;
-            }
-            return null;
         }
 
         // Compares dotted numeric versions part by part (missing parts count as 0).

@@ -10,7 +10,6 @@ namespace Siemens.Automation.Setup.Core.Param
     public class SectionDefinition
     {
         #region private members
-        private readonly int m_Value;
         private readonly Type m_ValuesType;
         private readonly string m_SectionName;
         private readonly bool m_IsOptional;
@@ -34,7 +33,6 @@ namespace Siemens.Automation.Setup.Core.Param
         /// <param name="obsoleteMessage">message logged when an obsolete section is found, null otherwise</param>
         public SectionDefinition(int value, Type valuesType, string sectionName, bool isOptional, bool isList, string obsoleteMessage)
         {
-            m_Value = value;
             m_ValuesType = valuesType;
             m_SectionName = sectionName;
             m_IsOptional = isOptional;
@@ -44,9 +42,6 @@ namespace Siemens.Automation.Setup.Core.Param
         #endregion
 
         #region public properties
-        /// <summary>Number of the definition.</summary>
-        public int Value { get { return m_Value; } }
-
         /// <summary>The <see cref="SectionValueDefinition"/> class that lists the keys of the section.</summary>
         public Type ValuesType { get { return m_ValuesType; } }
 

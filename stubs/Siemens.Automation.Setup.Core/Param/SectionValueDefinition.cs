@@ -8,7 +8,6 @@ namespace Siemens.Automation.Setup.Core.Param
     public class SectionValueDefinition
     {
         #region private members
-        private readonly int m_Value;
         private readonly string m_SectionName;
         private readonly string m_FriendlyName;
         private readonly bool m_IsOptional;
@@ -36,7 +35,6 @@ namespace Siemens.Automation.Setup.Core.Param
         /// <param name="obsoleteMessage">message logged when an obsolete key is found, null otherwise</param>
         public SectionValueDefinition(int value, string sectionName, string valueName, bool isOptional, string obsoleteMessage)
         {
-            m_Value = value;
             m_SectionName = sectionName;
             m_FriendlyName = valueName;
             m_IsOptional = isOptional;
@@ -45,9 +43,6 @@ namespace Siemens.Automation.Setup.Core.Param
         #endregion
 
         #region public properties
-        /// <summary>Number of the definition.</summary>
-        public int Value { get { return m_Value; } }
-
         /// <summary>The section that holds the key.</summary>
         public string SectionName { get { return m_SectionName; } }
 

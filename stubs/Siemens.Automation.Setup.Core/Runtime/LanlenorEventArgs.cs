@@ -4,19 +4,13 @@ using System;
 namespace Siemens.Automation.Setup.Core.Runtime.Worker
 {
     /// <summary>
-    /// Event data that carries one object (e.g. the execution step an event is about).
+    /// Event data of an event about one object (e.g. an execution step).
     /// </summary>
     public class LanlenorEventArgs<T> : EventArgs
     {
-        private readonly T m_Value;
-
         /// <summary>Creates the event data for <paramref name="value"/>.</summary>
         public LanlenorEventArgs(T value)
         {
-            m_Value = value;
         }
-
-        /// <summary>The object the event is about.</summary>
-        public T Value { get { return m_Value; } }
     }
 }

@@ -50,12 +50,6 @@ namespace Siemens.Automation.Setup.Core.Tools
         {
             get { return SystemSize + InstallDirSize + TempSize; }
         }
-
-        /// <summary>Bytes per drive (drive root, e.g. "C:\" or "/").</summary>
-        public IDictionary<string, decimal> Drives
-        {
-            get { return m_Drives; }
-        }
         #endregion
 
         #region methods

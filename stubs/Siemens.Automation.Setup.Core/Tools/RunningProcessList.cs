@@ -93,12 +93,6 @@ namespace Siemens.Automation.Setup.Core.Tools
             Refresh();
         }
 
-        /// <summary>Number of processes.</summary>
-        public int Count
-        {
-            get { return m_Processes.Count; }
-        }
-
         /// <summary>Reads the running processes again.</summary>
         public void Refresh()
         {

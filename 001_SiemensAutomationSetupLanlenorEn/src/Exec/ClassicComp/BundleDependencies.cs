@@ -78,7 +78,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
                 set { Set("ExpectedStatusChange", Convert.ToInt32(value)); }
             }
 
-            public PackageComponentRelationRow[] GetPackageComponentRelationRows() { return Children<PackageComponentRelationRow>(RelGlobalComponent); }
         }
 
         #endregion
@@ -117,7 +116,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
                 set { Set("ExpectedStatusChange", Convert.ToInt32(value)); }
             }
 
-            public PackageComponentRelationRow[] GetPackageComponentRelationRows() { return Children<PackageComponentRelationRow>(RelPlusPackage); }
         }
 
         #endregion
@@ -145,8 +143,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
         {
             internal PackageComponentRelationRow(DataRowBuilder rb) : base(rb) { }
 
-            public string SPFCodePP { get { return Get<string>("SPFCodePP"); } set { Set("SPFCodePP", value); } }
-            public string SPFCodeGC { get { return Get<string>("SPFCodeGC"); } set { Set("SPFCodeGC", value); } }
             public bool Critical { get { return Get<bool>("Critical"); } set { Set("Critical", value); } }
             public bool NeedGCAfter { get { return Get<bool>("NeedGCAfter"); } set { Set("NeedGCAfter", value); } }
 

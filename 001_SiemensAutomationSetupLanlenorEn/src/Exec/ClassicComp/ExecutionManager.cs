@@ -26,9 +26,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
         #region events
         /// <summary>Messages about the processing of the relations.</summary>
         public event MessageHandler ProcessingMessage;
-
-        /// <summary>Raised when the processing state changes.</summary>
-        public event ProcessingStateChangedHandler ProcessingStateChanged;
         #endregion
 
         private ExecutionManager()
@@ -51,12 +48,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
         public RelationManager Relations
         {
             get { return m_Relations; }
-        }
-
-        /// <summary>The current processing state.</summary>
-        public ProcessingState State
-        {
-            get { return m_State; }
         }
 
         /// <summary>SPF codes of the installed GCs of the bundle that no client uses (after FinishProcessing).</summary>
@@ -248,12 +239,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.ClassicComp
 
         private void SetState(ProcessingState state)
         {
-            ProcessingState old = m_State;
             m_State = state;
             RaiseLogMessage(LogMessageSeverity.Verbose, "Classic component processing: " + state.ToString());
-            ProcessingStateChangedHandler handler = ProcessingStateChanged;
-            if (handler != null && old != state)
-                handler(this, new ProcessingStateChangedEventArgs(old, state));
         }
 
         private void Report(bool isError, string details, string spfCodePP, string spfCodeGC)
