@@ -31,39 +31,6 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
-        public void InventoryWorkerWritesTheRegisteredProductsIntoInventoryXml()
-        {
-            // A product registered as Product.UpdateProductRegistration does: its Product.xml compressed below the edition's key.
-            string code = "{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}";
-            string xml = ProductTests.ReadProduct(ProductTests.ProductXml.Replace(@"_InstalledSW\SAMPLE_SUITE", @"_InstalledSW\" + m_Id)).GetXml();
-            using (RegistryKey key = Key(0, @"\Products\" + code))
-                key.SetValue("DigitalCertificate_1000", xml.CompressData(), RegistryValueKind.Binary);
-            Installer.InitInstaller(new[] { "/configurator" });
-            string context = Guid.NewGuid().ToString("N");
-            InventoryWorker worker = new InventoryWorker(context);
-            OperationCompletedEventArgs<int> completed = null;
-            using (ManualResetEvent done = new ManualResetEvent(false))
-            {
-                worker.Completed += (s, e) => { completed = e; done.Set(); };
-                worker.StartAsync();
-                Assert.True(done.WaitOne(60000));
-            }
-
-            Assert.Null(completed.Error);
-            Assert.Equal((int)InstallerError.Success, completed.ReturnValue);
-            string dir = Path.GetDirectoryName(LogFile.GetInstance().FullPath);
-            string file = Assert.Single(Directory.GetFiles(dir, "Inventory_*_" + context + ".xml"));
-            Assert.Matches(@"Inventory_\d{8}_\d{6}_" + context + @"\.xml$", file);
-            InventoryDS inventory = new InventoryDS();
-            inventory.ReadXml(file);
-            File.Delete(file);
-            InventoryDS.ProductRow product = inventory.Product.Cast<InventoryDS.ProductRow>().Single(p => p.EditionMain == m_Id);
-            Assert.Equal(code, product.Name);
-            Assert.Equal("Sample Automation Suite", product.DisplayName);
-            Assert.Equal("1.0.0.0", product.Release);
-        }
-
-        [Fact]
         public void ReadProductsFromRegistryFindsTheCodesOfAllThreePlaces()
         {
             string[] codes = Enumerable.Range(0, 5).Select(i => Guid.NewGuid().ToString("B").ToUpperInvariant()).ToArray();

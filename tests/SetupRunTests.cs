@@ -117,6 +117,7 @@ namespace Lanlenor.Tests
 
             Assert.Equal(13010 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle, "ADDLOCAL=F_Tools")); // NotCompleteRebootRequired
             Assert.Contains("/afterreboot", File.ReadAllText(task));
+            Assert.EndsWith(";Result=0;InstallException=No;Reboot=Yes", File.ReadAllLines(Path.Combine(run.Root, "windows", "Citamis.str")).Last()); // the Citamis end entry
             Assert.Null(run.RegistryValue(s_ArpKey + "{4A727C75-51B1-4E84-BE23-C15673D89BF2}", "DisplayName")); // SampleCore not yet
 
             Assert.Equal(0, run.Run("/qn", "/nooscheck", "/afterreboot", "/bundlepath=" + bundle));
