@@ -27,7 +27,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
             if (Installer.CommandLine.NoLockCheck)
             {
                 log.RaiseLogMessage("Blocking processes and locked files are not looked for (/nolockcheck)");
-                units = new List<SetupUnit>();
+                log.RestoreContext();
+                return new OperationResult<WorkerPrepareResult>(WorkerPrepareResult.OK);
             }
 
             List<string> blockers = new List<string>();

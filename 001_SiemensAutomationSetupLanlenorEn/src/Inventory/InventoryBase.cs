@@ -578,6 +578,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
                             setupUnitProperties.ReadFromDatabase(database, false, this, tablesToRead);
                             
                             su = new SetupUnit(setupUnitProperties);
+                            su.Is64Bit = SetupUnit.IsPackage64Bit(database);
                         }
                         catch (Exception exc)
                         {

@@ -24,7 +24,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
         private readonly List<string> m_Clients = new List<string>();
         private readonly List<InventorySetupUnit> m_ClientOf = new List<InventorySetupUnit>();
         private readonly Dictionary<string, bool> m_ClientEntryRegKeys = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
-        private string m_LocalPackage;
         #endregion
 
         #region constructors
@@ -112,20 +111,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
         public string RegKey { get; private set; }
         /// <summary>The product name.</summary>
         public string DisplayName { get; set; }
-        /// <summary>True for 64-bit units: the platform of the local package's summary information (template) is x64.</summary>
+        /// <summary>True for 64-bit units (see <see cref="IsPackage64Bit"/>).</summary>
         public bool Is64Bit { get; set; }
         /// <summary>The install location.</summary>
         public string InstallLocation { get; set; }
-        /// <summary>The cached MSI package; setting it reads Is64Bit from the package.</summary>
-        public string LocalPackage
-        {
-            get { return m_LocalPackage; }
-            set
-            {
-                m_LocalPackage = value;
-                Is64Bit = IsPackage64Bit(value);
-            }
-        }
+        /// <summary>The cached MSI package.</summary>
+        public string LocalPackage { get; set; }
         /// <summary>The package's properties (name → value).</summary>
         public Dictionary<string, string> Properties
         {
@@ -190,19 +181,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
             return null;
         }
 
-        private static bool IsPackage64Bit(string package)
+        /// <summary>True if the platform of the package's summary information (template) is x64, as MsiSetup reads it.</summary>
+        public static bool IsPackage64Bit(Database database)
         {
-            try
+            using (SummaryInformation si = new SummaryInformation(database))
             {
-                using (Database database = new Database(package, OpenDatabase.ReadOnly))
-                using (SummaryInformation si = new SummaryInformation(database))
-                {
-                    return string.Format("{0}", si.GetProperty((int)PropertyId.PID_TEMPLATE)).IndexOf("x64", StringComparison.OrdinalIgnoreCase) >= 0;
-                }
-            }
-            catch (Exception)
-            {
-                return false;
+                return string.Format("{0}", si.GetProperty((int)PropertyId.PID_TEMPLATE)).IndexOf("x64", StringComparison.OrdinalIgnoreCase) >= 0;
             }
         }
 
