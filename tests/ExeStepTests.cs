@@ -73,7 +73,7 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
-        public void SeconSavesTheFirewallAndOpensThePackagesRules()
+        public void SeconIsCalledBeforeAndAfterTheInstall()
         {
             LanlenorRun run = new LanlenorRun();
 

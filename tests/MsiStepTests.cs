@@ -82,7 +82,7 @@ namespace Lanlenor.Tests
         #endregion
 
         [Fact]
-        public void SetupPackagesAreModifiedRepairedAndRemovedOnLaterRuns()
+        public void SetupPackagesAreRepairedAndRemovedOnLaterRuns()
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = "/bundlepath=" + run.CopySampleBundle();

@@ -787,7 +787,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
             {
                 if (string.IsNullOrEmpty(compName))
                 {
-                    compName = "SIEMENS";
+                    compName = "Siemens";
                 }
 
                 if (string.IsNullOrEmpty(logFileName))
