@@ -66,7 +66,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ.AdsLanlenorItems
             }
             foreach (FeatureItem i in list)
             {
-                if ((i.FeatureRequestState == targetInstallState) && i.FeatureState != targetInstallState && i.IsDisplayed())
+                if ((i.FeatureRequestState == targetInstallState) && i.FeatureState != targetInstallState && i.IsDisplayed() && !result.Contains(i.Feature))
                 {
                     result.Add(i.Feature);
 
