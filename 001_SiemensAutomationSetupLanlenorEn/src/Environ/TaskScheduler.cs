@@ -60,7 +60,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
              */
             if (!string.IsNullOrEmpty(userNameLoggedIn) && (string.Compare(userNameLoggedIn, userTokenImp, StringComparison.OrdinalIgnoreCase) != 0))
             {
-                runAsUserArg = "/RU " + userNameLoggedIn;
+                runAsUserArg = "/RU \"" + userNameLoggedIn + "\"";
                 Trace.RaiseLogMessage(LogMessageSeverity.Info, "Logged user name mistatches impersonalized user name: "+userNameLoggedIn+" and "+userTokenImp);
 
                 //We also need to start a restart batchfile and start this file after reboot
