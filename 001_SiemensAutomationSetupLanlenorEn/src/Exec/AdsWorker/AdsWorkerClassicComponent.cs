@@ -104,13 +104,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                         string args2;
                         if (unistStr.StartsWith("\"", StringComparison.OrdinalIgnoreCase))
                         {
-                            pxeStr = unistStr.Substring(1, unistStr.IndexOf("\" ") - 1);
-                            args2 = unistStr.Substring(pxeStr.Length + 3);
+                            int quoteIdx = unistStr.IndexOf("\" ");
+                            pxeStr = quoteIdx < 0 ? unistStr.Trim('"') : unistStr.Substring(1, quoteIdx - 1);
+                            args2 = quoteIdx < 0 ? string.Empty : unistStr.Substring(pxeStr.Length + 3);
                             
                         }
                         else
                         {
-                            pxeStr = unistStr.Substring(0, unistStr.IndexOf(" "));
+                            int spaceIdx = unistStr.IndexOf(" ");
+                            pxeStr = spaceIdx < 0 ? unistStr : unistStr.Substring(0, spaceIdx);
                             args2 = unistStr.Substring(pxeStr.Length);
                         }
                         argsExt.ExePath = pxeStr;
