@@ -262,7 +262,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
             bool bDoInstall = true;
 
             SetContext("PrepareInstall()");
-            RaiseLogMessage(LogMessageSeverity.Action, sub.Name + ": START prepairing INSTALL");
+            RaiseLogMessage(LogMessageSeverity.Action, (sub != null ? sub.Name : string.Empty) + ": START prepairing INSTALL");
             try
             {
                 InitInstaller(baseWorker, sub);
@@ -393,7 +393,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                 RaiseLogMessage(ex);
                 result = new OperationResult<WorkerPrepareResult>(WorkerPrepareResult.Error);
             }
-            RaiseLogMessage(LogMessageSeverity.ActionEnd, sub.Name + ": END prepairing INSTALL");
+            RaiseLogMessage(LogMessageSeverity.ActionEnd, (sub != null ? sub.Name : string.Empty) + ": END prepairing INSTALL");
 
             RestoreContext();
             return result;
@@ -492,8 +492,11 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                 if (msi.Is64Bit && RegistryEx.Is64Mode == false)
                 {
                     RegistryEx.Is64Mode = true;
-                    RaiseLogMessage(string.Format("Deleting empty Clients key (x64 mode: {1}): {0}", clientsroot, RegistryEx.Is64Mode));
-                    RegistryEx.DeleteKey(clientsroot);
+                    if (string.IsNullOrEmpty(msi.GetClientsListString()) && RegistryEx.KeyExists(clientsroot))
+                    {
+                        RaiseLogMessage(string.Format("Deleting empty Clients key (x64 mode: {1}): {0}", clientsroot, RegistryEx.Is64Mode));
+                        RegistryEx.DeleteKey(clientsroot);
+                    }
                     RegistryEx.Is64Mode = false;
                 }
 
