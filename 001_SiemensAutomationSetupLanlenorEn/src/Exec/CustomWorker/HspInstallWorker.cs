@@ -54,7 +54,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                 Dictionary<string, List<string>> updatePaths = HspInstallWorker.SearchForMspPaths(BundlePath, env);
 
                 // Additionally look in dir "Updates"
-                updatePaths.Add(Path.Combine(BundlePath, "Updates"), new List<string>(s_MspSearchMasks));
+                if (!updatePaths.ContainsKey(Path.Combine(BundlePath, "Updates")))
+                    updatePaths.Add(Path.Combine(BundlePath, "Updates"), new List<string>(s_MspSearchMasks));
 
                 foreach (string updateDir in updatePaths.Keys)
                 {
@@ -501,12 +502,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                                     else if (res == MSIERROR.MSIERROR_PATCH_SUCCEDED_REBOOT_REQUIRED)
                                     {
                                         RaiseLogMessage(LogMessageSeverity.Information, "Patches have been successfully applied. " + res);
-                                        ret = InstallerError.SuccessRebootRequired;
+                                        if (ret != InstallerError.InstallFailure) ret = InstallerError.SuccessRebootRequired;
                                     }
                                     else if (res == MSIERROR.MSIERROR_PATCH_SUCCEDED_REBOOT_INIATED)
                                     {
                                         RaiseLogMessage(LogMessageSeverity.Information, "Patches have been successfully applied. " + res);
-                                        ret = InstallerError.SuccessRebootInitiated;
+                                        if (ret != InstallerError.InstallFailure) ret = InstallerError.SuccessRebootInitiated;
                                     }
                                     else
                                     {
