@@ -172,7 +172,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                                 }
                             }
                         }
-                        if (m_SeconRetValue == 0)
+                        if (File.Exists(SeconExePath) && m_SeconRetValue == 0)
                         {
                             // If everything went without problems, then succeeded must be communicated
                             ret = InstallerError.Success;
