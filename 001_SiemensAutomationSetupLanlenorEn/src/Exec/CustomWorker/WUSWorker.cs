@@ -28,7 +28,16 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
             string tempdir = Path.GetTempPath();
             string fpath = Path.Combine(tempdir, "WinUpdPause.exe");
 
-            StreamOutFile(fpath, Siemens.Automation.Setup.Lanlenor.Engine.Properties.Resources.WinUpdPause);
+            try
+            {
+                StreamOutFile(fpath, Siemens.Automation.Setup.Lanlenor.Engine.Properties.Resources.WinUpdPause);
+            }
+            catch (Exception e)
+            {
+                RaiseLogMessage(LogMessageSeverity.Warning, String.Format("WUSFile could not be written. Call skipped: {0} ({1})", fpath, e.Message));
+                RestoreContext();
+                return 0;
+            }
 
             if (File.Exists(fpath))
             {
@@ -75,6 +84,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                 catch (Exception ex)
                 {
                     RaiseLogMessage(LogMessageSeverity.Warning, "Existing file could not be deleted: " + ex.Message);
+                    RestoreContext();
+                    throw;
                 }
             }
 
