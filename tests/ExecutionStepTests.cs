@@ -96,6 +96,15 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
+        public void ExitCodeIsTheFailureBelowARebootResult()
+        {
+            InstallerResult execution = new InstallerResult(InstallerAction.Execution, InstallerError.SuccessRebootRequired);
+            execution.ChildResults.Add(new InstallerResult(InstallerAction.Execution, InstallerError.InstallFailure));
+
+            Assert.Equal((int)InstallerError.InstallFailure, InstallerResult.GetExitCode(execution));
+        }
+
+        [Fact]
         public void ImmediateRebootWithRebootReallySuppressedRegistersNoRestartTask()
         {
             LanlenorRun run = new LanlenorRun();

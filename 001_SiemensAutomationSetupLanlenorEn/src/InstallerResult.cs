@@ -123,7 +123,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
                 foreach (InstallerResult res in resultList)
                 {
                     //Find the error result
-                    if (res.Failed)
+                    if (res.Failed && ClassifyResult(res.Result).IsSet(InstallerResultClass.Errors) && !res.m_IsWarning && !res.m_IsInfo)
                     {
                         retValue = (int)res.Result;
                         break;
