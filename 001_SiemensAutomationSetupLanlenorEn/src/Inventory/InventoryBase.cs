@@ -711,7 +711,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
                                 // additional find the edition key from the reg key value
                                 // get "TIAP 11 " from "Siemens_Automation_SiemensEngineeringSetupAssistant-TIAP 11 _9.1.200.0", if present
                                 // set this "TIAP 11 " from the reg string to the edition key, but if present only
-                                if (localPackage.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) > 0)
+                                if (key.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) > 0)
                                 {
                                     editionKey = key.Substring(key.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) + "Assistant".Length);
                                     editionKey = editionKey.TrimStart(new char[] { ' ', '-' });
@@ -740,7 +740,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
                                 
                                 // get "TIAP 11 " from "Siemens_Automation_SiemensEngineeringSetupAssistant-TIAP 11 _9.1.200.0", if present
                                 // set this "TIAP 11 " from the reg string to the edition key, but if present only
-                                if (localPackage.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) > 0)
+                                if (key.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) > 0)
                                 {
                                     editionKey = key.Substring(key.IndexOf("Assistant", StringComparison.OrdinalIgnoreCase) + "Assistant".Length);
                                     editionKey = editionKey.TrimStart(new char[] { ' ', '-' });
