@@ -92,6 +92,7 @@ namespace Lanlenor.Tests
             {
                 @"{REGISTRY};{HKLM\" + key + @"\Version};{REGSZ};{>=};{2.0};{TermRegistry};{1}",
                 @"{REGISTRY};{HKLM\" + key + @"\Version};{REGSZ};{>=};{1.2};{TermRegistryOk};{1}",
+                @"{REGISTRY};{HKLM\" + key + @"\Version};{REGSZ};{=};{1.4 OR 1.5};{TermRegistryOr};{1}", // one alternative matches
                 "{FILE};{" + file + "};{EXIST};{};{TermFile}",
                 "{PROCESS};{REQUIRED};{no-such-process.exe};{TermProcess}",
                 "{RAM};{1};{TermRam}",
@@ -101,7 +102,7 @@ namespace Lanlenor.Tests
             CheckTerms check = new CheckTerms();
 
             bool ok = check.Check(terms);
-            bool okWithoutFailures = new CheckTerms().Check(terms.GetRange(1, 2));
+            bool okWithoutFailures = new CheckTerms().Check(terms.GetRange(1, 3));
             Registry.LocalMachine.DeleteSubKeyTree(key);
 
             Assert.False(ok);

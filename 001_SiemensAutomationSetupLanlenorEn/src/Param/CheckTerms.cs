@@ -476,15 +476,16 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
                                         break;
                                     }
                                     valuesToCompare = m_ActualTermElements[(int)TermRegistryStructur.CompareValue].Split(new string[] { " OR " }, StringSplitOptions.None);
+                                    isOk = false;
                                     for (i = 0; i <= valuesToCompare.GetUpperBound(0); i++)
                                     {
                                         strCompareValue = valuesToCompare[i];
 
                                         if (!string.IsNullOrEmpty(strCompareValue))
                                         {
-                                            if (!CheckOperator(m_ActualTermElements[(int)TermRegistryStructur.OperatorType], strCompareValue, m_ActualValue))
+                                            if (CheckOperator(m_ActualTermElements[(int)TermRegistryStructur.OperatorType], strCompareValue, m_ActualValue))
                                             {
-                                                isOk = false;
+                                                isOk = true;
                                             }
                                         }
                                         else
