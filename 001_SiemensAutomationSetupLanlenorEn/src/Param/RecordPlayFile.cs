@@ -146,7 +146,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
                             }
                             if (featureList.Count > 0)
                             {
-                                WriteValue(Section.BUNDLEPROPERTIES.ToString(), Parameter.ADDLOCAL.ToString(), string.Join(",", featureList.ToArray()));
+                                WriteValue(Section.BUNDLEPROPERTIES.ToString(), Parameter.BundleFeatures.ToString(), string.Join(",", featureList.ToArray()));
                             }
                             break;
 
