@@ -129,6 +129,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
                     seconTermEntry = new SeconEntry();
                     iCounter++;
                 }
+                bSuccess = true;
             }
             return bSuccess;
         }
