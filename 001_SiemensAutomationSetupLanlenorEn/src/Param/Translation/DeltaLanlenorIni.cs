@@ -371,7 +371,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param.Translation
                 throw;
             }
             
-            msg.RaiseLogMessage(LogMessageSeverity.END, string.Format("END importing delta file" + deltaLanlenorIniPath));
+            msg.RaiseLogMessage(LogMessageSeverity.END, string.Format("END importing delta file{0}", deltaLanlenorIniPath));
             msg.RestoreContext();
 
             return result;
