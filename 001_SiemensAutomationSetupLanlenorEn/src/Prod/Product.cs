@@ -412,7 +412,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                         if (!featureRow.IsAttributesNull() && (featureRow.Attributes & 1) == 0)
                         {
                             result.ChildResults.Add(new InstallerResult(InstallerAction.ProductInit, InstallerError.ProductInitFailed, strResult));
-                            RaiseLogMessage(Core.LogMessageSeverity.FatalError, string.Format("CRITICAL feature={0} could not be initialized: " + strResult, feature.Name));
+                            RaiseLogMessage(Core.LogMessageSeverity.FatalError, string.Format("CRITICAL feature={0} could not be initialized: {1}", feature.Name, strResult));
                         }
                         else
                         {

@@ -325,7 +325,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                             else
                                 strRet = strRet + Environment.NewLine + strErrorMsg;
 
-							RaiseLogMessage(LogMessageSeverity.Error, string.Format("CRITICAL component={0} could not be initialiazed: " + strErrorMsg, component.Name));
+							RaiseLogMessage(LogMessageSeverity.Error, string.Format("CRITICAL component={0} could not be initialiazed: {1}", component.Name, strErrorMsg));
 						}
 						else
 							RaiseLogMessage("NOT CRITICAL component: " + strErrorMsg);
@@ -418,7 +418,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
                     if (!lc.Evaluate())
                     {
-                        RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("InstallCondition is NOT fulfilled: " + lc.ToString()));
+                        RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("InstallCondition is NOT fulfilled: {0}", lc));
 
                         strReason = lc.Message;
                         failedCondition = lc;
@@ -446,7 +446,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
                     if (!lc.Evaluate())
                     {
-                        RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("UninstallCondition is NOT fulfilled: " + lc.ToString()));
+                        RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("UninstallCondition is NOT fulfilled: {0}", lc));
 
                         strReason = lc.Message;
                         bRet = false;
