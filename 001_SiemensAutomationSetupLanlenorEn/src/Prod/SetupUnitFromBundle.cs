@@ -786,7 +786,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                             {
                                 string anchor = mplus.PathAnchor;
                                 newpath = newpath.TrimEnd('\\');
-                                if (newpath.EndsWith(anchor, StringComparison.OrdinalIgnoreCase))
+                                if (!String.IsNullOrEmpty(anchor) && newpath.EndsWith(anchor, StringComparison.OrdinalIgnoreCase))
                                 {
                                     newpath = newpath.Substring(0, newpath.Length - anchor.Length - 1);
                                 }
@@ -808,7 +808,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                                 {
                                     string pathanchor = RegistryEx.GetValue<string>(regpath + @"\Global\PathAnchor", String.Empty);
                                     newpath = newpath.TrimEnd('\\');
-                                    if (newpath.EndsWith(pathanchor, StringComparison.OrdinalIgnoreCase))
+                                    if (!String.IsNullOrEmpty(pathanchor) && newpath.EndsWith(pathanchor, StringComparison.OrdinalIgnoreCase))
                                     {
                                         newpath = newpath.Substring(0, newpath.Length - pathanchor.Length - 1);
                                     }
