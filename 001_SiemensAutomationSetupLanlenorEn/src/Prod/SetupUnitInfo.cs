@@ -261,8 +261,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod {
       opFile.WriteValue(OpFile.Definition.SetupRequests.AuthorizationDrive, string.Empty);
       opFile.WriteValue(OpFile.Definition.SetupRequests.AuthorizationRequested, "0");
       string installDir = this.SU.InstallDir;
-      opFile.WriteValue(OpFile.Definition.SetupRequests.CommonDrive, installDir.Substring(0, 1));
-      opFile.WriteValue(OpFile.Definition.SetupRequests.DestinationDrive, installDir.Substring(0, 1));
+      opFile.WriteValue(OpFile.Definition.SetupRequests.CommonDrive, string.IsNullOrEmpty(installDir) ? string.Empty : installDir.Substring(0, 1));
+      opFile.WriteValue(OpFile.Definition.SetupRequests.DestinationDrive, string.IsNullOrEmpty(installDir) ? string.Empty : installDir.Substring(0, 1));
       if (!string.IsNullOrEmpty(installDir) && installDir.Length > 1)
         installDir = installDir.Substring(2); // don't save drive letter in path
       opFile.WriteValue(OpFile.Definition.SetupRequests.DestinationPath, installDir);
