@@ -16,25 +16,18 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop.Condition
             {
                 List<Token> tokens = new List<Token>();
 
-                if (m_CacheTockens.ContainsKey(condition))
+                lock (syncLock)
                 {
-                    tokens = m_CacheTockens[condition];
-                }
-                else
-                {
-                    lock (syncLock)
+                    if (m_CacheTockens.ContainsKey(condition))
                     {
-                        if (m_CacheTockens.ContainsKey(condition))
-                        {
-                            tokens = m_CacheTockens[condition];
-                        }
-                        else
-                        {
-                            tokens = Token.Tokenize(condition);
-                            m_CacheTockens.Add(condition, tokens);
-                        }
+                        tokens = m_CacheTockens[condition];
                     }
-                }                
+                    else
+                    {
+                        tokens = Token.Tokenize(condition);
+                        m_CacheTockens.Add(condition, tokens);
+                    }
+                }
                 ExpressionNode node = Parser.Parse(tokens);
                 returnValue = node.Calculate(propMgr);
             }
