@@ -41,7 +41,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop.Condition
 
         private void Match(Token.TokenClass tokenClass)
         {
-            if (m_Enumerator.Current.Class == tokenClass)
+            if (TypeOfToken() == tokenClass)
             {
                 m_Enumerator.MoveNext();
             }
