@@ -1631,22 +1631,22 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 }
                             }
 
-                            SelectionAction monkey = intentedState;
+                            SelectionAction packageFeatureAction = intentedState;
                             SelectionState client = SelectionState.Local;  //where 0 is local, else remove
                             if (spc != null)
                             {
                                 if (spc.FeaturesAdd.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.AddLocal;
+                                    packageFeatureAction = SelectionAction.AddLocal;
                                     client = SelectionState.Absent;
                                 }
                                 else if (spc.FeaturesRemove.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Remove;
+                                    packageFeatureAction = SelectionAction.Remove;
                                 }
                                 else if (spc.FeaturesLocal.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Reinstall;
+                                    packageFeatureAction = SelectionAction.Reinstall;
                                 }
                             }
 
@@ -1656,15 +1656,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                                 if (localString == "0")
                                 {
-                                    if (monkey == SelectionAction.AddLocal)
+                                    if (packageFeatureAction == SelectionAction.AddLocal)
                                     {
                                         costing = 1;
                                     }
-                                    else if (monkey == SelectionAction.Remove)
+                                    else if (packageFeatureAction == SelectionAction.Remove)
                                     {
                                         costing = -1;
                                     }
-                                    else if (monkey == SelectionAction.Reinstall)
+                                    else if (packageFeatureAction == SelectionAction.Reinstall)
                                     {
                                         if (feat.IsUpgradeFactorNull() == false)
                                         {
@@ -1676,7 +1676,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 {
                                     if (pa == SelectionAction.AddLocal || pa == SelectionAction.Reinstall)
                                     {
-                                        if (monkey == SelectionAction.AddLocal || monkey == SelectionAction.Reinstall)
+                                        if (packageFeatureAction == SelectionAction.AddLocal || packageFeatureAction == SelectionAction.Reinstall)
                                         {
                                             if (ps == SelectionState.Absent || client == SelectionState.Absent)
                                             {
@@ -1687,7 +1687,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                                     if (ps != SelectionState.Absent && client != SelectionState.Absent)
                                     {
-                                        if (pa == SelectionAction.Remove || monkey == SelectionAction.Remove)
+                                        if (pa == SelectionAction.Remove || packageFeatureAction == SelectionAction.Remove)
                                         {
                                             costing = -1;
                                         }
@@ -1696,7 +1696,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                             }
                             else if (intentedState == SelectionAction.AddLocal)
                             {
-                                if (pa == SelectionAction.AddLocal && monkey == SelectionAction.AddLocal)
+                                if (pa == SelectionAction.AddLocal && packageFeatureAction == SelectionAction.AddLocal)
                                 {
                                     costing = 1;
                                 }
@@ -1839,22 +1839,22 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 }
                             }
 
-                            SelectionAction monkey = intentedState;
+                            SelectionAction packageFeatureAction = intentedState;
                             SelectionState client = SelectionState.Local;  //where 0 is local, else remove
                             if (spc != null)
                             {
                                 if (spc.FeaturesAdd.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.AddLocal;
+                                    packageFeatureAction = SelectionAction.AddLocal;
                                     client = SelectionState.Absent;
                                 }
                                 else if (spc.FeaturesRemove.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Remove;
+                                    packageFeatureAction = SelectionAction.Remove;
                                 }
                                 else if (spc.FeaturesLocal.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Reinstall;
+                                    packageFeatureAction = SelectionAction.Reinstall;
                                 }
                             }
 
@@ -1864,15 +1864,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                                 if (localString == "0")
                                 {
-                                    if (monkey == SelectionAction.AddLocal)
+                                    if (packageFeatureAction == SelectionAction.AddLocal)
                                     {
                                         costing = 1;
                                     }
-                                    else if (monkey == SelectionAction.Remove)
+                                    else if (packageFeatureAction == SelectionAction.Remove)
                                     {
                                         costing = -1;
                                     }
-                                    else if (monkey == SelectionAction.Reinstall)
+                                    else if (packageFeatureAction == SelectionAction.Reinstall)
                                     {
                                         if (feat.IsUpgradeFactorNull() == false)
                                         {
@@ -1888,7 +1888,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 {
                                     if (pa == SelectionAction.AddLocal || pa == SelectionAction.Reinstall)
                                     {
-                                        if (monkey == SelectionAction.AddLocal || monkey == SelectionAction.Reinstall)
+                                        if (packageFeatureAction == SelectionAction.AddLocal || packageFeatureAction == SelectionAction.Reinstall)
                                         {
                                             if (ps == SelectionState.Absent || client == SelectionState.Absent)
                                             {
@@ -1899,7 +1899,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                                     if (ps != SelectionState.Absent && client != SelectionState.Absent)
                                     {
-                                        if (pa == SelectionAction.Remove || monkey == SelectionAction.Remove)
+                                        if (pa == SelectionAction.Remove || packageFeatureAction == SelectionAction.Remove)
                                         {
                                             costing = -1;
                                         }
@@ -1908,7 +1908,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                             }
                             else if (intentedState == SelectionAction.AddLocal)
                             {
-                                if (pa == SelectionAction.AddLocal && monkey == SelectionAction.AddLocal)
+                                if (pa == SelectionAction.AddLocal && packageFeatureAction == SelectionAction.AddLocal)
                                 {
                                     costing = 1;
                                 }
@@ -2056,20 +2056,20 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 ps = selectedLCIDs[feat.LCID];
                             }
 
-                            SelectionAction monkey = SelectionAction.Null;
+                            SelectionAction packageFeatureAction = SelectionAction.Null;
                             if (spc != null)
                             {
                                 if (spc.FeaturesAdd.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.AddLocal;
+                                    packageFeatureAction = SelectionAction.AddLocal;
                                 }
                                 else if (spc.FeaturesRemove.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Remove;
+                                    packageFeatureAction = SelectionAction.Remove;
                                 }
                                 else if (spc.FeaturesLocal.Contains(feat.Feature))
                                 {
-                                    monkey = SelectionAction.Reinstall;
+                                    packageFeatureAction = SelectionAction.Reinstall;
                                 }
                             }
 
@@ -2078,7 +2078,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 case SelectionAction.AddLocal:
                                     if (ps == SelectionAction.Reinstall || ps == SelectionAction.AddLocal)
                                     {
-                                        if (monkey == SelectionAction.Null || monkey == SelectionAction.AddLocal)
+                                        if (packageFeatureAction == SelectionAction.Null || packageFeatureAction == SelectionAction.AddLocal)
                                         {
                                             costing = 1;
                                         }
@@ -2087,20 +2087,20 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                                 case SelectionAction.Remove:
                                     if (ps == SelectionAction.Null || ps == SelectionAction.Reinstall)
                                     {
-                                        if (monkey == SelectionAction.Null || monkey == SelectionAction.Reinstall)
+                                        if (packageFeatureAction == SelectionAction.Null || packageFeatureAction == SelectionAction.Reinstall)
                                         {
                                             costing = -1;
                                         }
                                     }
                                     break;
                                 case SelectionAction.Reinstall:
-                                    if ((ps == SelectionAction.Remove && monkey != SelectionAction.AddLocal) ||
-                                        (monkey == SelectionAction.Remove && ps != SelectionAction.AddLocal))
+                                    if ((ps == SelectionAction.Remove && packageFeatureAction != SelectionAction.AddLocal) ||
+                                        (packageFeatureAction == SelectionAction.Remove && ps != SelectionAction.AddLocal))
                                     {
                                         costing = -1;
                                     }
-                                    else if ((ps == SelectionAction.AddLocal && monkey != SelectionAction.Remove) ||
-                                        (monkey == SelectionAction.AddLocal && ps != SelectionAction.Remove))
+                                    else if ((ps == SelectionAction.AddLocal && packageFeatureAction != SelectionAction.Remove) ||
+                                        (packageFeatureAction == SelectionAction.AddLocal && ps != SelectionAction.Remove))
                                     {
                                         costing = 1;
                                     }

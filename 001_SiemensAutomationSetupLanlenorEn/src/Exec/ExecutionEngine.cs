@@ -252,8 +252,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.InventoryAfter, "Z"));
             if (!isRemovePosible)
             {
-                bool idealSilent = Installer.Parameterization.LiceseTransferEnabled();
-                m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.LicenseTransfer, idealSilent.ToString()));
+                bool licenseTransferEnabled = Installer.Parameterization.LiceseTransferEnabled();
+                m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.LicenseTransfer, licenseTransferEnabled.ToString()));
             }
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.Citamis, "After"));
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.SetupSummary));

@@ -593,8 +593,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
 
       public void OnStepCompleted(ExecutionStep step)
       {
-         bool isRunning = !m_Watch.IsRunning;
-         if (!isRunning)
+         bool wasStopped = !m_Watch.IsRunning;
+         if (!wasStopped)
          {
             m_Watch.Stop();
          }
@@ -643,7 +643,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
          FireProgressEvent(m_MinutesRemaining, m_Progress);
          RestoreContext();
 
-         if (!isRunning)
+         if (!wasStopped)
          {
             m_Watch.Start();
          }

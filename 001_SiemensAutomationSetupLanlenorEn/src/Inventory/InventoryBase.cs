@@ -907,12 +907,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Inventory
                 }
 
                 // Look up all language packs
-                var alpv2 = new LanguagePackInfo();
-                this.InstalledLanguagesDict = alpv2.GetLanguagePackInfo();
+                var languagePackInfo = new LanguagePackInfo();
+                this.InstalledLanguagesDict = languagePackInfo.GetLanguagePackInfo();
                 if (this.InstalledLanguagesDict.Count != 0)
                 {
                     // Use mapping table for inserting Product<->ProductLanguage relations in inventory
-                    this.EditionMainLanguageMappings = alpv2.EditionMainLpMapping;
+                    this.EditionMainLanguageMappings = languagePackInfo.EditionMainLpMapping;
                 }
             }
             catch (Exception exc)

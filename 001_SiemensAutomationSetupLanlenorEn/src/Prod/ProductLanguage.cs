@@ -237,8 +237,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                 foreach (Product loopProduct in this.Containers)
                 {
                     RegistryEx.Is64Mode = loopProduct.Is64Bit;
-                    string x64Ccd = loopProduct.GetPropertyValue(WellKnownProductProperty.ProductLanguagesMust, string.Empty);
-                    if (string.IsNullOrEmpty(x64Ccd) == false && x64Ccd.Contains(m_Id.ToString()))
+                    string mustLanguages = loopProduct.GetPropertyValue(WellKnownProductProperty.ProductLanguagesMust, string.Empty);
+                    if (string.IsNullOrEmpty(mustLanguages) == false && mustLanguages.Contains(m_Id.ToString()))
                         m_MustBeInstalled = true;
 
                     // Fetch start registry key
@@ -271,8 +271,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                 // Iterate over ALL the products instead of the filtered ones. Note that the languages themselves may be hidden due to missing prereqs. Don't count on a hidden language to not be installed.
                 foreach (Product loopProduct in this.Containers)
                 {
-                    string x64Ccd = loopProduct.GetPropertyValue(WellKnownProductProperty.ProductLanguagesMust, string.Empty);
-                    if (string.IsNullOrEmpty(x64Ccd) == false && x64Ccd.Contains(m_Id.ToString()))
+                    string mustLanguages = loopProduct.GetPropertyValue(WellKnownProductProperty.ProductLanguagesMust, string.Empty);
+                    if (string.IsNullOrEmpty(mustLanguages) == false && mustLanguages.Contains(m_Id.ToString()))
                         m_MustBeInstalled = true;
                 }
                 RaiseLogMessage("Product languages check skipped due to RECORD mode");

@@ -318,9 +318,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
         {
             string rc = "";
             bool bToBeInstall = false;
-            bool bNotLocked = true;
-            bool bToBeInstallLocked = false;
-            bool isNotToBeInstallLocked = true;
+            bool bAllToBeInstalled = true;
+            bool bAnyLocked = false;
+            bool bAllLocked = true;
             bool isParentNode = false;
             bool isARPModeActuallySet = Installer.CommandLine.ARPMode;
             List<ProductFeature> oFeaturesWithSameIcon = new List<ProductFeature>();
@@ -344,12 +344,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                 if (ActionLogic.IntendsToBeInstalled(f))
                     bToBeInstall = true;
                 else
-                    bNotLocked = false;
+                    bAllToBeInstalled = false;
 
                 if (f.IsLocked)
-                    bToBeInstallLocked = true;
+                    bAnyLocked = true;
                 else
-                    isNotToBeInstallLocked = false;
+                    bAllLocked = false;
 
             }
 
@@ -357,24 +357,24 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
             {
                 if (!isARPModeActuallySet)
                 {
-                    if (bToBeInstall && bNotLocked)
+                    if (bToBeInstall && bAllToBeInstalled)
                         rc = NodeCheckMode.Checked.ToString();
-                    else if (bToBeInstall && bNotLocked == false)
+                    else if (bToBeInstall && bAllToBeInstalled == false)
                         rc = NodeCheckMode.Indeterminate.ToString();
                     else
                         rc = NodeCheckMode.Unchecked.ToString();
                 }
                 else
                 {
-                    if (bToBeInstall && bNotLocked)
+                    if (bToBeInstall && bAllToBeInstalled)
                         rc = NodeCheckMode.Unchecked.ToString();
-                    else if (bToBeInstall && bNotLocked == false)
+                    else if (bToBeInstall && bAllToBeInstalled == false)
                         rc = NodeCheckMode.Indeterminate.ToString();
                     else
                         rc = NodeCheckMode.Checked.ToString();
                 }
 
-                if (isNotToBeInstallLocked == true)
+                if (bAllLocked == true)
                 {
                     rc += "Locked";
                 }

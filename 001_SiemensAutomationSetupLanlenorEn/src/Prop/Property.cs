@@ -333,9 +333,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
                 List<string> result = new List<string>();
 
                 // check for each dependendcy for the occurence in our Mgr...
-                foreach (string mgrOfs in m_DependsOf)
+                foreach (string dependencyName in m_DependsOf)
                 {
-                    string crossReference = GetCrossReferences(mgrOfs, Manager, null);
+                    string crossReference = GetCrossReferences(dependencyName, Manager, null);
                     if (!string.IsNullOrEmpty(crossReference))
                     {
                         // ...add found cross references...
@@ -359,11 +359,11 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prop
                 if (Manager != null)
                 {
                     // ...convert dependsOf names to properties (if available)
-                    foreach (string mgrOfs in DependsOf)
+                    foreach (string dependencyName in DependsOf)
                     {
-                        if (Manager.Contains(mgrOfs))
+                        if (Manager.Contains(dependencyName))
                         {
-                            dependsOfProperties.Add(Manager[mgrOfs]);
+                            dependsOfProperties.Add(Manager[dependencyName]);
                         }
                     }
                 }

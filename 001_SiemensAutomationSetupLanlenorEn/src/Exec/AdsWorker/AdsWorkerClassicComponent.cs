@@ -229,9 +229,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                     }
                     if (res == null)
                     {
-                        var irmcs = new InstallResultClassicComponent(Name);
-                        irmcs.ActionType = GetResultActionType();
-                        InstallResult = irmcs;
+                        var classicResult = new InstallResultClassicComponent(Name);
+                        classicResult.ActionType = GetResultActionType();
+                        InstallResult = classicResult;
                     }
                     else
                     {
