@@ -42,7 +42,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
             if (s_LoadedAddOns != null && s_LoadedAddOns.Count > 0)
             {
                 string dataString = data != null ? data.ToString() : "null"; 
-                string stringRepresentation = string.Format("Step:{0}; Context:{1}; Data:{2}", step.ToString(), context.ToString(), dataString.ToString());
+                string stringRepresentation = string.Format("Step:{0}; Context:{1}; Data:{2}", step.ToString(), context.ToString(), dataString);
                 sender.RaiseLogMessage(LogMessageSeverity.Debug, "Send Addons notification: " + stringRepresentation);
 
                 foreach (ILanlenorAddOn addOn in s_LoadedAddOns)

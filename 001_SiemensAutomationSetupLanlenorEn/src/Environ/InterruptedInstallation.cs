@@ -571,8 +571,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
         private static string GetRegistryPathForRun(string taskName)
         {
-            var path = General.CombinePath(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Windows\CurrentVersion\Run", taskName);
-            return path;
+            return General.CombinePath(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Windows\CurrentVersion\Run", taskName);
         }
 
         /// <summary>
@@ -600,8 +599,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
         {
             var startupDir = Installer.GlobalProperties.ResolvePlaceholders("[CSIDL_COMMON_STARTUP]");
 
-            var startupLinkPath = System.IO.Path.Combine(startupDir, taskName + ".lnk");
-            return startupLinkPath;
+            return System.IO.Path.Combine(startupDir, taskName + ".lnk");
         }
     }
 }

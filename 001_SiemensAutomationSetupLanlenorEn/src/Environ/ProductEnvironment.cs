@@ -645,7 +645,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                 foreach (ProductDs.PropertyRow productInfo in xmlFile.Property)
                 {
-                    if (productInfo.Property.ToString().ToLower() == configuratorVersion)
+                    if (productInfo.Property.ToLower() == configuratorVersion)
                     {
                         double.TryParse(productInfo.Value, out m_ProductVersionNumber);
                     }
@@ -2476,7 +2476,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 
                         if (!unitsToReturn.Contains(su))
                         {
-                            unitsToReturn.Add((SetupUnit)su);
+                            unitsToReturn.Add(su);
                         }
                     }
 
@@ -2606,7 +2606,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                     SetupUnit su = (SetupUnit)SetupUnits[setupUnit];
                     if (su.Action == SelectionAction.Reinstall || su.Action == SelectionAction.AddLocal)
                     {
-                        unitsToReturn.Add((SetupUnit)su);
+                        unitsToReturn.Add(su);
                     }
                 }
             }

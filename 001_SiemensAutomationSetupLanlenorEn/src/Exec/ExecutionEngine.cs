@@ -183,8 +183,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
 
             foreach (string suline in m_StartApplBeforeSort.Values)
             {
-                ExecutionStep stap = new ExecutionStep(StepArt.StartApplBefore, suline);
-                m_ExecutionQueue.Enqueue(stap);
+                m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.StartApplBefore, suline));
             }
             
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.ClassicCompPrepare));
@@ -244,8 +243,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
             }
             foreach (string suline in m_StartApplAfterSort.Values)
             {
-                ExecutionStep stap = new ExecutionStep(StepArt.StartApplAfter, suline);
-                m_ExecutionQueue.Enqueue(stap);
+                m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.StartApplAfter, suline));
             }
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.ProductRegistration, "After"));
             m_ExecutionQueue.Enqueue(new ExecutionStep(StepArt.SetupIsComplete));
@@ -1426,7 +1424,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                     adsWorker = new AdsWorkerForeignExe();
                     if (adsWorker.PrepareWorker(m_StartApplBefore[step.StepInfo]).Result == WorkerPrepareResult.Success)
                     {
-                        worker = (IInstallWorker)adsWorker;
+                        worker = adsWorker;
                     }
                     break;
 
@@ -1473,13 +1471,12 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                         OperationResult<WorkerPrepareResult> prepareResult = adsWorker.PrepareWorker(argument);
                         if (prepareResult.Result == WorkerPrepareResult.Success)
                         {
-                            worker = (IInstallWorker)adsWorker;
+                            worker = adsWorker;
                         }
                         else if (prepareResult.Result == WorkerPrepareResult.ProcessRunning)
                         {
                             m_BlockedRunningProcessIdentified = true;
-                            string err = prepareResult.ErrorMessage;
-                            errorMessageHolder = new OperationResult<IInstallWorker>(null, err);
+                            errorMessageHolder = new OperationResult<IInstallWorker>(null, prepareResult.ErrorMessage);
                             step.Result = new InstallResultClass(step.StepInfo, ResultCodeType.Error);
                         }
                     }
@@ -1496,7 +1493,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                         adsWorker = new AdsWorkerForeignExe();
                         if (adsWorker.PrepareWorker(m_StartApplAfter[step.StepInfo][0]).Result == WorkerPrepareResult.Success)
                         {
-                            worker = (IInstallWorker)adsWorker;
+                            worker = adsWorker;
                         }
                     }
                     break;

@@ -15,8 +15,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
             get
             {
                 // Resolve placeholders
-                string message = m_Product.Properties.ResolvePlaceholders(m_Message);
-                return message;
+                return m_Product.Properties.ResolvePlaceholders(m_Message);
             }
         }
 

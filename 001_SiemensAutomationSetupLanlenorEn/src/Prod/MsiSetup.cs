@@ -140,7 +140,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 			list = env.GetByUpgradeCode(UpgradeCode);
 			foreach(IMsiSetup related in list)
 			{
-				if (related == (IMsiSetup) this) // avoid self-test
+				if (related == this) // avoid self-test
 				{
 					continue;
 				}
@@ -435,7 +435,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 							fs.Write(buffer, 0, iCnt);
 							iTotalSize += iCnt;
 						}
-						while (iCnt == (int)BUFFER_SIZE);
+						while (iCnt == BUFFER_SIZE);
 					}
 
 					RaiseLogMessage(LogMessageSeverity.Verbose, string.Format("Properties.ini written for {0}, Length: {1}", fi.ProductName, iTotalSize));

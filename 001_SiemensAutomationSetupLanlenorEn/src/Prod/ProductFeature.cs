@@ -573,8 +573,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 
 			if (null != m_FeatureRow)
 			{
-				int intVersionTemp = this.m_FeatureRow.Version;
-				VersionAvailable = new CVersion(intVersionTemp.ToString());
+				VersionAvailable = new CVersion(this.m_FeatureRow.Version.ToString());
 					
 				InstallState aggregatedState = InstallState.absent;
 

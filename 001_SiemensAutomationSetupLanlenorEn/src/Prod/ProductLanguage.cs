@@ -102,10 +102,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
         /// <remarks>This should be better merged into the InstallState property.</remarks>
         public bool IsInstalled()
         {
-            bool retVal = false;
             InstallState state = this.InstallState;
-            retVal = state != InstallState.Unknown && state != InstallState.InstallationPending && state != InstallState.AbsentInCache;
-            return retVal;
+            return state != InstallState.Unknown && state != InstallState.InstallationPending && state != InstallState.AbsentInCache;
         }
 
         /// <summary>
@@ -115,11 +113,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
         /// <remarks>This should be better merged into the SelectionState property.</remarks>
         public bool IntendsToBeInstalled()
         {
-            bool retVal = false;
-            retVal = this.Action != SelectionAction.Remove &&
+            return this.Action != SelectionAction.Remove &&
                 (this.State != SelectionState.Absent ||
                     this.Action != SelectionAction.Unknown);
-            return retVal;
         }
 
         public string NativeName

@@ -58,7 +58,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                     }
                     else
                     {
-                        PropertyList props = new PropertyList((PropertyList)Installer.BundleProperties);
+                        PropertyList props = new PropertyList(Installer.BundleProperties);
                         Property installDir = new Property(WellKnownProductProperty.InstallDir.FriendlyName, Installer.InstallDir, props);
                         resolvedDir = props.ResolvePlaceholders(m_InstallDir);
                     }

@@ -598,8 +598,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                         {
                             try
                             {
-                                SpfFile.Definition.Versions.eRegValueType rvt = (SpfFile.Definition.Versions.eRegValueType)Enum.Parse(typeof(SpfFile.Definition.Versions.eRegValueType), regValueTypeValue, true);
-                                regValueType = rvt;
+                                regValueType = (SpfFile.Definition.Versions.eRegValueType)Enum.Parse(typeof(SpfFile.Definition.Versions.eRegValueType), regValueTypeValue, true);
                             }
                             catch (Exception e)
                             {

@@ -62,9 +62,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod {
     }
 
     public override string ToString() {
-      string sznRet = "Not initialized";
-      sznRet = String.Format("{0};{1};Release: {2}; Installed: {3}; InstallState: {4}", this.GetName(), m_MsiSetup.SetupType, VersionAvailable, VersionInstalled, InstallState);
-      return sznRet;
+      return String.Format("{0};{1};Release: {2}; Installed: {3}; InstallState: {4}", this.GetName(), m_MsiSetup.SetupType, VersionAvailable, VersionInstalled, InstallState);
     }
 
   }

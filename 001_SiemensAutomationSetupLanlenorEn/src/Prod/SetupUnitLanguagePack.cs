@@ -24,12 +24,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
 		/// <returns>Flag if the intialization was successful</returns>
 		public bool Initialize(SpfFile spfFile, string strLCID)
         {
-            bool bRet = false;
             LanguageIDString = strLCID;
 
-            bRet = base.Initialize(spfFile);
-
-			return bRet;
+			return base.Initialize(spfFile);
         }
 
 	}

@@ -167,8 +167,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                 try
                 {
                     string sKey = GetStateImageKey(oProductFeature);
-                    object mode1 = Enum.Parse(typeof(NodeIconMode), sKey, true);
-                    NodeIconMode mode2 = (NodeIconMode)mode1;
+                    NodeIconMode mode = (NodeIconMode)Enum.Parse(typeof(NodeIconMode), sKey, true);
 
                     //for a relation feature we don't want to show a icon when the action of the relation feature is UNSET or INSTALL
                     if (oProductFeature.IsTbRFeature)
@@ -179,15 +178,15 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Prod
                             case NodeIconMode.Uninstall: break;
                             default:
                                 {
-                                    if (mode2 == NodeIconMode.Uninstall || mode2 == NodeIconMode.Install)
+                                    if (mode == NodeIconMode.Uninstall || mode == NodeIconMode.Install)
                                         oLastOne = NodeIconMode.Repair;
                                     break;
                                 }
                         }
                     }
-                    else if (mode2 > oLastOne)
+                    else if (mode > oLastOne)
                     {
-                        oLastOne = mode2;
+                        oLastOne = mode;
                     }
                 }
                 catch (Exception e)

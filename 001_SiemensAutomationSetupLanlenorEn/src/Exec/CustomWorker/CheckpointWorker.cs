@@ -117,7 +117,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                 }
             }
 
-            return (int)0;
+            return 0;
         }
         /// <summary>
         /// Returns Step-List and Mode for the Checkpoint

@@ -134,8 +134,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
                     
                     #region Rollback
 
-                    int myval = loc_cmMgmt.UnusedComponents.Count;
-
                     return 0;
                     #endregion Rollback
             }

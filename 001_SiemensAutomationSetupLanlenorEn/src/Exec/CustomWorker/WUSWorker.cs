@@ -41,10 +41,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.CustomWorker
 
             if (File.Exists(fpath))
             {
-                string arg = wusArg;
                 try
                 {
-                    CallWUPAsynchron(fpath, arg);
+                    CallWUPAsynchron(fpath, wusArg);
                 }
                 catch (Exception e)
                 {
