@@ -112,9 +112,9 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine
         {
             int retValue = 0;
 
-            if (Environment.ExitCode == 1603)
+            if (Environment.ExitCode == (int)InstallerError.InstallFailure)
             {
-                retValue = 1603;
+                retValue = (int)InstallerError.InstallFailure;
             }
             else
             {

@@ -1135,7 +1135,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                 // If Blocked running process count is greater than 0 
                 // Installer Service should be treated as installation fail!
                 RaiseLogMessage(LogMessageSeverity.Warning, "Blocked processes has been identified, hence result is assigned to Install-Failure");
-                Environment.ExitCode = 1603;
+                Environment.ExitCode = (int)InstallerError.InstallFailure;
             }
             else
             {
@@ -1165,7 +1165,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec
                     m_CurrentStep.State = StepState.Complete;
                 }
                 else if (m_StepResults[m_CurrentStep].ReturnValue == (int)InstallerError.SourceResolutionFailure ||
-                    m_StepResults[m_CurrentStep].ReturnValue == 1618)
+                    m_StepResults[m_CurrentStep].ReturnValue == (int)InstallerError.InstallAlreadyRunning)
                 { // 1618 == ERROR_INSTALL_ALREADY_RUNNING (installer_service.exe is running twice)
                     // We try to repeat installation that means to send a try-again message.
                     if (m_RetryCount > 0)

@@ -172,7 +172,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 		{
             bool bOutcome = true;
 
-            if (e.ReturnValue == 1601)
+            if (e.ReturnValue == (int)InstallerError.InstallServiceFailure)
             {
                 bOutcome = false;
             }
@@ -223,7 +223,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                     {
                         res = new InstallResultClass(Name, ResultCodeType.Error, GetResultActionType(), "Unexpected exception");
                     }
-                    if (e.ReturnValue == 1601)
+                    if (e.ReturnValue == (int)InstallerError.InstallServiceFailure)
                     {
                         res = new InstallResultClass(Name, ResultCodeType.Error, GetResultActionType(), "1601: Install service failure");
                     }

@@ -209,7 +209,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 		{
             bool bOutcome = true;
 
-            if (e.ReturnValue == 1601)
+            if (e.ReturnValue == (int)InstallerError.InstallServiceFailure)
             {
                 bOutcome = false;
             }

@@ -260,7 +260,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                         logMessage += ". Please check the corresponding log file for more detailed information";
                     }
 
-                    if (logValue == 1601)
+                    if (logValue == (int)InstallerError.InstallServiceFailure)
                     {
                         RaiseLogMessage(LogMessageSeverity.LogError, logMessage);
                         RaiseLogMessage(LogMessageSeverity.LogError, "LANLENOR will try to repeat this installation step...");

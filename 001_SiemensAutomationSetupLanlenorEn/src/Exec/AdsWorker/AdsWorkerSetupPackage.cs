@@ -126,7 +126,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
         protected override void OnWorkerCompleted(object sender, OperationCompletedEventArgs<int> e)
         {
             bool bLogErrors = true;
-            if (e.ReturnValue == 1601)
+            if (e.ReturnValue == (int)InstallerError.InstallServiceFailure)
             {
                 bLogErrors = false;
             }
