@@ -525,7 +525,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
 									RefreshLangId();
 								}
 
-								//HotFix bugzilla-547, #4
 								foreach(MsiSetup product in m_KnownProducts.Values)
 								{
 									product.InitializeCurrentStatus(this);

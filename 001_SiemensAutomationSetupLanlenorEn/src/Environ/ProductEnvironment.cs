@@ -2611,7 +2611,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Environ
                 }
             }
 
-            /* #69116
+            /*
              * 
              * Fr den Configurator bentigen wir die x64/WOW Pakete als "Anhngsel" an die x86-Pakete:
              * Der Configurator agiert im Namen von x86, die x64/WOW - Pakete werden so (optimalerweise!) mit x86 mitbehandelt.

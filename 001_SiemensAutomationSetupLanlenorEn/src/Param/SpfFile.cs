@@ -515,7 +515,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Param
 		///	</ol>
 		/// </summary>
 		/// <remarks>
-		/// Bug#3752: Use language dependent setup files
+		/// Use language dependent setup files
 		/// </remarks>
 		public string GetMediaDirectory()
 		{

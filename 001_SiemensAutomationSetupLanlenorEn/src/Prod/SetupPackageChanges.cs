@@ -1,5 +1,3 @@
-// The engine's class the first commit lacks, written from its callers (ProductEnvironment's disk cost and ARP size, AdsWorkerSetupPackage):
-// the feature changes of a plus setup package's MSI.
 using System.Collections.Generic;
 using Siemens.Automation.Setup.Core;
 using Siemens.Automation.Setup.Core.Msi.Interop;

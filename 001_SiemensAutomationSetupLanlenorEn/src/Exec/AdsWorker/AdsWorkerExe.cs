@@ -64,7 +64,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                 worker.WaitForApplication = wargs.PropertyResolver.ResolvePlaceholders(worker.WaitForApplication);
             }
 
-            // For MSIEXEC workdir must be system folder. Otherwise an error will occur. Bug 28105
+            // For MSIEXEC workdir must be system folder. Otherwise an error will occur.
             if (worker.ExePath.StartsWith("msiexec", StringComparison.OrdinalIgnoreCase) && String.IsNullOrEmpty(worker.WorkDir))
             {
                 worker.WorkDir = Environment.GetFolderPath(Environment.SpecialFolder.System);

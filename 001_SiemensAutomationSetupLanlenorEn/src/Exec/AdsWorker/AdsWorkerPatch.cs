@@ -95,7 +95,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                     InitInstaller(worker, m_PatchUnit);
                     AdsWorkerSetupPackage.CheckForFurtherProperties(worker, m_PatchUnit);
                     
-                    // bug 42278 ADS_LANLENOR
                     worker.AddProperty("ADS_LANLENOR", "1");
                     
                     workerPrepareResult = AdsWorkerSetupPackage.CheckForRunningProcesses(m_PatchUnit);

@@ -373,7 +373,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                         }
                     }
 
-                    // bug #83618
                     if (Installer.GlobalProperties.Contains(WellKnownProperty.OsVersionMajor.FriendlyName))
                     {
                         if (string.Compare(Installer.GlobalProperties[WellKnownProperty.OsVersionMajor.FriendlyName].Value, "10", StringComparison.OrdinalIgnoreCase) == 0)
@@ -624,7 +623,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
             // Special Patch-Properties für Released-Patches (Processing done in WorkerSetupBundle)
             foreach (SetupUnit su in Installer.ProductEnvironment.SetupUnits)
             {
-                // Bug #73314: Patches and SetupPackages are only send to master worker if they are added to SetupBundle
+                // Patches and SetupPackages are only send to master worker if they are added to SetupBundle
                 if (su.SetupClass == UnitType.Patch && su != sub && su.MsiSetup == sub.MsiSetup)
                 {
                     SetupUnitFromBundle suSpfBundle = su as SetupUnitFromBundle;
@@ -764,7 +763,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 
             if ((su is SetupUnitPatch || msi == null))
             {
-                /*#7428*/
                 return GetLogfileName(null, null, su.Name);
             }
             else
