@@ -100,23 +100,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                     string unistStr = mgr.GetUninstallString(this.Name);
                     if (!string.IsNullOrEmpty(unistStr))
                     {
-                        string pxeStr;
-                        string args2;
-                        if (unistStr.StartsWith("\"", StringComparison.OrdinalIgnoreCase))
-                        {
-                            int quoteIdx = unistStr.IndexOf("\" ");
-                            pxeStr = quoteIdx < 0 ? unistStr.Trim('"') : unistStr.Substring(1, quoteIdx - 1);
-                            args2 = quoteIdx < 0 ? string.Empty : unistStr.Substring(pxeStr.Length + 3);
-                            
-                        }
-                        else
-                        {
-                            int spaceIdx = unistStr.IndexOf(" ");
-                            pxeStr = spaceIdx < 0 ? unistStr : unistStr.Substring(0, spaceIdx);
-                            args2 = unistStr.Substring(pxeStr.Length);
-                        }
-                        argsExt.ExePath = pxeStr;
-                        argsExt.Arguments = args2;
+                        SplitCommandLine(unistStr, argsExt);
                     }
                 }
 			}

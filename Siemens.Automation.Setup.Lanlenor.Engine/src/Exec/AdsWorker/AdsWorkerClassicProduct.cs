@@ -125,21 +125,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
 
                     if (!string.IsNullOrEmpty(comPath))
                     {
-                        string pxeStr;
-                        string args2;
-                        if (comPath.StartsWith("\"", StringComparison.OrdinalIgnoreCase))
-                        {
-                            pxeStr = comPath.IndexOf("\" ") < 0 ? comPath.Trim('"') : comPath.Substring(1, comPath.IndexOf("\" ") - 1);
-                            args2 = comPath.IndexOf("\" ") < 0 ? string.Empty : comPath.Substring(pxeStr.Length + 3);
-
-                        }
-                        else
-                        {
-                            pxeStr = comPath.IndexOf(" ") < 0 ? comPath : comPath.Substring(0, comPath.IndexOf(" "));
-                            args2 = comPath.Substring(pxeStr.Length);
-                        }
-                        argsExt.ExePath = pxeStr;
-                        argsExt.Arguments = args2;
+                        SplitCommandLine(comPath, argsExt);
                     }
                     m_SetupUnit = argsExt.SetupUnit;
 

@@ -16,6 +16,29 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
         {
         }
 
+        /// <summary>
+        /// Takes the program (quoted or not) and its arguments (empty without any) from an uninstall command line.
+        /// </summary>
+        protected static void SplitCommandLine(string commandLine, AdsWorkerArgumentsExe args)
+        {
+            string exePath;
+            string arguments;
+            if (commandLine.StartsWith("\"", StringComparison.OrdinalIgnoreCase))
+            {
+                int quoteIdx = commandLine.IndexOf("\" ");
+                exePath = quoteIdx < 0 ? commandLine.Trim('"') : commandLine.Substring(1, quoteIdx - 1);
+                arguments = quoteIdx < 0 ? string.Empty : commandLine.Substring(exePath.Length + 3);
+            }
+            else
+            {
+                int spaceIdx = commandLine.IndexOf(" ");
+                exePath = spaceIdx < 0 ? commandLine : commandLine.Substring(0, spaceIdx);
+                arguments = commandLine.Substring(exePath.Length);
+            }
+            args.ExePath = exePath;
+            args.Arguments = arguments;
+        }
+
 
 
         /// <summary>
