@@ -149,6 +149,36 @@ namespace Lanlenor.Tests
         }
 
         [Fact]
+        public void PatchIsNotAppliedWhileAProcessThatBlocksItsTargetRuns()
+        {
+            LanlenorRun run = new LanlenorRun();
+            string blocker = Path.Combine(run.Root, "blockpatch"), update = Path.Combine(run.Root, "update"), corePatch = NewCode();
+            File.Copy("/bin/sleep", blocker);
+            string bundle = run.CopySampleBundle(dir => TestData.Write(dir, "SampleCore/idt/ADS_LANLENOR_FileProcessInUse.idt",
+                TestData.Idt("Index|Name|Type|Path|AppName", "i2|s255|i2|S255|S255", "ADS_LANLENOR_FileProcessInUse|Index", "1|blockpatch|1||Blocker")));
+            // the update's foreign unit Starter starts the blocker after the run's first check of running processes
+            TestData.Write(update, "Starter/Starter.spf", "[GENERAL]\nSPFVersion=1.0.0.0\nSPFCode=Starter\nSetupShortName=Starter\nSetupType=PRODUCTFOREIGN\n\n[1033]\nSetupFile=starter.sh\nReturnOk=0\n");
+            Run("chmod", "+x " + blocker + " " + TestData.Write(update, "Starter/starter.sh", "#!/bin/sh\n" + blocker + " 60 >/dev/null 2>&1 &\n"));
+            WritePatchUnit(update, "CorePatch", corePatch, s_Core);
+            string product = WriteUpdateProduct(update, true, "Starter", "CorePatch");
+            TestData.Write(update, "Resources/LANLENOR2.ini", File.ReadAllText(Path.Combine(bundle, "Resources", "LANLENOR2.ini"))
+                .Replace("BundleTitleShort=SampleSuite", "BundleTitleShort=SampleUpdate").Replace("{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}", product));
+            try
+            {
+                Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Log);
+
+                Assert.Equal(1603 & 0xFF, run.Run("/qn", "/nooscheck", "/bundlepath=" + update));
+                Assert.Contains("CorePatch is blocked by: 1: Type: Process; Name: blockpatch", run.Log);
+                Assert.False(PatchRecorded(run, s_Core, corePatch));
+            }
+            finally
+            {
+                foreach (Process p in Process.GetProcessesByName("blockpatch"))
+                    p.Kill();
+            }
+        }
+
+        [Fact]
         public void PatchesInTheBundleGoWithTheFirstInstallOfTheirTarget()
         {
             LanlenorRun run = new LanlenorRun();

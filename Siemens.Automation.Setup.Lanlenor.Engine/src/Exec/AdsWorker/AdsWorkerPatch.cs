@@ -98,7 +98,6 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                     worker.AddProperty("ADS_LANLENOR", "1");
                     
                     workerPrepareResult = AdsWorkerSetupPackage.CheckForRunningProcesses(m_PatchUnit);
-                    workerPrepareResult = new OperationResult<WorkerPrepareResult>(WorkerPrepareResult.OK);
                 }
                 else
                 {
