@@ -634,7 +634,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.Exec.AdsWorker
                         if (!bPatchSeparately)
                         {
                             string p = suSpfBundle.MsiFilePath;
-                            if (!string.IsNullOrEmpty(p) && !p.Contains(" "))
+                            if (!string.IsNullOrEmpty(p) && p.Contains(" "))
                             {
                                 p = string.Format("\"{0}\"", p);
                             }
