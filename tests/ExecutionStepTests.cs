@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
@@ -144,10 +145,7 @@ namespace Lanlenor.Tests
         {
             LanlenorRun run = new LanlenorRun();
             string bundle = CopySampleBundleWithAddOn(run);
-            // the run trusts the root of the add-on's signature (and its revocation list) in the Mono certificate store of its HOME
-            string trust = Directory.CreateDirectory(Path.Combine(run.Root, "home", ".config", ".mono", "certs", "Trust")).FullName;
-            foreach (string file in new[] { "root.cer", "root.crl" })
-                File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", file)), Path.Combine(trust, file));
+            TrustTheAddOnRoot(run);
 
             Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
@@ -170,6 +168,16 @@ namespace Lanlenor.Tests
 
             Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
 
+            Assert.Contains("AddOn won't be loaded due invalid files's signature", run.Log);
+            Assert.DoesNotContain("ProbeAddOn", run.Log);
+
+            // a trusted signature of the add-on, but one of its strings is changed after signing
+            TrustTheAddOnRoot(run);
+            string addOn = Path.Combine(bundle, "Resources", "Lanlenor.AddOn.Probe.dll");
+            Encoding bytes = Encoding.GetEncoding("ISO-8859-1");
+            File.WriteAllText(addOn, bytes.GetString(File.ReadAllBytes(addOn)).Replace(bytes.GetString(Encoding.Unicode.GetBytes("Lanlenor.Tests")),
+                bytes.GetString(Encoding.Unicode.GetBytes("Lanlenor.Other"))), bytes);
+            Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Output + run.Log);
             Assert.Contains("AddOn won't be loaded due invalid files's signature", run.Log);
             Assert.DoesNotContain("ProbeAddOn", run.Log);
         }
@@ -198,6 +206,14 @@ namespace Lanlenor.Tests
             }
             Assert.Null(completed.Error);
             return completed;
+        }
+
+        // the run trusts the root of the add-on's signature (and its revocation list) in the Mono certificate store of its HOME
+        private static void TrustTheAddOnRoot(LanlenorRun run)
+        {
+            string trust = Directory.CreateDirectory(Path.Combine(run.Root, "home", ".config", ".mono", "certs", "Trust")).FullName;
+            foreach (string file in new[] { "root.cer", "root.crl" })
+                File.Copy(LanlenorRun.RepositoryPath(Path.Combine("tests", "AddOn", "bin", "Debug", "net48", file)), Path.Combine(trust, file));
         }
 
         private static string CopySampleBundleWithAddOn(LanlenorRun run)

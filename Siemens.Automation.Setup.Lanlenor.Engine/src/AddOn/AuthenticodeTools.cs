@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
@@ -12,8 +15,8 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
         #region public methods
 
         /// <summary>
-        /// True if the file carries an Authenticode signature whose signer certificate builds a valid chain.
-        /// A file without a (valid) signature is not trusted.
+        /// True if the file carries an Authenticode signature of its content as it is, whose signer certificate builds a valid chain.
+        /// A file without a (valid) signature, or changed after signing, is not trusted.
         /// </summary>
         /// <param name="fileName">path of the signed file</param>
         public static bool IsTrusted(string fileName)
@@ -32,7 +35,7 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
                 return false;
             }
 
-            if (signer == null)
+            if (signer == null || !IsFileHashSigned(fileName))
             {
                 return false;
             }
@@ -43,6 +46,46 @@ namespace Siemens.Automation.Setup.Lanlenor.Engine.AddOn
                 chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
                 chain.ChainPolicy.UrlRetrievalTimeout = TimeSpan.FromSeconds(30);
                 return chain.Build(new X509Certificate2(signer));
+            }
+        }
+
+        #endregion
+
+        #region private methods
+
+        /// <summary>
+        /// True if the signature verifies and the digest it signs is the hash of the PE file as it is: the file without its checksum,
+        /// its certificate table entry and the certificate table (which holds the PKCS #7 signature after an 8 byte WIN_CERTIFICATE header).
+        /// </summary>
+        private static bool IsFileHashSigned(string fileName)
+        {
+            byte[] file = File.ReadAllBytes(fileName);
+            int optionalHeader = BitConverter.ToInt32(file, 0x3C) + 24;
+            int checksum = optionalHeader + 64;
+            int certificateEntry = optionalHeader + (BitConverter.ToUInt16(file, optionalHeader) == 0x20B ? 144 : 128); // PE32+ or PE32
+            int certificateTable = BitConverter.ToInt32(file, certificateEntry);
+            int certificateSize = BitConverter.ToInt32(file, certificateEntry + 4);
+
+            SignedCms signature = new SignedCms();
+            try
+            {
+                signature.Decode(file.Skip(certificateTable + 8).Take(certificateSize - 8).ToArray());
+                signature.CheckSignature(true);
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+
+            using (HashAlgorithm hash = HashAlgorithm.Create(signature.SignerInfos[0].DigestAlgorithm.FriendlyName))
+            {
+                hash.TransformBlock(file, 0, checksum, null, 0);
+                hash.TransformBlock(file, checksum + 4, certificateEntry - checksum - 4, null, 0);
+                hash.TransformBlock(file, certificateEntry + 8, certificateTable - certificateEntry - 8, null, 0);
+                hash.TransformFinalBlock(file, certificateTable + certificateSize, file.Length - certificateTable - certificateSize);
+                // the signed content (SpcIndirectDataContent) ends with the digest of its DigestInfo
+                byte[] content = signature.ContentInfo.Content;
+                return content.Skip(content.Length - hash.Hash.Length).SequenceEqual(hash.Hash);
             }
         }
 
