@@ -63,6 +63,13 @@ namespace Lanlenor.Tests
             return code;
         }
 
+        /// <summary>The update bundle's LANLENOR2.ini: the run's sample bundle copy's, titled SampleUpdate, with the update product.</summary>
+        private static void WriteUpdateIni(LanlenorRun run, string update, string product)
+        {
+            TestData.Write(update, "Resources/LANLENOR2.ini", File.ReadAllText(Path.Combine(run.Root, "bundle", "Resources", "LANLENOR2.ini"))
+                .Replace("BundleTitleShort=SampleSuite", "BundleTitleShort=SampleUpdate").Replace("{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}", product));
+        }
+
         private static void Run(string program, string arguments)
         {
             ProcessStartInfo psi = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true };
@@ -126,8 +133,7 @@ namespace Lanlenor.Tests
             WritePatchUnit(update, "CorePatch", corePatch, s_Core);
             WritePatchUnit(update, "ToolsPatch", toolsPatch, s_Tools);
             string product = WriteUpdateProduct(update, true, "CorePatch", "ToolsPatch");
-            TestData.Write(update, "Resources/LANLENOR2.ini", File.ReadAllText(Path.Combine(run.Root, "bundle", "Resources", "LANLENOR2.ini"))
-                .Replace("BundleTitleShort=SampleSuite", "BundleTitleShort=SampleUpdate").Replace("{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}", product));
+            WriteUpdateIni(run, update, product);
             try
             {
                 Assert.True(run.Run("/qn", "/nooscheck", bundle) == 0, run.Log);
@@ -161,8 +167,7 @@ namespace Lanlenor.Tests
             Run("chmod", "+x " + blocker + " " + TestData.Write(update, "Starter/starter.sh", "#!/bin/sh\n" + blocker + " 60 >/dev/null 2>&1 &\n"));
             WritePatchUnit(update, "CorePatch", corePatch, s_Core);
             string product = WriteUpdateProduct(update, true, "Starter", "CorePatch");
-            TestData.Write(update, "Resources/LANLENOR2.ini", File.ReadAllText(Path.Combine(bundle, "Resources", "LANLENOR2.ini"))
-                .Replace("BundleTitleShort=SampleSuite", "BundleTitleShort=SampleUpdate").Replace("{7D0851C1-F6EC-4BD8-83E7-77BDCF5218A7}", product));
+            WriteUpdateIni(run, update, product);
             try
             {
                 Assert.True(run.Run("/qn", "/nooscheck", "/bundlepath=" + bundle) == 0, run.Log);
